@@ -1,0 +1,67 @@
+namespace IpPbxSrvRCW;
+
+/// <summary>
+/// Extends the earlier totals with the Velvodex and CTIPlus licence kinds; each effective total has
+/// a matching result field.
+/// </summary>
+public class TSCl14TotalLicenseSummary
+{
+	public uint m_EffectiveTotalUsers;
+
+	public uint m_EffectiveTotalChannels;
+
+	public uint m_EffectiveTotalPhone;
+
+	public uint m_EffectiveTotalCTI;
+
+	public uint m_EffectiveTotalFaxUser;
+
+	public uint m_EffectiveTotalFaxChannel;
+
+	public uint m_EffectiveTotalTTSChannel;
+
+	public uint m_EffectiveTotalVelvodexMobile;
+
+	public uint m_EffectiveTotalVelvodexPlusVC;
+
+	public uint m_EffectiveTotalVelvodexPlusDATEV;
+
+	public uint m_EffectiveTotalVelvodexPlusVisualGroupsStandard;
+
+	public uint m_EffectiveTotalVelvodexPlusVisualGroupsEnhanced;
+
+	public uint m_EffectiveTotalCTIPlus;
+
+	public uint m_UserResult;
+
+	public uint m_ChannelResult;
+
+	public uint m_PhoneResult;
+
+	public uint m_CTIResult;
+
+	public uint m_FaxUserResult;
+
+	public uint m_FaxChannelResult;
+
+	public uint m_TTSChannelResult;
+
+	public uint m_VelvodexMobileResult;
+
+	public uint m_VelvodexPlusVCResult;
+
+	public uint m_VelvodexPlusDATEVResult;
+
+	public uint m_VelvodexPlusVisualGroupsStandardResult;
+
+	public uint m_VelvodexPlusVisualGroupsEnhancedResult;
+
+	public uint m_CTIPlusResult;
+
+	/// <summary>
+	/// The two flags are Win32-style BOOLs, where any non-zero value means installed.
+	/// </summary>
+	public int m_bECRLicensesInstalled;
+
+	public int m_bNotesIntegrationLicenseInstalled;
+}

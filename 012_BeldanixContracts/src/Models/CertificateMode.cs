@@ -1,0 +1,13 @@
+namespace Beldanix.Contracts.Models
+{
+    /// <summary>
+    /// Unknown marks a mode that is unset or unreadable.
+    /// </summary>
+    public enum CertificateMode
+    {
+        Automatic,
+        Manual,
+        SelfSigned,
+        Unknown
+    }
+}

@@ -1,0 +1,11 @@
+namespace Beldanix.Contracts.Models
+{
+    /// <summary>
+    /// Target group for AddUserToWindowsGroupAsync.
+    /// </summary>
+    public enum WindowsGroupType
+    {
+        AdminGroup,
+        IpPbxServiceGroup
+    }
+}

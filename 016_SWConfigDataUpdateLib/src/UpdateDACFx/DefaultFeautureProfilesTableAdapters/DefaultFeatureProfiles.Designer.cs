@@ -1,0 +1,8 @@
+using System.Resources;
+
+namespace SWConfigDataUpdateLib.UpdateDACFx.DefaultFeautureProfilesTableAdapters
+{
+    public class DefaultFeatureProfiles
+    {
+    }
+}
