@@ -29,7 +29,7 @@ namespace IpPbxConfigurationEngine
         /// <summary>
         /// The namespace of the configuration file.
         /// </summary>
-        private const string Uri = "http://schemas.vendor.example/schemas/2008/IpPbxConfiguration";
+        private const string Uri = "http://www.pbxvendor.example/schemas/2008/IpPbxConfiguration";
 
         /// <summary>
         /// Gets or sets a value indicating whether this task is enabled
