@@ -81,7 +81,7 @@ namespace Beldanix.Adapter.CDSAccess
 					// Reads, removals and the certificate lookups all use the fixed key
 					// "IpPbxServer". The setters here take no key.
 					var beldanixConfiguration = libManager.GetAdminFacade().GetBeldanixConfiguration("IpPbxServer");
-					// When no configuration exists, empty strings and the NotGenerated and None
+					// When no configuration exists, empty strings and the Unknown
 					// modes are returned instead of null, so callers can read the fields without a
 					// null check.
 					if (beldanixConfiguration == null)
@@ -91,8 +91,8 @@ namespace Beldanix.Adapter.CDSAccess
 							Servername = string.Empty,
 							PublicIpAddress = string.Empty,
 							LetsEncryptEmailAddress = string.Empty,
-							ServernameMode = ServernameMode.NotGenerated,
-							TlsCertificateMode = CertificateMode.None
+							ServernameMode = ServernameMode.Unknown,
+							TlsCertificateMode = CertificateMode.Unknown
 						});
 					}
 
@@ -368,13 +368,13 @@ namespace Beldanix.Adapter.CDSAccess
 			switch (mode)
 			{
 				case BeldanixServerNameMode.None:
-					return ServernameMode.None;
+					return ServernameMode.Unknown;
 				case BeldanixServerNameMode.Manual:
 					return ServernameMode.Manual;
-				// Any stored mode other than None or Manual is reported as NotGenerated, the same
+				// Any stored mode other than None or Manual is reported as Unknown, the same
 				// value used when no configuration exists at all.
 				default:
-					return ServernameMode.NotGenerated;
+					return ServernameMode.Unknown;
 			}
 		}
 
@@ -383,13 +383,13 @@ namespace Beldanix.Adapter.CDSAccess
 			switch (certificateMode)
 			{
 				case BeldanixCertificateMode.LetsEncrypt:
-					return CertificateMode.LetsEncrypt;
+					return CertificateMode.Automatic;
 				case BeldanixCertificateMode.CERTobtain:
 					return CertificateMode.CERTobtain;
 				case BeldanixCertificateMode.Manual:
 					return CertificateMode.Manual;
 				default:
-					return CertificateMode.None;
+					return CertificateMode.Unknown;
 			}
 		}
 
@@ -397,13 +397,13 @@ namespace Beldanix.Adapter.CDSAccess
 		{
 			switch (mode)
 			{
-				case ServernameMode.None:
+				case ServernameMode.Unknown:
 					return BeldanixServerNameMode.None;
 				case ServernameMode.Manual:
 					return BeldanixServerNameMode.Manual;
-				// NotGenerated and any unknown value are stored as None. On the next read,
-				// FromCdsServernameMode returns None, not NotGenerated, so a round trip does not
-				// preserve the value.
+				// Automatic and any unknown value are stored as None. On the next read,
+				// FromCdsServernameMode returns Unknown, so a round trip does not preserve
+				// Automatic.
 				default:
 					return BeldanixServerNameMode.None;
 			}
@@ -413,14 +413,14 @@ namespace Beldanix.Adapter.CDSAccess
 		{
 			switch (certificateMode)
 			{
-				case CertificateMode.LetsEncrypt:
+				case CertificateMode.Automatic:
 					return BeldanixCertificateMode.LetsEncrypt;
 				case CertificateMode.CERTobtain:
 					return BeldanixCertificateMode.CERTobtain;
 				case CertificateMode.Manual:
 					return BeldanixCertificateMode.Manual;
-				// CertificateMode.None and any unknown value are stored as LetsEncrypt. After a
-				// round trip they read back as LetsEncrypt.
+				// CertificateMode.Unknown and any unknown value are stored as LetsEncrypt. After a
+				// round trip they read back as Automatic.
 				default:
 					return BeldanixCertificateMode.LetsEncrypt;
 			}
@@ -434,11 +434,11 @@ namespace Beldanix.Adapter.CDSAccess
 					return InstallationState.Started;
 				case IpPbx.Configuration.Model.Entities.InstallationState.InProcess:
 					return InstallationState.InProcess;
-				// Completed and any unknown state both map to Completed. The same rule applies in
+				// Completed and any unknown state both map to Installed. The same rule applies in
 				// ToCdsInstallationType, so Started and InProcess are the only states kept
 				// exactly.
 				default:
-					return InstallationState.Completed;
+					return InstallationState.Installed;
 			}
 		}
 

@@ -37,7 +37,7 @@ namespace Beldanix.Adapter.CDSAccess
                 PublicIpAddress = "127.0.0.1",
                 Servername = "localhost",
                 ServernameMode = ServernameMode.Manual,
-                TlsCertificateMode = CertificateMode.LetsEncrypt
+                TlsCertificateMode = CertificateMode.Automatic
             };
             // InstallationStates is an empty dictionary rather than null, so callers can enumerate
             // it without a null check.

@@ -69,7 +69,7 @@ namespace Beldanix.Adapter.CDSAccess
             if (currentDataFromDb.BeldanixConfiguration.TlsCertificateMode == SelfSigned)
             {
                 logger.Verbose("Current tls mode is self-signed -> no validation necessary");
-                return Result.Ok(BeldanixValidationResult.NoValidationNeeded);
+                return Result.Ok(BeldanixValidationResult.Ok);
             }
 
             // Once configuration is marked complete, certificate and name changes are no longer
@@ -77,13 +77,13 @@ namespace Beldanix.Adapter.CDSAccess
             if (configurationCompleted)
             {
                 logger.Verbose("Configuration is completed -> no validation necessary");
-                return Result.Ok(BeldanixValidationResult.NoValidationNeeded);
+                return Result.Ok(BeldanixValidationResult.Ok);
             }
 
             if (currentDataFromDb.BeldanixConfiguration.TlsCertificateMode == Unknown)
             {
                 logger.Verbose("Current tls mode is unknown -> please run the VelvodexWare Configuration Wizard");
-                return Result.Ok(BeldanixValidationResult.OtherTlsModeDetected);
+                return Result.Ok(BeldanixValidationResult.RunConfigWizard);
             }
 
             // CheckCertificateForCurrentFqdn only ever returns Ok, so the failure branch below is
@@ -107,7 +107,7 @@ namespace Beldanix.Adapter.CDSAccess
             if (currentDataFromDb.BeldanixConfiguration.TlsCertificateMode == SelfSigned)
             {
                 logger.Verbose("Certificate mode is self-signed -> no Remote Connector re-configuration necessary.");
-                return Result.Ok(RemoteConnectorValidationResult.NoReconfigurationNeeded);
+                return Result.Ok(RemoteConnectorValidationResult.Ok);
             }
 
             // Matching server name and authentication host means remote access already points at
@@ -115,7 +115,7 @@ namespace Beldanix.Adapter.CDSAccess
             if (IsFqdnUsedForAuthenticationHost(currentDataFromDb))
             {
                 logger.Verbose("Fqdn is used for authentication host");
-                return Result.Ok(RemoteConnectorValidationResult.NoReconfigurationNeeded);
+                return Result.Ok(RemoteConnectorValidationResult.Ok);
             }
 
             // Enabled access with a mismatching host is the only case where reconfiguration is
@@ -123,38 +123,38 @@ namespace Beldanix.Adapter.CDSAccess
             if (IsRemoteConnectorEnabled(currentDataFromDb))
             {
                 logger.Verbose("Remote connector is enabled -> RC Authentication host must be configured correctly.");
-                return Result.Ok(RemoteConnectorValidationResult.RoReconfigurationNeededAndRecommended);
+                return Result.Ok(RemoteConnectorValidationResult.ConfigureRc);
             }
 
             logger.Verbose("Remote connector is disabled -> " +
                            "RC Authentication host must be configured correctly before RC is being used.");
-            return Result.Ok(RemoteConnectorValidationResult.RoReconfigurationNeededButNotRecommended);
+            return Result.Ok(RemoteConnectorValidationResult.ConfigureRcLater);
         }
 
         public Result<BeldanixFqdnValidationResult> PreValidateFqdn(string fqdn,
             IProgress<int> progress, CancellationToken cancellationToken)
         {
             logger.Verbose("PreValidateFqdn");
-            // Without a snapshot the result is CheckNotSuccessful rather than a failed Result, so
+            // Without a snapshot the result is NotInitialized rather than a failed Result, so
             // callers must inspect the value.
             if (!initialized)
             {
                 logger.Warning("Validation data not initialized -> cannot validate FQDN!");
-                return Result.Ok(BeldanixFqdnValidationResult.CheckNotSuccessful);
+                return Result.Ok(BeldanixFqdnValidationResult.NotInitialized);
             }
 
             // In public-IP mode any entered name is treated as unused, since the server is not
             // addressed by name.
             if (initialBeldanixConfig.ServernameMode == ServernameMode.PublicIpAddress)
             {
-                return Result.Ok(BeldanixFqdnValidationResult.NoFqdnUsed);
+                return Result.Ok(BeldanixFqdnValidationResult.Ok);
             }
 
             // Names compare case-insensitively, so "Host.Example" and "host.example" count as the
             // same name.
             if (initialBeldanixConfig.Servername.Equals(fqdn, StringComparison.InvariantCultureIgnoreCase))
             {
-                return Result.Ok(BeldanixFqdnValidationResult.NoFqdnUsed);
+                return Result.Ok(BeldanixFqdnValidationResult.Ok);
             }
             return Result.Ok(BeldanixFqdnValidationResult.FqdnChanged);
         }
@@ -191,13 +191,13 @@ namespace Beldanix.Adapter.CDSAccess
             if (!IsCertificateInstalled(currentDataFromDb))
             {
                 logger.Verbose("No certificate installed -> you have to install a certificate");
-                return Result.Ok(BeldanixValidationResult.NoCertificateFound);
+                return Result.Ok(BeldanixValidationResult.CertificateNotInstalled);
             }
 
             if (CertificateChanged(currentDataFromDb))
             {
                 logger.Verbose("Certificate has changed -> you have to continue the configuration");
-                return Result.Ok(BeldanixValidationResult.CertificateChanged);
+                return Result.Ok(BeldanixValidationResult.ConfigurationNotCompleted);
             }
 
             if (FqdnChanged(currentDataFromDb))
@@ -205,7 +205,7 @@ namespace Beldanix.Adapter.CDSAccess
                 logger.Verbose("Fqdn has changed -> you have to continue the configuration");
                 return Result.Ok(BeldanixValidationResult.FqdnChanged);
             }
-            return Result.Ok(BeldanixValidationResult.NoValidationNeeded);
+            return Result.Ok(BeldanixValidationResult.Ok);
         }
 
         private bool IsCertificateInstalled(ValidationData currentDataFromDb)

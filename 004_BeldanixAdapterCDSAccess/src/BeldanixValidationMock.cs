@@ -33,19 +33,19 @@ namespace Beldanix.Adapter.CDSAccess
 
         public Result<BeldanixValidationResult> ValidateBeldanixConfig(ValidationData currentDataFromDb)
         {
-            return Result.Ok(BeldanixValidationResult.NoValidationNeeded);
+            return Result.Ok(BeldanixValidationResult.Ok);
         }
 
         public Result<RemoteConnectorValidationResult> ValidateRemoteConnectorConfig(ValidationData currentDataFromDb)
         {
-            return Result.Ok(RemoteConnectorValidationResult.NoReconfigurationNeeded);
+            return Result.Ok(RemoteConnectorValidationResult.Ok);
         }
 
         public Result<BeldanixFqdnValidationResult> PreValidateFqdn(string fqdn,
             IProgress<int> progress, CancellationToken cancellationToken)
         {
             // "No FQDN used" is reported for any name, including null.
-            return Result.Ok(BeldanixFqdnValidationResult.NoFqdnUsed);
+            return Result.Ok(BeldanixFqdnValidationResult.Ok);
         }
     }
 }

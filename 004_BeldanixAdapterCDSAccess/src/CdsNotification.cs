@@ -5,12 +5,13 @@ using Beldanix.Contracts.Interfaces;
 using Beldanix.Contracts.Models;
 using Serilog;
 using SWConfigDataClientLib;
-using SWConfigDataClientLib.Proxies.Dcf;
+using SWConfigDataClientLib.Proxies.DCF;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using InstallationState = Beldanix.Contracts.Models.InstallationState;
 
 namespace Beldanix.Adapter.CDSAccess
 {
@@ -41,9 +42,9 @@ namespace Beldanix.Adapter.CDSAccess
             logger.Verbose("NotifyChangesAsync");
             return Task.Run(async () =>
             {
-                var isCdsCertificateProvisioned = IsCertificateProvisioned(IpPbxServices.Cds, installationStates);
+                var isCdsCertificateProvisioned = IsCertificateProvisioned(IpPbxServices.ConfigDataStore, installationStates);
                 logger.Verbose("IsCdsProvisioned: {IsProvisioned}", isCdsCertificateProvisioned);
-                var isLdapCertificateProvisioned = IsCertificateProvisioned(IpPbxServices.Ldap, installationStates);
+                var isLdapCertificateProvisioned = IsCertificateProvisioned(IpPbxServices.GlobalPhonebook, installationStates);
                 logger.Verbose("IsLdapProvisioned: {IsProvisioned}", isLdapCertificateProvisioned);
 
                 // Maybe the phone was booted when LDAPs was not ready. It doen't retry to connect to LDAP server.
@@ -163,12 +164,12 @@ namespace Beldanix.Adapter.CDSAccess
         }
 
         /// <summary>
-        /// A state other than InUse, such as one still pending, counts as not provisioned.
+        /// A state other than Installed, such as one still pending, counts as not provisioned.
         /// </summary>
         private static bool IsCertificateProvisioned(IpPbxServices ipPbxService, IDictionary<string, InstallationState> installationStates)
         {
             return installationStates.TryGetValue(ipPbxService.ToString(), out InstallationState installationState)
-                   && installationState == InstallationState.InUse;
+                   && installationState == InstallationState.Installed;
         }
 
         /// <summary>

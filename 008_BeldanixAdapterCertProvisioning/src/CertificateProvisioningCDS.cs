@@ -19,7 +19,7 @@ namespace Beldanix.Adapter.CertProvisioning
         private readonly IWindowsApi windowsApi;
 
         public CertificateProvisioningCDS(ILogger logger, IWindowsApi windowsApi, ICdsNotification cdsNotification)
-            : base(logger, IpPbxServices.Cds)
+            : base(logger, IpPbxServices.ConfigDataStore)
         {
             this.windowsApi = windowsApi;
             this.cdsNotification = cdsNotification;
@@ -42,7 +42,7 @@ namespace Beldanix.Adapter.CertProvisioning
 
                 if (!isServiceInstalled.Value)
                 {
-                    return Result.Ok(InstallationState.ServiceNotInstalled);
+                    return Result.Ok(InstallationState.NotInstalled);
                 }
 
                 var addCertResult = AddCDSCertificates(certificate);
@@ -51,7 +51,7 @@ namespace Beldanix.Adapter.CertProvisioning
                     return addCertResult;
                 }
 
-                return Result.Ok(InstallationState.Success);
+                return Result.Ok(InstallationState.Installed);
             }, cancellationToken);
         }
 
@@ -122,7 +122,7 @@ namespace Beldanix.Adapter.CertProvisioning
             var ipPbxPorts = new List<int> { 9100, AuthenticationPort };
             foreach (var port in ipPbxPorts)
             {
-                var res = windowsApi.UpdateCertificate(certificate, "ippbx", port, NetshBindingAccount.System);
+                var res = windowsApi.UpdateCertificate(certificate, "ippbx", port, NetshBindingAccount.LocalSystem);
                 if (!res.IsSuccess)
                 {
                     return res;

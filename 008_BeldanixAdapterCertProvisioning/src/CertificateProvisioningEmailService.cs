@@ -40,13 +40,13 @@ namespace Beldanix.Adapter.CertProvisioning
 
             if (!isServiceInstalled.Value)
             {
-                return Result.Ok(InstallationState.ServiceNotInstalled);
+                return Result.Ok(InstallationState.NotInstalled);
             }
 
             var configFilePath = windowsApi.GetMsiComponentPath(EmailServiceUpgradeCode, ConfigFileComponentGuid);
             if (string.IsNullOrWhiteSpace(configFilePath))
             {
-                return Result.Ok(InstallationState.ServiceNotInstalled);
+                return Result.Ok(InstallationState.NotInstalled);
             }
 
             var addCertResult = AddEmailServiceCertificate(certificate, configFilePath);
@@ -55,7 +55,7 @@ namespace Beldanix.Adapter.CertProvisioning
                 return addCertResult;
             }
 
-            return Result.Ok(InstallationState.Success);
+            return Result.Ok(InstallationState.Installed);
         }, cancellationToken);
 
         public override async Task<Result> DeprovisionAsync(

@@ -25,7 +25,7 @@ namespace Beldanix.Adapter.CertProvisioning
             CancellationToken cancellationToken)
         {
             logger.Verbose("ProvisionAsync for EmailService (Mock)");
-            return Task.FromResult(Result.Ok(InstallationState.Success));
+            return Task.FromResult(Result.Ok(InstallationState.Installed));
         }
 
         public Task<Result> DeprovisionAsync(

@@ -39,7 +39,7 @@ namespace Beldanix.Adapter.CertProvisioning
 
                 if (!isServiceInstalled.Value)
                 {
-                    return Result.Ok(InstallationState.ServiceNotInstalled);
+                    return Result.Ok(InstallationState.NotInstalled);
                 }
 
                 var serviceStore = windowsApi.GetServiceStore(LdapServiceName);
@@ -67,7 +67,7 @@ namespace Beldanix.Adapter.CertProvisioning
                     return Result.Fail("Add certificate to store failed with: " + ex.Message);
                 }
 
-                return Result.Ok(InstallationState.Success);
+                return Result.Ok(InstallationState.Installed);
             }, cancellationToken);
         }
 

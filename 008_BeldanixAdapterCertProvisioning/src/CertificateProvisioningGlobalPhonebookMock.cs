@@ -27,7 +27,7 @@ namespace Beldanix.Adapter.CertProvisioning
             return Task.Run(() =>
             {
                 logger.Verbose("ProvisionAsync");
-                return Result.Ok(InstallationState.Success);
+                return Result.Ok(InstallationState.Installed);
             }, cancellationToken);
         }
 
@@ -45,7 +45,7 @@ namespace Beldanix.Adapter.CertProvisioning
 
         public IpPbxServices GetService()
         {
-            return IpPbxServices.Cds;
+            return IpPbxServices.ConfigDataStore;
         }
 
         public Task<Result> RemoveCertificateFromStore(

@@ -19,7 +19,7 @@ namespace Beldanix.Adapter.CertProvisioning
         private const string PortAttribute = "IpPbx.Port";
         private readonly IWindowsApi windowsApi;
 
-        public CertificateProvisioningMgmtApi(ILogger logger, IWindowsApi windowsApi) :base(logger, IpPbxServices.MgmtApi)
+        public CertificateProvisioningMgmtApi(ILogger logger, IWindowsApi windowsApi) :base(logger, IpPbxServices.ManagementApi)
         {
             this.windowsApi = windowsApi;
         }
@@ -62,7 +62,7 @@ namespace Beldanix.Adapter.CertProvisioning
                     return addResult;
                 }
 
-                return Result.Ok(InstallationState.Provisioned);
+                return Result.Ok(InstallationState.Installed);
             }, cancellationToken);
         }
 

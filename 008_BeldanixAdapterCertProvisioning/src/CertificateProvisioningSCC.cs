@@ -26,7 +26,7 @@ namespace Beldanix.Adapter.CertProvisioning
         private readonly IWindowsApi windowsApi;
 
         public CertificateProvisioningSCC(ILogger logger, IWindowsApi windowsApi, IBeldanixEngineGetConfigurationCommand getCommand,
-            IBeldanixEngineSetConfigurationCommand setCommand): base(logger, IpPbxServices.SCC)
+            IBeldanixEngineSetConfigurationCommand setCommand): base(logger, IpPbxServices.VelvodexControlCenter)
         {
             this.windowsApi = windowsApi;
             this.getConfigurationCommand = getCommand;
@@ -88,7 +88,7 @@ namespace Beldanix.Adapter.CertProvisioning
 
                 await PatchSccUrl(portResult.Value.ToString(), progress, cancellationToken);
 
-                return Result.Ok(InstallationState.Provisioned);
+                return Result.Ok(InstallationState.Installed);
             }, cancellationToken);
         }
 

@@ -31,7 +31,7 @@ namespace Beldanix.Adapter.CertProvisioning
             return Task.Run(() =>
             {
                 logger.Verbose("ProvisionAsync");
-                return Result.Ok(InstallationState.Provisioned);
+                return Result.Ok(InstallationState.Installed);
             }, cancellationToken);
         }
 

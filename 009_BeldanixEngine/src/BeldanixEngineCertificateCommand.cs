@@ -70,7 +70,7 @@ namespace Beldanix.Engine
                 {
                     eventLogger.Error("Load certificate from {path} failed with: {errorMessage}", certificateFilePath,
                         getCertificateResult.Errors.FirstOrDefault()?.Message);
-                    return getCertificateResult.ToResult().WithError(new BeldanixError(ErrorCode.BeldanixCertFileInstallFailed,
+                    return getCertificateResult.ToResult().WithError(new BeldanixError(ErrorCode.InstallCertificateFailed,
                         "Load certificate failed"));
                 }
 
@@ -83,7 +83,7 @@ namespace Beldanix.Engine
                     // passed here do not appear in the text.
                     eventLogger.Error("Certificate validation failed with: Private key not found", certificateFilePath,
                         getCertificateResult.Errors.FirstOrDefault()?.Message);
-                    return getCertificateResult.ToResult().WithError(new BeldanixError(ErrorCode.BeldanixCertFileInstallFailed,
+                    return getCertificateResult.ToResult().WithError(new BeldanixError(ErrorCode.InstallCertificateFailed,
                         "Certificate validation failed"));
                 }
 
@@ -115,7 +115,7 @@ namespace Beldanix.Engine
                         cancellationToken).ConfigureAwait(false);
                 if (setCertificateInfoResult.IsFailed)
                 {
-                    return setCertificateInfoResult.WithError(new BeldanixError(ErrorCode.BeldanixCertFileInstallFailed,
+                    return setCertificateInfoResult.WithError(new BeldanixError(ErrorCode.InstallCertificateFailed,
                         "Could not initialize certificate info"));
                 }
 
@@ -135,7 +135,7 @@ namespace Beldanix.Engine
                         cancellationToken);
                 if (setCertificateResult.IsFailed)
                 {
-                    return setCertificateResult.WithError(new BeldanixError(ErrorCode.BeldanixCertFileInstallFailed,
+                    return setCertificateResult.WithError(new BeldanixError(ErrorCode.InstallCertificateFailed,
                         "Could not update certificate info"));
                 }
 
@@ -145,11 +145,11 @@ namespace Beldanix.Engine
                     certificateInfo.InstallationStates);
                 if (registryResult.IsFailed)
                 {
-                    return registryResult.WithError(new BeldanixError(ErrorCode.BeldanixCertFileInstallFailed,
+                    return registryResult.WithError(new BeldanixError(ErrorCode.InstallCertificateFailed,
                         "Could not write certificate thumbprint to registry."));
                 }
 
-                await cdsNotification.NotifyChangesAsync(DcfProvisioningProtocol.InstallCertificate,
+                await cdsNotification.NotifyChangesAsync(DcfProvisioningProtocol.Https,
                     certificateInfo.InstallationStates, progress, cancellationToken).ConfigureAwait(false);
 
                 return Result.Ok(certificateInfo);
@@ -175,7 +175,7 @@ namespace Beldanix.Engine
 
                 if (configResult.IsFailed)
                 {
-                    return configResult.ToResult().WithError(new BeldanixError(ErrorCode.BeldanixCertGeneratorFailed,
+                    return configResult.ToResult().WithError(new BeldanixError(ErrorCode.GenerateAndInstallCertificateFailed,
                         "Could not get beldanix configuration."));
                 }
 
@@ -194,7 +194,7 @@ namespace Beldanix.Engine
 
                 eventLogger.Error("Certificate generation/installation failed with: {errorMessage}",
                     generateCertResult.Errors.FirstOrDefault()?.Message);
-                return generateCertResult.WithError(new BeldanixError(ErrorCode.BeldanixCertGeneratorFailed,
+                return generateCertResult.WithError(new BeldanixError(ErrorCode.GenerateAndInstallCertificateFailed,
                     "Certificate generation/installation failed."));
             }, cancellationToken);
         }
@@ -218,7 +218,7 @@ namespace Beldanix.Engine
 
                 eventLogger.Error("Certificate renewal failed with: {errorMessage}",
                     renewResult.Errors.FirstOrDefault()?.Message);
-                return renewResult.WithError(new BeldanixError(ErrorCode.BeldanixCertRenewFailed,
+                return renewResult.WithError(new BeldanixError(ErrorCode.RenewCertificateFailed,
                     "Certificate renewal failed"));
             }, cancellationToken);
         }
@@ -239,10 +239,10 @@ namespace Beldanix.Engine
                 if (getCertificateInfoResult.IsFailed)
                 {
                     return getCertificateInfoResult.ToResult().WithError(new BeldanixError(
-                        ErrorCode.BeldanixCertRemoveFailed, "Could not get certificate info"));
+                        ErrorCode.RemoveCertificateFailed, "Could not get certificate info"));
                 }
 
-                await cdsNotification.NotifyChangesAsync(DcfProvisioningProtocol.RemoveCertificate,
+                await cdsNotification.NotifyChangesAsync(DcfProvisioningProtocol.Http,
                     getCertificateInfoResult.Value.InstallationStates, progress, cancellationToken);
 
                 var services = certificateProvisioningProvider.GetServices();
@@ -270,7 +270,7 @@ namespace Beldanix.Engine
             var result = windowsApi.GetCertificateInfoFromFile(certificateFilePath, certificateFilePassword);
             if (result.IsFailed)
             {
-                return result.ToResult().WithError(new BeldanixError(ErrorCode.BeldanixCertGetInfoFailed,
+                return result.ToResult().WithError(new BeldanixError(ErrorCode.GetCertificateInfoFromFileFailed,
                     "Get certificate info failed."));
             }
 
@@ -408,7 +408,7 @@ namespace Beldanix.Engine
             {
                 switch (provisioningResult.Value)
                 {
-                    case InstallationState.InstallationOk:
+                    case InstallationState.Installed:
                         eventLogger.Information("Certificate for service '{ipPbxService}' successfully provisioned",
                             ipPbxService);
                         break;

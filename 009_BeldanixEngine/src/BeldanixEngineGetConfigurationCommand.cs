@@ -34,7 +34,7 @@ namespace Beldanix.Engine
             {
                 // WithError appends to the original result, so the underlying cause stays in the
                 // error list ahead of this one.
-                return result.WithError(new BeldanixError(ErrorCode.BeldanixConfigGetValueFailed, "Get beldanix configuration failed"));
+                return result.WithError(new BeldanixError(ErrorCode.GetBeldanixConfigFailed, "Get beldanix configuration failed"));
             }
 
             logger.Verbose("Get configuration done");
@@ -49,7 +49,7 @@ namespace Beldanix.Engine
             var result = await beldanixConfiguration.GetBeldanixCertificateInfoAsync(progress, cancellationToken).ConfigureAwait(false);
             if (result.IsFailed)
             {
-                return result.WithError(new BeldanixError(ErrorCode.BeldanixConfigGetValueFailed, "Get certificate info failed"));
+                return result.WithError(new BeldanixError(ErrorCode.GetBeldanixConfigFailed, "Get certificate info failed"));
             }
 
             logger.Verbose("Get certificate info done");
@@ -64,7 +64,7 @@ namespace Beldanix.Engine
             var result = await beldanixConfiguration.GetRemoteConnectorInfoAsync(progress, cancellationToken).ConfigureAwait(false);
             if (result.IsFailed)
             {
-                return result.WithError(new BeldanixError(ErrorCode.BeldanixConfigGetValueFailed, "Get RemoteConnector info failed"));
+                return result.WithError(new BeldanixError(ErrorCode.GetBeldanixConfigFailed, "Get RemoteConnector info failed"));
             }
 
             logger.Verbose("Get RemoteConnector info done");
@@ -83,7 +83,7 @@ namespace Beldanix.Engine
             var result = await beldanixConfiguration.IsTrustEstablishedAsync(progress, cancellationToken).ConfigureAwait(false);
             if (result.IsFailed)
             {
-                return result.WithError(new BeldanixError(ErrorCode.BeldanixConfigTrustCheckFailed, "IsTrustEstablished failed"));
+                return result.WithError(new BeldanixError(ErrorCode.IsTrustEstablishedFailed, "IsTrustEstablished failed"));
             }
 
             logger.Verbose("IsTrustEstablished returned: {result}", result.Value);

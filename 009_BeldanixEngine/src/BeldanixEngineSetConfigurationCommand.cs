@@ -34,7 +34,7 @@ namespace Beldanix.Engine
             var setResult = await beldanixConfiguration.SetServernameModeAsync(mode, progress, cancellationToken);
             if (setResult.IsFailed)
                 return setResult.WithError(
-                    new BeldanixError(ErrorCode.SetServername_SetServernameMode, "SetServernameMode failed"));
+                    new BeldanixError(ErrorCode.SetServernameModeFailed, "SetServernameMode failed"));
 
             logger.Verbose("Set servername mode task done");
             return Result.Ok();
@@ -47,7 +47,7 @@ namespace Beldanix.Engine
 
             var setResult = await beldanixConfiguration.SetTlsCertificateModeAsync(certificateMode, progress, cancellationToken);
             if (setResult.IsFailed)
-                return setResult.WithError(new BeldanixError(ErrorCode.SetTlsMode, "SetTlsMode failed"));
+                return setResult.WithError(new BeldanixError(ErrorCode.SetTlsModeFailed, "SetTlsMode failed"));
 
             logger.Verbose("Set tls mode done");
             return Result.Ok();
@@ -63,7 +63,7 @@ namespace Beldanix.Engine
             logger.Information("SetDnsInfoAsync {servername} {ipAddress}", servername, ipAddress);
             var setResult = await beldanixConfiguration.SetDnsInfoAsync(servername, ipAddress, progress, cancellationToken);
             if (setResult.IsFailed)
-                return setResult.WithError(new BeldanixError(ErrorCode.SetDnsInfo, "SetDnsInfo failed"));
+                return setResult.WithError(new BeldanixError(ErrorCode.SetDnsInfoFailed, "SetDnsInfo failed"));
             logger.Verbose("SetDnsInfoAsync done");
             return Result.Ok();
         }
@@ -79,7 +79,7 @@ namespace Beldanix.Engine
 
             var setResult = await beldanixConfiguration.SetLetsEncryptEmailAsync(emailAddress, progress, cancellationToken);
             if (setResult.IsFailed)
-                return setResult.WithError(new BeldanixError(ErrorCode.SetLetsEncryptEmail, "SetLetsEncryptEmail failed"));
+                return setResult.WithError(new BeldanixError(ErrorCode.SetLetsEncryptEmailFailed, "SetLetsEncryptEmail failed"));
 
             logger.Verbose("SetLetsEncryptEmail done");
             return Result.Ok();
@@ -93,7 +93,7 @@ namespace Beldanix.Engine
             var setResult =
                 await beldanixConfiguration.SetCertificateInfoAsync(certificateInfo, progress, cancellationToken);
             if (setResult.IsFailed)
-                return setResult.WithError(new BeldanixError(ErrorCode.SetCertificateInfo, "SetCertificateInfo failed"));
+                return setResult.WithError(new BeldanixError(ErrorCode.SetCertificateInfoFailed, "SetCertificateInfo failed"));
 
             logger.Verbose("SetCertificateInfo done");
             return Result.Ok();
@@ -110,7 +110,7 @@ namespace Beldanix.Engine
 
             var removeResult = await beldanixConfiguration.RemoveBeldanixConfigurationAsync(progress, cancellationToken);
             if (removeResult.IsFailed)
-                return removeResult.WithError(new BeldanixError(ErrorCode.RemoveBeldanixConfiguration,
+                return removeResult.WithError(new BeldanixError(ErrorCode.RemoveBeldanixConfigurationFailed,
                     "RemoveBeldanixConfiguration failed"));
 
             logger.Verbose("RemoveBeldanixConfigurationAsync done");
@@ -124,7 +124,7 @@ namespace Beldanix.Engine
 
             var removeResult = await beldanixConfiguration.RemoveBeldanixCertificateInfoAsync(progress, cancellationToken);
             if (removeResult.IsFailed)
-                return removeResult.WithError(new BeldanixError(ErrorCode.RemoveBeldanixCertificateInfo,
+                return removeResult.WithError(new BeldanixError(ErrorCode.RemoveBeldanixCertificateInfoFailed,
                     "RemoveBeldanixCertificateInfo failed"));
 
             logger.Verbose("RemoveBeldanixCertificateInfoAsync done");
@@ -133,7 +133,7 @@ namespace Beldanix.Engine
 
         /// <summary>
         /// The base URL is forwarded as given. A failure is reported under
-        /// ErrorCode.RemoveBeldanixCertificateInfo.
+        /// ErrorCode.RemoveBeldanixCertificateInfoFailed.
         /// </summary>
         public async Task<Result> SetSccUrlAsync(string sccBaseUrl, IProgress<int> progress,
             CancellationToken cancellationToken)
@@ -142,7 +142,7 @@ namespace Beldanix.Engine
 
             var setResult = await beldanixConfiguration.SetControlCenterConfiguration(sccBaseUrl, progress, cancellationToken);
             if (setResult.IsFailed)
-                return setResult.WithError(new BeldanixError(ErrorCode.RemoveBeldanixCertificateInfo, "SetSccUrlAsync failed"));
+                return setResult.WithError(new BeldanixError(ErrorCode.RemoveBeldanixCertificateInfoFailed, "SetSccUrlAsync failed"));
 
             logger.Verbose("SetSccUrlAsync done");
             return Result.Ok();

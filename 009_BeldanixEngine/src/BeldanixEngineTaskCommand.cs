@@ -48,7 +48,7 @@ namespace Beldanix.Engine {
                 this.eventLogger.Error("Get task user account failed with: {errorMessage}", getTaskUserAccountResult.Errors.FirstOrDefault()?.Message);
                 // ToResult drops the typed value but keeps the scheduler's errors, and the generic
                 // install error is added after them.
-                return getTaskUserAccountResult.ToResult().WithError(new BeldanixError(ErrorCode.InstallTaskFailed, "Could not install Scheduled Task"));
+                return getTaskUserAccountResult.ToResult().WithError(new BeldanixError(ErrorCode.InstallScheduledTaskFailed, "Could not install Scheduled Task"));
             }
 
             var userInfo = getTaskUserAccountResult.Value;
@@ -68,7 +68,7 @@ namespace Beldanix.Engine {
             var addUserToDnsAdminsResult = await this.configuration.AddVelvodexOnDnsAdminUser(userInfo.WindowsIdentity, progress, cancellationToken);
             if (addUserToDnsAdminsResult.IsFailed) {
                 this.eventLogger.Error("Add user {user} to database failed with: {errorMessage}", userInfo.WindowsIdentity, addUserToDnsAdminsResult.Errors.FirstOrDefault()?.Message);
-                return addUserToDnsAdminsResult.WithError(new BeldanixError(ErrorCode.InstallTaskFailed, "Could not install Scheduled Task"));
+                return addUserToDnsAdminsResult.WithError(new BeldanixError(ErrorCode.InstallScheduledTaskFailed, "Could not install Scheduled Task"));
             }
 
             // The CLI path is resolved only after the account is fully set up. A missing
@@ -83,7 +83,7 @@ namespace Beldanix.Engine {
             var installTaskResult = await this.taskScheduler.InstallTaskAsync(taskSchedulerInfo, userInfo, action, progress, cancellationToken);
             if (installTaskResult.IsFailed) {
                 this.eventLogger.Error("Installing scheduled task {taskName} for user {username} failed with: {errorMessage}", taskSchedulerInfo.TaskName, userInfo.Username, installTaskResult.Errors.FirstOrDefault()?.Message);
-                return installTaskResult.WithError(new BeldanixError(ErrorCode.InstallTaskFailed, "Could not install Scheduled Task"));
+                return installTaskResult.WithError(new BeldanixError(ErrorCode.InstallScheduledTaskFailed, "Could not install Scheduled Task"));
             }
 
             // Batch logon rights are granted only after the task exists. If granting fails, the
@@ -91,14 +91,14 @@ namespace Beldanix.Engine {
             var grantUserRightsResult = await this.taskScheduler.GrantUserRightsAsync(userInfo.Username, BatchLogonRight, progress, cancellationToken);
             if (grantUserRightsResult.IsFailed) {
                 this.eventLogger.Error("Grant user right {batchLogonRight} of scheduled task user {username} failed with: {errorMessage}", BatchLogonRight, userInfo.Username, grantUserRightsResult.Errors.FirstOrDefault()?.Message);
-                return grantUserRightsResult.WithError(new BeldanixError(ErrorCode.InstallTaskFailed, "Could not install Scheduled Task"));
+                return grantUserRightsResult.WithError(new BeldanixError(ErrorCode.InstallScheduledTaskFailed, "Could not install Scheduled Task"));
             }
 
             // The account may run as a batch job but may not log on interactively.
             grantUserRightsResult = await this.taskScheduler.GrantUserRightsAsync(userInfo.Username, DenyInteractiveLogonRight, progress, cancellationToken);
             if (grantUserRightsResult.IsFailed) {
                 this.eventLogger.Error("Deny interactive logon right of scheduled task user {username} failed with: {errorMessage}", userInfo.Username, grantUserRightsResult.Errors.FirstOrDefault()?.Message);
-                return grantUserRightsResult.WithError(new BeldanixError(ErrorCode.InstallTaskFailed, "Could not install Scheduled Task"));
+                return grantUserRightsResult.WithError(new BeldanixError(ErrorCode.InstallScheduledTaskFailed, "Could not install Scheduled Task"));
             }
 
             this.eventLogger.Information("Installed scheduled task {taskName} for user {userName}", taskSchedulerInfo.TaskName, userInfo.Username);
@@ -115,7 +115,7 @@ namespace Beldanix.Engine {
 
             var removeTaskResult = await this.taskScheduler.RemoveTaskAsync(taskName, progress, cancellationToken);
             if (removeTaskResult.IsFailed) {
-                return removeTaskResult.WithError(new BeldanixError(ErrorCode.RemoveTaskFailed, "Could not remove scheduled task."));
+                return removeTaskResult.WithError(new BeldanixError(ErrorCode.RemoveScheduledTaskFailed, "Could not remove scheduled task."));
             }
 
             this.logger.Verbose("Remove task done");
@@ -129,12 +129,12 @@ namespace Beldanix.Engine {
             var addToWindowsGroupResult = await this.taskScheduler.AddUserToWindowsGroupAsync(groupType, userInfo, progress, cancellationToken);
             if (addToWindowsGroupResult.IsFailed) {
                 this.eventLogger.Error("Could not add user {user} to Windows Group. Failed with: {errorMessage}", userInfo.Username, addToWindowsGroupResult.Errors.FirstOrDefault()?.Message);
-                return addToWindowsGroupResult.ToResult().WithError(new BeldanixError(ErrorCode.InstallTaskFailed, "Could not install Scheduled Task"));
+                return addToWindowsGroupResult.ToResult().WithError(new BeldanixError(ErrorCode.InstallScheduledTaskFailed, "Could not install Scheduled Task"));
             }
 
             // A success that reports any other event is still Ok. Only a real addition is recorded
             // in the event log, so re-running an install adds no duplicate entries.
-            if (addToWindowsGroupResult.Value.WindowsGroupEvent == WindowsGroupEvent.UserAddedToGroup) {
+            if (addToWindowsGroupResult.Value.WindowsGroupEvent == WindowsGroupEvent.Added) {
                 this.eventLogger.Information("User {user} added to group {group}", userInfo.Username, addToWindowsGroupResult.Value.GroupName);
             }
 
@@ -154,7 +154,7 @@ namespace Beldanix.Engine {
             catch (Exception ex) {
                 this.logger.Error("GetBeldanixCliFilepath failed with: {errorMessage}", ex.Message);
                 this.eventLogger.Error("Could not find executable for BELDANIX Cli. Failed with: {errorMessage}", ex.Message);
-                return Result.Fail(new BeldanixError(ErrorCode.InstallTaskFailed, "Could not install Scheduled Task"));
+                return Result.Fail(new BeldanixError(ErrorCode.InstallScheduledTaskFailed, "Could not install Scheduled Task"));
             }
 
             if (File.Exists(beldanixCliFilepath)) {
@@ -163,15 +163,15 @@ namespace Beldanix.Engine {
 
             this.logger.Error("File {beldanixCliFileName} does not exist.", beldanixCliFilepath);
             this.eventLogger.Error("File {beldanixCliFileName} does not exist.", beldanixCliFilepath);
-            return Result.Fail(new BeldanixError(ErrorCode.InstallTaskFailed, "Could not install Scheduled Task"));
+            return Result.Fail(new BeldanixError(ErrorCode.InstallScheduledTaskFailed, "Could not install Scheduled Task"));
         }
 
         /// <summary>
-        /// Any task type other than VelvodexOnDns gets the certificate renewal action. The daily
+        /// Any task type other than IpPbxVelvodexOnDns gets the certificate renewal action. The daily
         /// trigger is 02:00 local time, counted from today's date.
         /// </summary>
         private TaskAction CreateTaskAction(TaskType taskType, string cliExecutablePath) {
-            if (taskType == TaskType.VelvodexOnDns) {
+            if (taskType == TaskType.IpPbxVelvodexOnDns) {
                 return new TaskAction {
                     ExecutablePath = cliExecutablePath,
                     Arguments = "swyxondns update",
@@ -197,7 +197,7 @@ namespace Beldanix.Engine {
                 RunElevated = true,
             };
 
-            if (taskType == TaskType.VelvodexOnDns) {
+            if (taskType == TaskType.IpPbxVelvodexOnDns) {
                 scheduler.TaskDescription = "This task detects the dynamic public IP address and updates the associated FQDN in the VelvodexON DNS.";
             }
             else {

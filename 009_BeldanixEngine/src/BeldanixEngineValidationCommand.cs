@@ -77,21 +77,21 @@ namespace Beldanix.Engine {
 
         private static Result HandleBeldanixValidationResult(Result<BeldanixValidationResult> validationResult) {
             if (validationResult.IsFailed) {
-                return Result.Fail(new BeldanixError(ErrorCode.BeldanixValidationUnknownError, "Unexpected error in data validation"));
+                return Result.Fail(new BeldanixError(ErrorCode.ValidationCommandFailedUnexpectedly, "Unexpected error in data validation"));
             }
 
             // Values not listed here are treated as success, the same as Ok.
             switch (validationResult.Value) {
-                case BeldanixValidationResult.DataNotInitialized:
-                    return Result.Fail(new BeldanixError(ErrorCode.BeldanixDataNotInitialized, "Validation data is not initialized"));
-                case BeldanixValidationResult.ValidationDataChanged:
-                    return Result.Fail(new BeldanixError(ErrorCode.BeldanixSomethingHasChanged, "Something crucial has changed -> you should continue the configuration"));
+                case BeldanixValidationResult.NotInitialized:
+                    return Result.Fail(new BeldanixError(ErrorCode.ValidationCommandDataNotInitialized, "Validation data is not initialized"));
+                case BeldanixValidationResult.ConfigurationNotCompleted:
+                    return Result.Fail(new BeldanixError(ErrorCode.ValidationCommandConfigurationNotCompleted, "Something crucial has changed -> you should continue the configuration"));
                 case BeldanixValidationResult.FqdnChanged:
-                    return Result.Fail(new BeldanixError(ErrorCode.BeldanixFqdnHasChanged, "Fqdn has changed -> you should continue the configuration"));
-                case BeldanixValidationResult.InvalidCertificate:
-                    return Result.Fail(new BeldanixError(ErrorCode.BeldanixNoCertificateInstalled, "No certificate installed -> you should install a certificate"));
-                case BeldanixValidationResult.InvalidTlsMode:
-                    return Result.Fail(new BeldanixError(ErrorCode.BeldanixCurrentTlsModeIsUnknown, "Current tls mode is unknown -> please run the VelvodexWare Configuration Wizard"));
+                    return Result.Fail(new BeldanixError(ErrorCode.ValidationCommandFqdnChanged, "Fqdn has changed -> you should continue the configuration"));
+                case BeldanixValidationResult.CertificateNotInstalled:
+                    return Result.Fail(new BeldanixError(ErrorCode.ValidationCommandCertificateNotInstalled, "No certificate installed -> you should install a certificate"));
+                case BeldanixValidationResult.RunConfigWizard:
+                    return Result.Fail(new BeldanixError(ErrorCode.ValidationCommandRunConfigWizard, "Current tls mode is unknown -> please run the VelvodexWare Configuration Wizard"));
                 case BeldanixValidationResult.Ok:
                     return Result.Ok();
                 default:
@@ -101,38 +101,38 @@ namespace Beldanix.Engine {
 
         /// <summary>
         /// Unlike the other handlers, an unknown FQDN outcome is a failure here. The
-        /// DataNotInitialized and FqdnChanged cases use separate "2" error codes, so callers can
+        /// NotInitialized and FqdnChanged cases use separate FqdnValidation error codes, so callers can
         /// tell FQDN pre-validation apart from the full configuration check.
         /// </summary>
         private static Result HandleFqdnValidationResult(Result<BeldanixFqdnValidationResult> validationResult) {
             if (validationResult.IsFailed) {
-                return Result.Fail(new BeldanixError(ErrorCode.BeldanixFqdnValidationUnknownError, "Unexpected error in Fqdn validation"));
+                return Result.Fail(new BeldanixError(ErrorCode.FqdnValidationFailedUnexpectedly, "Unexpected error in Fqdn validation"));
             }
 
             switch (validationResult.Value) {
-                case BeldanixFqdnValidationResult.DataNotInitialized:
-                    return Result.Fail(new BeldanixError(ErrorCode.BeldanixDataNotInitialized2, "Validation data is not initialized"));
+                case BeldanixFqdnValidationResult.NotInitialized:
+                    return Result.Fail(new BeldanixError(ErrorCode.FqdnValidationDataNotInitialized, "Validation data is not initialized"));
                 case BeldanixFqdnValidationResult.FqdnChanged:
-                    return Result.Fail(new BeldanixError(ErrorCode.BeldanixFqdnHasChanged2, "Fqdn has changed -> you should continue the configuration"));
+                    return Result.Fail(new BeldanixError(ErrorCode.FqdnValidationFqdnChanged, "Fqdn has changed -> you should continue the configuration"));
                 case BeldanixFqdnValidationResult.Ok:
                     return Result.Ok();
                 default:
-                    return Result.Fail(new BeldanixError(ErrorCode.BeldanixFqdnValidationUnknownError, "Unexpected error in Fqdn validation"));
+                    return Result.Fail(new BeldanixError(ErrorCode.FqdnValidationFailedUnexpectedly, "Unexpected error in Fqdn validation"));
             }
         }
 
         private static Result HandleRemoteConnectorValidationResult(Result<RemoteConnectorValidationResult> validationResult) {
             if (validationResult.IsFailed) {
-                return Result.Fail(new BeldanixError(ErrorCode.BeldanixValidationUnknownError, "Unexpected error in data validation"));
+                return Result.Fail(new BeldanixError(ErrorCode.ValidationCommandFailedUnexpectedly, "Unexpected error in data validation"));
             }
 
             // Both "configuration not available" states fail, but with different codes depending
             // on whether the remote connector is enabled. Unknown values are treated as success.
             switch (validationResult.Value) {
-                case RemoteConnectorValidationResult.RcEnabledConfigNotAvailable:
-                    return Result.Fail(new BeldanixError(ErrorCode.BeldanixRemoteConnectorConfigurationNotAvailable, "Remote connector is enabled -> RC Authentication host must be configured correctly."));
-                case RemoteConnectorValidationResult.RcDisabledConfigNotAvailable:
-                    return Result.Fail(new BeldanixError(ErrorCode.BeldanixRemoteConnectorDisabled, "Remote connector is disabled -> RC Authentication host must be configured correctly before RC is being used."));
+                case RemoteConnectorValidationResult.ConfigureRc:
+                    return Result.Fail(new BeldanixError(ErrorCode.ValidationCommandConfigureRc, "Remote connector is enabled -> RC Authentication host must be configured correctly."));
+                case RemoteConnectorValidationResult.ConfigureRcLater:
+                    return Result.Fail(new BeldanixError(ErrorCode.ValidationCommandConfigureRcLater, "Remote connector is disabled -> RC Authentication host must be configured correctly before RC is being used."));
                 case RemoteConnectorValidationResult.Ok:
                     return Result.Ok();
                 default:

@@ -47,7 +47,7 @@ namespace Beldanix.Engine
                 // FirstOrDefault with ?. yields null when the failed result carries no errors, so
                 // the log entry is written with a null message instead of throwing.
                 eventLogger.Error("Register DNS failed with: {errorMessage}", dnsResult.Errors.FirstOrDefault()?.Message);
-                return dnsResult.WithError(new BeldanixError(ErrorCode.EngineVelvodexOnDnsRegister, "Register DNS failed"));
+                return dnsResult.WithError(new BeldanixError(ErrorCode.RegisterDnsFailed, "Register DNS failed"));
             }
 
             logger.Verbose("RegisterDnsAsync done");
@@ -65,7 +65,7 @@ namespace Beldanix.Engine
             if (dnsResult.IsFailed)
             {
                 eventLogger.Error("Update DNS failed with: {errorMessage}", dnsResult.Errors.FirstOrDefault()?.Message);
-                return dnsResult.WithError(new BeldanixError(ErrorCode.EngineVelvodexOnDnsUpdate, "Update DNS failed"));
+                return dnsResult.WithError(new BeldanixError(ErrorCode.UpdateDnsFailed, "Update DNS failed"));
             }
 
             logger.Verbose("UpdateDnsAsync done");
@@ -80,7 +80,7 @@ namespace Beldanix.Engine
             if (dnsResult.IsFailed)
             {
                 eventLogger.Error("Remove DNS entry failed with: {errorMessage}", dnsResult.Errors.FirstOrDefault()?.Message);
-                return dnsResult.WithError(new BeldanixError(ErrorCode.EngineVelvodexOnDnsRemove, "Remove DNS entry failed"));
+                return dnsResult.WithError(new BeldanixError(ErrorCode.RemoveDnsFailed, "Remove DNS entry failed"));
             }
 
             logger.Verbose("RemoveDnsAsync done");
@@ -99,7 +99,7 @@ namespace Beldanix.Engine
                     dnsResult.Errors.FirstOrDefault()?.Message);
                 // ToResult is needed here because AddChallengeAsync evidently returns a typed
                 // result while this method returns a plain Result.
-                return dnsResult.ToResult().WithError(new BeldanixError(ErrorCode.EngineVelvodexOnDnsAddChallenge,
+                return dnsResult.ToResult().WithError(new BeldanixError(ErrorCode.AddDnsChallengeFailed,
                     "Add DNS challenge failed"));
             }
 
@@ -116,7 +116,7 @@ namespace Beldanix.Engine
             {
                 eventLogger.Error("Remove DNS challenge failed with: {errorMessage}",
                     dnsResult.Errors.FirstOrDefault()?.Message);
-                return dnsResult.WithError(new BeldanixError(ErrorCode.EngineVelvodexOnDnsRemoveChallenge,
+                return dnsResult.WithError(new BeldanixError(ErrorCode.RemoveDnsChallengeFailed,
                     "Remove DNS challenge failed"));
             }
 

@@ -9,8 +9,14 @@ namespace Beldanix.Cli
     using System.Threading.Tasks;
     using DryIoc;
     using FluentResults;
+    using Beldanix.Adapter.CDSAccess;
+    using Beldanix.Adapter.CDSAccess.Interfaces;
+    using Beldanix.Adapter.CertificateGenerator;
+    using Beldanix.Adapter.CertProvisioning;
+    using Beldanix.Adapter.Windows;
     using Beldanix.Contracts.Interfaces;
     using Beldanix.Contracts.Models;
+    using Beldanix.Engine;
     using Beldanix.Utility;
     using Serilog;
 
@@ -36,6 +42,51 @@ namespace Beldanix.Cli
         private readonly Container container;
         private readonly ILogger eventLogger;
         private readonly ILogger logger;
+
+        /// <summary>
+        /// The composition root: registers every service the verbs resolve and what those need. The
+        /// one CDS connection is prepared here with the Windows account running the tool; a failed
+        /// preparation is logged and shows again in the verb that needs the CDS.
+        /// </summary>
+        public CommandlineEngine()
+        {
+            this.logger = Log.ForContext<CommandlineEngine>();
+            this.eventLogger = this.logger.ForContext("EventLog", true);
+            this.cancellationTokenSource = new CancellationTokenSource();
+            this.container = new Container();
+
+            var libManagerAccess = new LibManagerAccess(Log.Logger);
+            Result prepareResult = libManagerAccess.PrepareTrusted();
+            if (prepareResult.IsFailed)
+            {
+                this.eventLogger.Error("Could not connect to CDS: {ErrorMessage}", prepareResult.Errors.FirstOrDefault()?.Message);
+            }
+
+            this.container.RegisterInstance<ILogger>(Log.Logger);
+            this.container.RegisterInstance<ILibManagerAccess>(libManagerAccess);
+            this.container.Register<IAppSettings, AppSettingsCli>(Reuse.Singleton);
+            this.container.Register<IWindowsApi, WindowsApi>(Reuse.Singleton);
+            this.container.Register<IBeldanixTaskScheduler, BeldanixTaskScheduler>(Reuse.Singleton);
+
+            this.container.Register<IBeldanixConfiguration, BeldanixConfigurationAdapter>(Reuse.Singleton);
+            this.container.Register<IBeldanixVelvodexOnDns, BeldanixVelvodexOnDnsAdapter>(Reuse.Singleton);
+            this.container.Register<ICdsNotification, CdsNotification>(Reuse.Singleton);
+            this.container.Register<IBeldanixCertificateGenerator, WinAcme>(Reuse.Singleton);
+
+            this.container.Register<ICertificateProvisioning, CertificateProvisioningGlobalPhonebook>(Reuse.Singleton, serviceKey: serviceKeyPhonebook);
+            this.container.Register<ICertificateProvisioning, CertificateProvisioningCDS>(Reuse.Singleton, serviceKey: serviceKeyCds);
+            this.container.Register<ICertificateProvisioning, CertificateProvisioningMgmtApi>(Reuse.Singleton, serviceKey: serviceKeyMgmtApi);
+            this.container.Register<ICertificateProvisioning, CertificateProvisioningSCC>(Reuse.Singleton, serviceKey: serviceKeyScc);
+            this.container.Register<ICertificateProvisioning, CertificateProvisioningEmailService>(Reuse.Singleton, serviceKey: serviceKeyEmailService);
+            this.container.Register<ICertificateProvisioningProvider, CertificateProvisioningProvider>(Reuse.Singleton);
+
+            this.container.Register<IBeldanixEngineGetConfigurationCommand, BeldanixEngineGetConfigurationCommand>(Reuse.Singleton);
+            this.container.Register<IBeldanixEngineSetConfigurationCommand, BeldanixEngineSetConfigurationCommand>(Reuse.Singleton);
+            this.container.Register<IBeldanixEngineTaskCommand, BeldanixEngineTaskCommand>(Reuse.Singleton);
+            this.container.Register<IBeldanixEngineVelvodexOnDnsCommand, BeldanixEngineVelvodexOnDnsCommand>(Reuse.Singleton);
+            this.container.Register<IBeldanixEngineRemoteConnectorCommand, BeldanixEngineRemoteConnectorCommand>(Reuse.Singleton);
+            this.container.Register<IBeldanixCertificateCommand, BeldanixEngineCertificateCommand>(Reuse.Singleton);
+        }
 
         /// <summary>
         /// Disposes the container before the token source, so resolved services go first while the
@@ -483,7 +534,7 @@ namespace Beldanix.Cli
 
             Result resultAddCertTask = await this.container
                 .Resolve<IBeldanixEngineTaskCommand>()
-                .InstallTaskAsync(TaskType.CreateCert, null, this.cancellationTokenSource.Token);
+                .InstallTaskAsync(TaskType.IpPbxLetsEncrypt, null, this.cancellationTokenSource.Token);
 
             if (resultAddCertTask.IsFailed)
             {
@@ -496,7 +547,7 @@ namespace Beldanix.Cli
             {
                 Result resultAddDnsTask = await this.container
                     .Resolve<IBeldanixEngineTaskCommand>()
-                    .InstallTaskAsync(TaskType.AddDns, null, this.cancellationTokenSource.Token);
+                    .InstallTaskAsync(TaskType.IpPbxVelvodexOnDns, null, this.cancellationTokenSource.Token);
 
                 if (resultAddDnsTask.IsFailed)
                 {
@@ -609,7 +660,7 @@ namespace Beldanix.Cli
                 return CommandFailedExitCode;
             }
 
-            Result resultCertChallenge = await this.container
+            Result<CertificateInfo> resultCertChallenge = await this.container
                 .Resolve<IBeldanixCertificateCommand>()
                 .InstallCertificateAsync(certificateFile, configurationInfo.Password, null, this.cancellationTokenSource.Token);
 
@@ -749,7 +800,7 @@ namespace Beldanix.Cli
         {
             Result resultRemoveRenewCertTask = await this.container
                 .Resolve<IBeldanixEngineTaskCommand>()
-                .RemoveTaskAsync(TaskType.CreateCert, null, this.cancellationTokenSource.Token);
+                .RemoveTaskAsync(TaskType.IpPbxLetsEncrypt, null, this.cancellationTokenSource.Token);
 
             if (resultRemoveRenewCertTask.IsFailed)
             {
@@ -758,7 +809,7 @@ namespace Beldanix.Cli
 
             Result resultRemoveAddDnsTask = await this.container
                 .Resolve<IBeldanixEngineTaskCommand>()
-                .RemoveTaskAsync(TaskType.AddDns, null, this.cancellationTokenSource.Token);
+                .RemoveTaskAsync(TaskType.IpPbxVelvodexOnDns, null, this.cancellationTokenSource.Token);
 
             return resultRemoveAddDnsTask.IsFailed ? resultRemoveAddDnsTask : Result.Ok();
         }
@@ -781,7 +832,7 @@ namespace Beldanix.Cli
         }
 
         /// <summary>
-        /// Returns true only for Ok and Warning; a Warning is logged but still allows installation,
+        /// Returns true only for Valid and AlmostExpired; AlmostExpired is logged but still allows installation,
         /// and any value this switch does not know is treated as invalid.
         /// </summary>
         private bool HandleCertificateValidationResult(Result<CertificateValidationResult> validationResult)
@@ -794,15 +845,15 @@ namespace Beldanix.Cli
 
             switch (validationResult.Value)
             {
-                case CertificateValidationResult.Ok:
+                case CertificateValidationResult.Valid:
                     return true;
-                case CertificateValidationResult.Warning:
+                case CertificateValidationResult.AlmostExpired:
                     this.logger.Warning("Your certificate will expire soon!");
                     return true;
-                case CertificateValidationResult.InvalidExpired:
+                case CertificateValidationResult.Expired:
                     this.logger.Error("Your certificate is no longer valid!");
                     return false;
-                case CertificateValidationResult.InvalidNoPrivateKey:
+                case CertificateValidationResult.PrivateKeyMissing:
                     this.logger.Error("Your certificate does not contain a private key!");
                     return false;
                 default:

@@ -99,8 +99,7 @@ namespace Beldanix.Cli
             configureAutomaticCommand.AddValidator(commandResult => IsElevated(configureAutomaticCommand.Name));
             configureAutomaticCommand.Handler = CommandHandler.Create<string, string>(async (email, ipAddress) =>
             {
-                // The engine result is discarded, so this call does not set the exit code.
-                _ = await _commandLineEngine.CreateConfigureAutomaticCommand(new ConfigurationInfoAutomatic()
+                return await _commandLineEngine.CreateConfigureAutomaticCommand(new ConfigurationInfoAutomatic()
                 {
                     LetsEncryptEmailAddress = email,
                     IpAddress = ipAddress

@@ -16,7 +16,8 @@ namespace Beldanix.Cli
             // Log.Logger at construction.
             InitLogging(args.Length != filteredargs.Length);
 
-            var parser = new CommandlineParser(new CommandlineEngine());
+            using var engine = new CommandlineEngine();
+            var parser = new CommandlineParser(engine);
             return parser.Parse(filteredargs);
         }
 

@@ -8,6 +8,8 @@ namespace Beldanix.Contracts.Models
         Automatic,
         Manual,
         SelfSigned,
-        Unknown
+        Unknown,
+        CERTobtain,
+        VelvodexOnNoIncoming
     }
 }

@@ -8,5 +8,6 @@ namespace Beldanix.Contracts.Models
         None,
         Http,
         Https,
+        Tftp,
     }
 }

@@ -8,5 +8,7 @@ namespace Beldanix.Contracts.Models
         Installed,
         NotInstalled,
         InstallationFailed,
+        Started,
+        InProcess,
     }
 }

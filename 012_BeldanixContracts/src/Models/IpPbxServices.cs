@@ -10,5 +10,6 @@ namespace Beldanix.Contracts.Models
         ManagementApi,
         GlobalPhonebook,
         EmailService,
+        Unknown,
     }
 }

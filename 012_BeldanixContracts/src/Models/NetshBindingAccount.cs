@@ -6,6 +6,7 @@ namespace Beldanix.Contracts.Models
     public enum NetshBindingAccount : ushort
     {
         NetworkAccount,
-        LocalServiceAccount
+        LocalServiceAccount,
+        LocalSystem
     }
 }

@@ -7,6 +7,7 @@ namespace Beldanix.Contracts.Models
     {
         Automatic,
         Manual,
-        Unknown
+        Unknown,
+        PublicIpAddress
     }
 }

@@ -6,6 +6,8 @@ namespace Beldanix.Contracts.Models
     public enum WindowsGroupType
     {
         AdminGroup,
-        IpPbxServiceGroup
+        IpPbxServiceGroup,
+        IisIUsrs,
+        PerformanceLogUsers
     }
 }

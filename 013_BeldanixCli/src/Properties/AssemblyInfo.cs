@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// The tests drive the parser and the engine as Program does.
+[assembly: InternalsVisibleTo("Tests")]

@@ -1,0 +1,26 @@
+// Stand-in for the CDS global configuration facade: the remote connector configuration, stored by
+// the stand-in under "RemoteConnectorConfig".
+using ConfigDataService.StandIn;
+using IpPbx.Configuration.Model.Entities;
+
+namespace SWConfigDataClientLib.Proxies.GlobalConfig
+{
+    public class GlobalConfigEnum
+    {
+        private const string RemoteConnectorConfigKey = "RemoteConnectorConfig";
+
+        /// <summary>
+        /// A configuration that was never saved reads as a disabled one with empty endpoints, as on a
+        /// fresh system.
+        /// </summary>
+        public RemoteConnectorConfig GetRemoteConnectorConfig()
+        {
+            return Store.Read<RemoteConnectorConfig>(RemoteConnectorConfigKey) ?? new RemoteConnectorConfig();
+        }
+
+        public void SaveRemoteConnectorConfig(RemoteConnectorConfig remoteConnectorConfig)
+        {
+            Store.Write(RemoteConnectorConfigKey, remoteConnectorConfig);
+        }
+    }
+}
