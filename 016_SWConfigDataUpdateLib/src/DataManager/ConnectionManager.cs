@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using System.Collections;
 
 using SWConfigDataSharedLib.Exceptions;
-using SWConfigDataSharedLib.DataManager;
 
 namespace SWConfigDataUpdateLib.DataManager
 {

@@ -2895,7 +2895,7 @@ namespace SWConfigDataUpdateLib.UpdateDACFx
                         ClassTrace.Trace("AddUrlAndSslCertificate", "Delete incalid cert from store: " + boundCert.SubjectName.Name + " / " + boundCert.Thumbprint);
                         HttpConfig.DeleteSslCertificate(9100, out result);
                         X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
-                        store.Open(OpenFlags.MaxAllowed);
+                        store.Open(OpenFlags.ReadWrite | OpenFlags.MaxAllowed);
                         store.Remove(boundCert);
                         store.Close();
                     }
@@ -2935,7 +2935,7 @@ namespace SWConfigDataUpdateLib.UpdateDACFx
                             }
 
                             X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
-                            store.Open(OpenFlags.MaxAllowed);
+                            store.Open(OpenFlags.ReadWrite | OpenFlags.MaxAllowed);
                             store.Add(cert);
                             store.Close();
                             ClassTrace.Trace("AddUrlAndSslCertificate", "Create TLS certificate " + cert.SubjectName.Name + " ThumbPrint: " + cert.Thumbprint + " ");
@@ -2947,7 +2947,7 @@ namespace SWConfigDataUpdateLib.UpdateDACFx
                             {
                                 ClassTrace.Trace("AddUrlAndSslCertificate", "SetSslCertificate failed: Result: " + result);
                                 X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
-                                store.Open(OpenFlags.MaxAllowed);
+                                store.Open(OpenFlags.ReadWrite | OpenFlags.MaxAllowed);
                                 store.Remove(cert);
                                 store.Close();
                                 ClassTrace.Trace("AddUrlAndSslCertificate", "Certificate removed from store: " + cert.Thumbprint);
@@ -2997,7 +2997,7 @@ namespace SWConfigDataUpdateLib.UpdateDACFx
                         ClassTrace.Trace("AddUrlAndSslCertificate", "Delete incalid cert from store: " + boundCert.SubjectName.Name + " / " + boundCert.Thumbprint);
                         HttpConfig.DeleteSslCertificate(9101, out result);
                         X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
-                        store.Open(OpenFlags.MaxAllowed);
+                        store.Open(OpenFlags.ReadWrite | OpenFlags.MaxAllowed);
                         store.Remove(boundCert);
                         store.Close();
                     }
@@ -3036,7 +3036,7 @@ namespace SWConfigDataUpdateLib.UpdateDACFx
                             }
 
                             X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
-                            store.Open(OpenFlags.MaxAllowed);
+                            store.Open(OpenFlags.ReadWrite | OpenFlags.MaxAllowed);
                             store.Add(cert);
                             store.Close();
                         }
@@ -3046,7 +3046,7 @@ namespace SWConfigDataUpdateLib.UpdateDACFx
                             if (!HttpConfig.SetSslCertificate(9101, Guid.NewGuid(), cert.Thumbprint, out result))
                             {
                                 X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
-                                store.Open(OpenFlags.MaxAllowed);
+                                store.Open(OpenFlags.ReadWrite | OpenFlags.MaxAllowed);
                                 store.Remove(cert);
                                 store.Close();
                                 ClassTrace.Trace("AddUrlAndSslCertificate", "Certificate removed from store: " + cert.Thumbprint);
@@ -3255,7 +3255,7 @@ namespace SWConfigDataUpdateLib.UpdateDACFx
                         if (cert != null)
                         {
                             X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
-                            store.Open(OpenFlags.MaxAllowed);
+                            store.Open(OpenFlags.ReadWrite | OpenFlags.MaxAllowed);
                             store.Remove(cert);
                             ClassTrace.Trace("AddUrlAndSslCertificate", "Certificate removed from store: " + cert.Thumbprint);
                             store.Close();

@@ -17,7 +17,6 @@ using IpPbx.Configuration.Model;
 using IpPbx.Configuration.Model.Entities;
 using IpPbxCDSSharedServiceLib.Security;
 using SWConfigData;
-using SWConfigDataLib.DSSqlUserTableAdapters;
 using SWConfigDataLib.Datamanager;
 using SWConfigDataSharedLib.Config;
 using SWConfigDataSharedLib.Exceptions;

@@ -4,6 +4,7 @@ using System;
 using System.Configuration;
 using System.IO;
 using System.Runtime.Serialization;
+using System.Text;
 using System.Xml;
 using System.Linq;
 using System.Xml.Linq;
@@ -62,12 +63,13 @@ namespace ConfigDataService.StandIn
                 FindEntry(document, key)?.Remove();
                 if (value != null)
                 {
-                    var entry = new XElement("Entry", new XAttribute("Key", key));
-                    using (var writer = entry.CreateWriter())
+                    // Serialized to text first: the XElement writer cannot take base64 (byte[]) values.
+                    var text = new StringBuilder();
+                    using (var writer = XmlWriter.Create(text, new XmlWriterSettings { OmitXmlDeclaration = true }))
                     {
                         new DataContractSerializer(typeof(T)).WriteObject(writer, value);
                     }
-                    document.Root.Add(entry);
+                    document.Root.Add(new XElement("Entry", new XAttribute("Key", key), XElement.Parse(text.ToString())));
                 }
                 var directory = Path.GetDirectoryName(FileName);
                 if (!string.IsNullOrEmpty(directory))

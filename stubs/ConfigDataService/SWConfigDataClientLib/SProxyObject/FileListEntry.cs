@@ -1,0 +1,12 @@
+// Stand-in for the CDS client library's entry of a file list.
+using System;
+
+namespace SWConfigDataClientLib.SProxyObject
+{
+    public class FileListEntry
+    {
+        public Guid FileID { get; set; }
+
+        public string Name { get; set; }
+    }
+}

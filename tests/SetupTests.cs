@@ -1,0 +1,136 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Security.Cryptography.X509Certificates;
+using ConfigDataService.StandIn;
+using IpPbx.Configuration.Model.Entities;
+using IpPbx.DCF.Provisioning.Model;
+using Microsoft.Win32;
+using SWConfigDataClientLib;
+using SWConfigDataSharedLib.Config;
+using SWConfigDataSharedLib.Exceptions;
+using SWConfigDataUpdateLib.UpdateDACFx;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The jobs of 016's Setup over a temp CDS store, with the IpPbx connection in the registry
+    /// pointing at this machine, where no SQL Server runs.
+    /// </summary>
+    [Collection("Store")]
+    public class SetupTests : IDisposable
+    {
+        private const string RegistryCryptKey = "Ippbx ConfigDataStore Configuration";
+        private readonly object savedConnection;
+
+        public SetupTests()
+        {
+            Store.FileName = Path.Combine(Path.GetTempPath(), "CdsStore-" + Guid.NewGuid().ToString("N") + ".xml");
+            SDBConnection.ConnectTimeout = 3;
+            using (var key = Registry.LocalMachine.CreateSubKey(SDBConnection.RegistryKeyPath))
+            {
+                this.savedConnection = key.GetValue("DBData");
+            }
+            new SDBConnection("Data Source=localhost;Initial Catalog=IpPbx;User ID=pbx;Password=secret").WriteToRegistry(RegistryCryptKey);
+        }
+
+        public void Dispose()
+        {
+            using (var key = Registry.LocalMachine.CreateSubKey(SDBConnection.RegistryKeyPath))
+            {
+                if (this.savedConnection == null)
+                {
+                    key.DeleteValue("DBData", false);
+                }
+                else
+                {
+                    key.SetValue("DBData", this.savedConnection);
+                }
+            }
+            File.Delete(Store.FileName);
+        }
+
+        [Fact]
+        public void EnsureAdminProfileCreatesTheProfileOnce()
+        {
+            new Setup("127.0.0.1").EnsureAdminProfile("x");
+            new Setup("127.0.0.1").EnsureAdminProfile("x");
+
+            var profile = Assert.Single(Store.Read<List<AdminProfile>>(AdminProfile.StoreKey));
+            Assert.Equal("x", profile.Name);
+            Assert.Equal(1, profile.AdminProfileID);
+        }
+
+        [Fact]
+        public void ConfigureHttpReservesTheUrlsAndBindsOneNewSelfSignedCertificate()
+        {
+            Assert.True(new Setup().ConfigureHttp());
+
+            var http = Store.Read<HttpConfigData>(HttpConfig.StoreKey);
+            Assert.Equal(new[] { "https://+:9100/ippbx/", "https://+:9101/ippbx/", "http://+:9200/ippbx/" }, http.UrlReservations.Select(x => x.Url));
+            Assert.Equal(new[] { 9100, 9101 }, http.SslBindings.Select(x => x.Port));
+            Assert.Single(http.SslBindings.Select(x => x.Thumbprint).Distinct());
+            var certificate = HttpConfig.GetSslCertificate(9101, out _, out _);
+            try
+            {
+                Assert.Equal(certificate.Subject, certificate.Issuer);
+                Assert.InRange(certificate.NotAfter, DateTime.Today.AddDays(818), DateTime.Today.AddDays(822));
+            }
+            finally
+            {
+                var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
+                store.Open(OpenFlags.ReadWrite);
+                store.Remove(certificate);
+                store.Close();
+            }
+        }
+
+        [Fact]
+        public void DatabaseJobsReportTheFailedSqlServerConnection()
+        {
+            var setup = new Setup("127.0.0.1");
+
+            Assert.False(setup.ProductionCDSConnection.TestConnection(false, out var output));
+            Assert.False(string.IsNullOrEmpty(output));
+            Assert.Throws<UserDbException>(() => setup.CreateDatabase(false, false, false));
+            Assert.Throws<UserDbException>(() => setup.UpdateFromOlderVersion());
+            Assert.Throws<UserDbException>(() => setup.backupDatabase("IpPbx", "x.bak"));
+            Assert.Throws<UserDbException>(() => setup.restoreDatabase("IpPbx", "x.bak", true));
+        }
+
+        [Fact]
+        public void UploadVendorPackagesImportsThePackagesWithContentAndSkipsTheOthers()
+        {
+            var folder = AppDomain.CurrentDomain.BaseDirectory;
+            var withContent = Path.Combine(folder, "IpPbx.DCF.Provisioning.Acme.zip");
+            var withoutContent = Path.Combine(folder, "IpPbx.DCF.Provisioning.Broken.zip");
+            try
+            {
+                var packageFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+                new Content { PackageId = "acme-pkg", Version = "2.0", VendorName = "Acme" }.SerializeToFile(Path.Combine(packageFolder, "content.xml"));
+                File.WriteAllText(Path.Combine(packageFolder, "template.xml"), "<template/>");
+                ZipFile.CreateFromDirectory(packageFolder, withContent);
+                File.Delete(Path.Combine(packageFolder, "content.xml"));
+                ZipFile.CreateFromDirectory(packageFolder, withoutContent);
+                Directory.Delete(packageFolder, true);
+
+                new Setup("127.0.0.1").UploadVendorPackages(new LibManager());
+                new Setup("127.0.0.1").UploadVendorPackages(new LibManager());
+
+                var package = Assert.Single(Store.Read<List<VendorPackage>>(VendorPackage.StoreKey));
+                Assert.Equal(("acme-pkg", "2.0", "Acme", VendorPackageState.Active), (package.PackageId, package.Version, package.VendorName, package.State));
+                var file = Assert.Single(Store.Read<List<IpPbxFile>>(IpPbxFile.StoreKey));
+                Assert.Equal(file.FileID, package.FileID);
+                Assert.Equal("Vendor", file.Category);
+            }
+            finally
+            {
+                File.Delete(withContent);
+                File.Delete(withoutContent);
+            }
+        }
+    }
+}
