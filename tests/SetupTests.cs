@@ -9,6 +9,8 @@ using IpPbx.Configuration.Model.Entities;
 using IpPbx.DCF.Provisioning.Model;
 using Microsoft.Win32;
 using SWConfigDataClientLib;
+using SWConfigDataLib.Datamanager;
+using SWConfigDataLib.License;
 using SWConfigDataSharedLib.Config;
 using SWConfigDataSharedLib.Exceptions;
 using SWConfigDataUpdateLib.UpdateDACFx;
@@ -29,7 +31,7 @@ namespace Tests
         public SetupTests()
         {
             Store.FileName = Path.Combine(Path.GetTempPath(), "CdsStore-" + Guid.NewGuid().ToString("N") + ".xml");
-            SDBConnection.ConnectTimeout = 3;
+            SDBConnection.ConnectTimeout = 1;
             using (var key = Registry.LocalMachine.CreateSubKey(SDBConnection.RegistryKeyPath))
             {
                 this.savedConnection = key.GetValue("DBData");
@@ -50,6 +52,14 @@ namespace Tests
                     key.SetValue("DBData", this.savedConnection);
                 }
             }
+            var bindings = Store.Read<HttpConfigData>(HttpConfig.StoreKey)?.SslBindings ?? new List<SslBinding>();
+            var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
+            store.Open(OpenFlags.ReadWrite);
+            foreach (var certificate in store.Certificates.Cast<X509Certificate2>().Where(c => bindings.Exists(b => b.Thumbprint == c.Thumbprint)).ToList())
+            {
+                store.Remove(certificate);
+            }
+            store.Close();
             File.Delete(Store.FileName);
         }
 
@@ -74,18 +84,27 @@ namespace Tests
             Assert.Equal(new[] { 9100, 9101 }, http.SslBindings.Select(x => x.Port));
             Assert.Single(http.SslBindings.Select(x => x.Thumbprint).Distinct());
             var certificate = HttpConfig.GetSslCertificate(9101, out _, out _);
-            try
-            {
-                Assert.Equal(certificate.Subject, certificate.Issuer);
-                Assert.InRange(certificate.NotAfter, DateTime.Today.AddDays(818), DateTime.Today.AddDays(822));
-            }
-            finally
-            {
-                var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
-                store.Open(OpenFlags.ReadWrite);
-                store.Remove(certificate);
-                store.Close();
-            }
+            Assert.Equal(certificate.Subject, certificate.Issuer);
+            Assert.InRange(certificate.NotAfter, DateTime.Today.AddDays(818), DateTime.Today.AddDays(822));
+        }
+
+        [Fact]
+        public void CheckStaticConfigurationWritesTheDefaultsOnce()
+        {
+            new Setup("127.0.0.1").CheckStaticConfiguration(ServerType.Express);
+            new Setup("127.0.0.1").CheckStaticConfiguration(ServerType.Express);
+
+            var beldanix = Store.Read<BeldanixConfiguration>("BeldanixConfiguration/IpPbxServer");
+            Assert.Equal((BeldanixServerNameMode.Ip, BeldanixCertificateMode.SelfSigned), (beldanix.ServerNameMode, beldanix.TlsCertificateMode));
+            var adminProfiles = Store.Read<List<AdminProfile>>(AdminProfile.StoreKey);
+            Assert.Equal(new[] { "IpPbxAdministrator", "none" }, adminProfiles.Select(x => x.Name));
+            Assert.Equal(new[] { "IpPbxAdministrator", "IpPbxAdminExMgmt" }, adminProfiles[0].AdminProfileEntries.Select(x => x.APIRoleName));
+            var featureProfiles = Store.Read<List<FeatureProfile>>(FeatureProfile.StoreKey);
+            Assert.Equal(new[] { (1, "Advanced", 4), (2, "Empty", 0) }, featureProfiles.Select(x => (x.FeatureProfileID, x.Name, x.FeatureIDs.Count)));
+            var config = new DMGlobalConfig(null);
+            Assert.Equal(1, config.ReadGlobalConfigItem("CDS", "GlobalConfig", "DefaultFeatureProfile"));
+            Assert.Equal(2, config.ReadGlobalConfigItem("CDS", "GlobalConfig", "DefaultEmptyFeatureProfile"));
+            Assert.Equal(2, config.ReadGlobalConfigItem("CDS", "GlobalConfig", "DefaultAdminProfile"));
         }
 
         [Fact]
