@@ -101,8 +101,8 @@ namespace Tests
             Store.Write("RemoteConnectorConfig", new RemoteConnectorConfig
             {
                 Enabled = true,
-                AuthenticationEndpoint = new RemoteConnectorEndpoint { Host = "auth.example", Port = 9101 },
-                ConnectorEndpoint = new RemoteConnectorEndpoint { Host = "rc.example", Port = 16203 },
+                AuthenticationEndpoint = new EndPoint { Host = "auth.example", Port = 9101 },
+                ConnectorEndpoint = new EndPoint { Host = "rc.example", Port = 16203 },
             });
             Assert.Equal(0, this.Run("configure", "remoteconnector", "disable"));
             Assert.Equal(0, this.Run("show", "configuration"));

@@ -1,17 +1,49 @@
-// Stand-in for the CDS client library's connection manager: log-in and the facades, all served from
-// the stand-in's store file.
+// Stand-in for the CDS client library's connection manager: log-in and the facades of the CDS web
+// services, all served from the stand-in's store file.
 using System.Security.Principal;
 using IpPbx.Configuration.Model.Info;
 using SWConfigDataClientLib.Proxies.Admin;
 using SWConfigDataClientLib.Proxies.DCF;
+using SWConfigDataClientLib.Proxies.Files;
 using SWConfigDataClientLib.Proxies.GlobalConfig;
 using SWConfigDataSharedLib.Exceptions;
 
 namespace SWConfigDataClientLib
 {
+    public enum AuthenticationMode
+    {
+        Windows,
+        Credentials
+    }
+
+    public enum BaseProtocol
+    {
+        net_tcp,
+        http,
+        https
+    }
+
     public class LibManager
     {
+        public const int DefaultTCPPort = 9092;
+
         public string WSBaseUrl { get; set; }
+
+        public AuthenticationMode AuthenticationMode { get; set; }
+
+        public BaseProtocol BaseProtocol { get; set; }
+
+        /// <summary>
+        /// Milliseconds a service call may take.
+        /// </summary>
+        public int RequestTimeout { get; set; } = 30000;
+
+        /// <summary>
+        /// Drops the pooled service connections; the stand-in holds none.
+        /// </summary>
+        public void ClearPool()
+        {
+        }
 
         /// <summary>
         /// Logs in with the Windows account of the running process. The stand-in's store is local,
@@ -40,7 +72,7 @@ namespace SWConfigDataClientLib
 
         public GlobalConfigItems GetGlobalConfigItems()
         {
-            return ConfigDataService.StandIn.Store.Read<GlobalConfigItems>(GlobalConfigItems.StoreKey) ?? new GlobalConfigItems();
+            return new GlobalConfigItems();
         }
 
         public GlobalConfigEnum GetGlobalConfigEnum()
@@ -56,6 +88,11 @@ namespace SWConfigDataClientLib
         public DcfFacade GetDcfFacade()
         {
             return new DcfFacade();
+        }
+
+        public FilesFacade GetFilesFacade()
+        {
+            return new FilesFacade();
         }
     }
 }

@@ -1,8 +1,11 @@
 // Stand-in for the CDS entity of the remote connector configuration: whether remote access is on and
-// its authentication and connector endpoints.
+// its authentication and connector endpoints, stored by the stand-in under "RemoteConnectorConfig".
+using System;
+using System.Collections.Generic;
+
 namespace IpPbx.Configuration.Model.Entities
 {
-    public class RemoteConnectorEndpoint
+    public class EndPoint
     {
         public string Host { get; set; } = string.Empty;
 
@@ -11,10 +14,30 @@ namespace IpPbx.Configuration.Model.Entities
 
     public class RemoteConnectorConfig
     {
+        public const string StoreKey = "RemoteConnectorConfig";
+
         public bool Enabled { get; set; }
 
-        public RemoteConnectorEndpoint AuthenticationEndpoint { get; set; } = new RemoteConnectorEndpoint();
+        public EndPoint AuthenticationEndpoint { get; set; } = new EndPoint();
 
-        public RemoteConnectorEndpoint ConnectorEndpoint { get; set; } = new RemoteConnectorEndpoint();
+        public EndPoint ConnectorEndpoint { get; set; } = new EndPoint();
+
+        public DateTime? ClientCertificateExpirationDate { get; set; }
+
+        /// <summary>
+        /// The distinct host names of both endpoints.
+        /// </summary>
+        public List<string> GetFqdnList()
+        {
+            var list = new List<string>();
+            foreach (var host in new[] { this.AuthenticationEndpoint?.Host, this.ConnectorEndpoint?.Host })
+            {
+                if (!string.IsNullOrWhiteSpace(host) && !list.Contains(host))
+                {
+                    list.Add(host);
+                }
+            }
+            return list;
+        }
     }
 }

@@ -38,6 +38,20 @@ namespace SWConfigDataSharedLib.Security
             return new string(password);
         }
 
+        public static string RandomNumericString(int length)
+        {
+            var password = new char[length];
+            using (var random = RandomNumberGenerator.Create())
+            {
+                for (var i = 0; i < length; i++)
+                {
+                    password[i] = "0123456789"[Next(random, 10)];
+                }
+            }
+
+            return new string(password);
+        }
+
         private static int Next(RandomNumberGenerator random, int exclusiveMaximum)
         {
             var bytes = new byte[4];

@@ -17,7 +17,7 @@ namespace SWConfigDataClientLib.Proxies.Admin
         /// The profile of this server, the one the setters without a profile change.
         /// </summary>
         private const string ServerProfile = "IpPbxServer";
-        private const string AdminUsersKey = "AdminUsers";
+        private const string AdminUsersKey = AdminUser.StoreKey;
         private const string ControlCenterConfigurationKey = "ControlCenterConfiguration";
 
         public int Timeout { get; set; }
@@ -27,18 +27,18 @@ namespace SWConfigDataClientLib.Proxies.Admin
             var users = Store.Update<List<AdminUser>>(AdminUsersKey, list =>
             {
                 // An identity already registered keeps its id.
-                if (!list.Any(u => string.Equals(u.WindowsIdentity, windowsIdentity, StringComparison.OrdinalIgnoreCase)))
+                if (!list.Any(u => string.Equals(u.Account, windowsIdentity, StringComparison.OrdinalIgnoreCase)))
                 {
-                    list.Add(new AdminUser { UserId = list.Count == 0 ? 1 : list.Max(u => u.UserId) + 1, WindowsIdentity = windowsIdentity, Name = name });
+                    list.Add(new AdminUser { UserId = list.Count == 0 ? 1 : list.Max(u => u.UserId) + 1, Account = windowsIdentity, Name = name });
                 }
             });
-            return users.First(u => string.Equals(u.WindowsIdentity, windowsIdentity, StringComparison.OrdinalIgnoreCase)).UserId;
+            return users.First(u => string.Equals(u.Account, windowsIdentity, StringComparison.OrdinalIgnoreCase)).UserId;
         }
 
         internal int FindAdminUserId(string windowsIdentity)
         {
             var users = Store.Read<List<AdminUser>>(AdminUsersKey) ?? new List<AdminUser>();
-            return users.FirstOrDefault(u => string.Equals(u.WindowsIdentity, windowsIdentity, StringComparison.OrdinalIgnoreCase))?.UserId ?? 0;
+            return users.FirstOrDefault(u => string.Equals(u.Account, windowsIdentity, StringComparison.OrdinalIgnoreCase))?.UserId ?? 0;
         }
 
         public BeldanixConfiguration GetBeldanixConfiguration(string profile)
@@ -141,14 +141,5 @@ namespace SWConfigDataClientLib.Proxies.Admin
         {
             return new SBaseException("The online DNS service cannot be reached from this system.");
         }
-    }
-
-    public class AdminUser
-    {
-        public int UserId { get; set; }
-
-        public string WindowsIdentity { get; set; }
-
-        public string Name { get; set; }
     }
 }

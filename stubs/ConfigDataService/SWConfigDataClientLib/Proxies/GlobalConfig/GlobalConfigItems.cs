@@ -1,5 +1,9 @@
-// Stand-in for the CDS global configuration items, stored by the stand-in under "GlobalConfigItems".
-// A fresh store holds none: its server type is the first member, which is not Master.
+// Stand-in for the CDS client's global configuration items: a view of the items the stand-in keeps
+// as a list under "GlobalConfigItems" (the same list the data managers of the database setup write).
+// A fresh store holds none: its server type is then Standalone, which is not Master.
+using ConfigDataService.StandIn;
+using IpPbx.Configuration.Model.Entities;
+
 namespace SWConfigDataClientLib.Proxies.GlobalConfig
 {
     public enum ServerType
@@ -10,8 +14,16 @@ namespace SWConfigDataClientLib.Proxies.GlobalConfig
 
     public class GlobalConfigItems
     {
-        public const string StoreKey = "GlobalConfigItems";
-
-        public ServerType ServerType { get; set; }
+        /// <summary>
+        /// The item CDS/GlobalConfig/ServerType.
+        /// </summary>
+        public ServerType ServerType
+        {
+            get
+            {
+                var value = StoreList.Read<GlobalConfigItem>(GlobalConfigItem.StoreKey).Find(x => x.Is("CDS", "GlobalConfig", "ServerType"))?.Value;
+                return value is int type ? (ServerType)type : ServerType.Standalone;
+            }
+        }
     }
 }
