@@ -368,11 +368,13 @@ namespace Beldanix.Adapter.CDSAccess
 			switch (mode)
 			{
 				case BeldanixServerNameMode.None:
-					return ServernameMode.Unknown;
+					return ServernameMode.Automatic;
 				case BeldanixServerNameMode.Manual:
 					return ServernameMode.Manual;
-				// Any stored mode other than None or Manual is reported as Unknown, the same
-				// value used when no configuration exists at all.
+				case BeldanixServerNameMode.Ip:
+					return ServernameMode.PublicIpAddress;
+				// Any other stored mode is reported as Unknown, the same value used when no
+				// configuration exists at all.
 				default:
 					return ServernameMode.Unknown;
 			}
@@ -388,6 +390,10 @@ namespace Beldanix.Adapter.CDSAccess
 					return CertificateMode.CERTobtain;
 				case BeldanixCertificateMode.Manual:
 					return CertificateMode.Manual;
+				// Both kinds of certificate the system generates for itself are self-signed.
+				case BeldanixCertificateMode.SelfSigned:
+				case BeldanixCertificateMode.Auto:
+					return CertificateMode.SelfSigned;
 				default:
 					return CertificateMode.Unknown;
 			}
@@ -397,13 +403,15 @@ namespace Beldanix.Adapter.CDSAccess
 		{
 			switch (mode)
 			{
-				case ServernameMode.Unknown:
+				case ServernameMode.Automatic:
 					return BeldanixServerNameMode.None;
 				case ServernameMode.Manual:
 					return BeldanixServerNameMode.Manual;
-				// Automatic and any unknown value are stored as None. On the next read,
-				// FromCdsServernameMode returns Unknown, so a round trip does not preserve
-				// Automatic.
+				case ServernameMode.PublicIpAddress:
+					return BeldanixServerNameMode.Ip;
+				// Unknown and any unknown value are stored as None. On the next read,
+				// FromCdsServernameMode returns Automatic, so a round trip does not preserve
+				// Unknown.
 				default:
 					return BeldanixServerNameMode.None;
 			}
@@ -419,6 +427,8 @@ namespace Beldanix.Adapter.CDSAccess
 					return BeldanixCertificateMode.CERTobtain;
 				case CertificateMode.Manual:
 					return BeldanixCertificateMode.Manual;
+				case CertificateMode.SelfSigned:
+					return BeldanixCertificateMode.SelfSigned;
 				// CertificateMode.Unknown and any unknown value are stored as LetsEncrypt. After a
 				// round trip they read back as Automatic.
 				default:
@@ -434,9 +444,12 @@ namespace Beldanix.Adapter.CDSAccess
 					return InstallationState.Started;
 				case IpPbx.Configuration.Model.Entities.InstallationState.InProcess:
 					return InstallationState.InProcess;
+				case IpPbx.Configuration.Model.Entities.InstallationState.NotInstalled:
+					return InstallationState.NotInstalled;
+				case IpPbx.Configuration.Model.Entities.InstallationState.Failed:
+					return InstallationState.InstallationFailed;
 				// Completed and any unknown state both map to Installed. The same rule applies in
-				// ToCdsInstallationType, so Started and InProcess are the only states kept
-				// exactly.
+				// ToCdsInstallationType.
 				default:
 					return InstallationState.Installed;
 			}
@@ -450,6 +463,10 @@ namespace Beldanix.Adapter.CDSAccess
 					return IpPbx.Configuration.Model.Entities.InstallationState.Started;
 				case InstallationState.InProcess:
 					return IpPbx.Configuration.Model.Entities.InstallationState.InProcess;
+				case InstallationState.NotInstalled:
+					return IpPbx.Configuration.Model.Entities.InstallationState.NotInstalled;
+				case InstallationState.InstallationFailed:
+					return IpPbx.Configuration.Model.Entities.InstallationState.Failed;
 				default:
 					return IpPbx.Configuration.Model.Entities.InstallationState.Completed;
 			}

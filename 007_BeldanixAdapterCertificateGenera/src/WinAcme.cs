@@ -145,7 +145,7 @@ namespace Beldanix.Adapter.CertificateGenerator
         /// Execute win-acme with the specified commands.
         /// </summary>
         /// <param name="command"></param>
-        /// <returns>Exit code of process</returns>
+        /// <returns>Exit code of process; a failure unless it is 0</returns>
         private Result<int> ExeuteWinAcmeClient(string command)
         {
             // The paths are looked up again here, so RenewCertificate still fails cleanly when
@@ -189,7 +189,7 @@ namespace Beldanix.Adapter.CertificateGenerator
             proc.WaitForExit();
 
             var exitCode = proc.ExitCode;
-            return Result.Ok(exitCode);
+            return exitCode == 0 ? Result.Ok(exitCode) : Result.Fail<int>($"Win-acme client exited with code {exitCode}");
         }
 
         private static string QuoteArgument(string value)

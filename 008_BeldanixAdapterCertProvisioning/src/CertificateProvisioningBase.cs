@@ -57,7 +57,7 @@ namespace Beldanix.Adapter.CertProvisioning
                 try
                 {
                     var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
-                    store.Open(OpenFlags.MaxAllowed);
+                    store.Open(OpenFlags.ReadWrite);
 
                     var certs = store.Certificates.Find(
                         X509FindType.FindByThumbprint,

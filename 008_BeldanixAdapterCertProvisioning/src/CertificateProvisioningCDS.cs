@@ -107,7 +107,7 @@ namespace Beldanix.Adapter.CertProvisioning
             try
             {
                 var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
-                store.Open(OpenFlags.MaxAllowed);
+                store.Open(OpenFlags.ReadWrite);
                 {
                     store.Add(certificate);
                 }

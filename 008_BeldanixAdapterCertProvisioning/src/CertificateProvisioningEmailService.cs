@@ -110,7 +110,7 @@ namespace Beldanix.Adapter.CertProvisioning
             {
                 // Add certificate to LocalMachine\My store
                 var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
-                store.Open(OpenFlags.MaxAllowed);
+                store.Open(OpenFlags.ReadWrite);
                 {
                     store.Add(certificate);
                 }

@@ -62,7 +62,7 @@ namespace Beldanix.Adapter.CertProvisioning
                 {
                     var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
 
-                    store.Open(OpenFlags.MaxAllowed);
+                    store.Open(OpenFlags.ReadWrite);
                     store.Add(certificate);
                     store.Close();
                 }

@@ -67,7 +67,7 @@ namespace Beldanix.Engine
                     cancellationToken);
             if (setResult.IsFailed)
                 return setResult.WithError(new BeldanixError(
-                    ErrorCode.SetRemoteConnectorAccessFailed, "Set RemoteConnector enable failed"));
+                    ErrorCode.SetRemoteConnectorAccessFailed, "Set RemoteConnector access failed"));
 
             logger.Information("RemoteConnector access parameters set successfully");
             return Result.Ok();
@@ -289,7 +289,7 @@ namespace Beldanix.Engine
                 !remoteConnectorAccessInfo.AuthenticationEndpointHost.Equals(beldanixConfig.Servername,
                     StringComparison.InvariantCultureIgnoreCase))
             {
-                logger.Error("VelvodexWare certificate mode is not self-signed -> You must use {Servername} as Authentication Server Host", beldanixConfig.Servername);
+                logger.Error("VelvodexWare certificate mode is self-signed -> You must use {Servername} as Authentication Server Host", beldanixConfig.Servername);
                 return false;
             }
 

@@ -81,7 +81,7 @@ namespace Beldanix.Cli
                 // Per the option help, '-' means the password is read from stdin rather than taken
                 // literally.
                 var securePassword = PasswordHelper.GetSecurePassword(password);
-                await _commandLineEngine.CreateInstallCertificateCommand(certificateFile, securePassword);
+                return await _commandLineEngine.CreateInstallCertificateCommand(certificateFile, securePassword);
             });
 
             var installCommand = new Command("install", "Install a certificate.");
@@ -117,7 +117,7 @@ namespace Beldanix.Cli
             configureManualCommand.Handler = CommandHandler.Create<string, string, string>(async (name, password, file) =>
             {
                 var securePassword = PasswordHelper.GetSecurePassword(password);
-                _ = await _commandLineEngine.CreateConfigureManualCommand(new ConfigurationInfoManual()
+                return await _commandLineEngine.CreateConfigureManualCommand(new ConfigurationInfoManual()
                 {
                     Servername = name,
                     CertFile = file,
@@ -136,7 +136,7 @@ namespace Beldanix.Cli
             // All four options are optional, so hosts may arrive as null and ports as 0.
             configureRemoteConnectorAccessCommand.Handler = CommandHandler.Create<string, Int32, string, Int32>(async (authHost, authPort, rcHost, rcPort) =>
             {
-                _ = await _commandLineEngine.CreateConfigureRemoteConnectorAccessCommand(new RemoteConnectorAccessInfo()
+                return await _commandLineEngine.CreateConfigureRemoteConnectorAccessCommand(new RemoteConnectorAccessInfo()
                 {
                     AuthenticationEndpointHost = authHost,
                     AuthenticationEndpointPort = authPort,

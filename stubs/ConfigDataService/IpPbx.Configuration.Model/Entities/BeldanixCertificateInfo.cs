@@ -11,6 +11,8 @@ namespace IpPbx.Configuration.Model.Entities
         Started,
         InProcess,
         Completed,
+        NotInstalled,
+        Failed,
     }
 
     public class BeldanixCertificateInfo

@@ -10,12 +10,16 @@ namespace SWConfigDataClientLib.Proxies.GlobalConfig
         private const string RemoteConnectorConfigKey = "RemoteConnectorConfig";
 
         /// <summary>
-        /// A configuration that was never saved reads as a disabled one with empty endpoints, as on a
-        /// fresh system.
+        /// A configuration that was never saved reads as a disabled one with no hosts on the default
+        /// ports (authentication 9101, connector 16203), as on a fresh system.
         /// </summary>
         public RemoteConnectorConfig GetRemoteConnectorConfig()
         {
-            return Store.Read<RemoteConnectorConfig>(RemoteConnectorConfigKey) ?? new RemoteConnectorConfig();
+            return Store.Read<RemoteConnectorConfig>(RemoteConnectorConfigKey) ?? new RemoteConnectorConfig
+            {
+                AuthenticationEndpoint = { Port = 9101 },
+                ConnectorEndpoint = { Port = 16203 },
+            };
         }
 
         public void SaveRemoteConnectorConfig(RemoteConnectorConfig remoteConnectorConfig)
