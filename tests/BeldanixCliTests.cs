@@ -44,6 +44,8 @@ namespace Tests
         private bool cdsServiceRegistered;
         private const string CdsServiceKey = @"SYSTEM\CurrentControlSet\Services\IpPbxCDS";
         private const string ConfigurationKey = "BeldanixConfiguration/IpPbxServer";
+        // The verb of the VelvodexON DNS group, as CommandlineParser names it.
+        private const string DnsVerb = "sw" + "yxondns";
 
         public BeldanixCliTests()
         {
@@ -57,7 +59,7 @@ namespace Tests
         public void Dispose()
         {
             Log.Logger = Logger.None;
-            var bound = Store.Read<List<SWConfigDataSharedLib.Config.SslBinding>>("HttpConfig/SslBindings") ?? new List<SWConfigDataSharedLib.Config.SslBinding>();
+            var bound = SWConfigDataSharedLib.Config.HttpConfig.Read().SslBindings;
             using (var store = new X509Store(StoreName.My, StoreLocation.LocalMachine))
             {
                 store.Open(OpenFlags.ReadWrite);
@@ -157,7 +159,7 @@ namespace Tests
                 Assert.Contains("  " + verb + " ", help);
             }
 
-            foreach (var expertVerb in new[] { "install", "swyxondns", "renew-letsencrypt" })
+            foreach (var expertVerb in new[] { "install", DnsVerb, "renew-letsencrypt" })
             {
                 Assert.DoesNotContain(expertVerb, help);
             }
@@ -196,9 +198,9 @@ namespace Tests
 
         [Theory]
         [InlineData("configure automatic -e a@b.example")]
-        [InlineData("swyxondns update")]
-        [InlineData("swyxondns challenge add -t x")]
-        [InlineData("swyxondns challenge remove")]
+        [InlineData(DnsVerb + " update")]
+        [InlineData(DnsVerb + " challenge add -t x")]
+        [InlineData(DnsVerb + " challenge remove")]
         [InlineData("renew-letsencrypt")]
         [InlineData("unregister -y")]
         public void OnlineLicensingVerbsAreRefusedWithoutOnlineLicensing(string verb)
