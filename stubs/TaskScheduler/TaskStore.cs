@@ -1,6 +1,6 @@
 // Stand-in for the task store of the Windows Task Scheduler service: one local XML file holding every
 // registered task. Its path is the application setting TaskSchedulerStoreFile (environment variables
-// expanded); without it the file lies in the common application data folder.
+// expanded, a relative path taken in the common application data folder).
 using System;
 using System.Configuration;
 using System.Globalization;
@@ -19,12 +19,14 @@ namespace TaskScheduler
         private static string DefaultFileName()
         {
             var setting = ConfigurationManager.AppSettings["TaskSchedulerStoreFile"];
-            if (!string.IsNullOrWhiteSpace(setting))
+            if (string.IsNullOrWhiteSpace(setting))
             {
-                return Path.GetFullPath(Environment.ExpandEnvironmentVariables(setting));
+                setting = Path.Combine("Velvodex", "ScheduledTasks.xml");
             }
 
-            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Velvodex", "ScheduledTasks.xml");
+            // A relative path lies in the common application data folder, whatever the working folder.
+            var path = Environment.ExpandEnvironmentVariables(setting).Replace('\\', Path.DirectorySeparatorChar);
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), path);
         }
 
         internal static RegisteredTask Read(string taskPath)

@@ -14,8 +14,9 @@ namespace ConfigDataService.StandIn
     /// <summary>
     /// The store file of the CDS stand-in. Each entry is one value under a key, serialized with the
     /// DataContractSerializer. The file's path comes from the application setting
-    /// <c>CdsStoreFile</c> (environment variables expanded); without it the store lies in the common
-    /// application data folder. A missing file is an empty system.
+    /// <c>CdsStoreFile</c> (environment variables expanded, a relative path taken in the common
+    /// application data folder); without it the store is Velvodex/CdsStore.xml there. A missing file is
+    /// an empty system.
     /// </summary>
     public static class Store
     {
@@ -26,11 +27,14 @@ namespace ConfigDataService.StandIn
         private static string DefaultFileName()
         {
             var setting = ConfigurationManager.AppSettings["CdsStoreFile"];
-            if (!string.IsNullOrWhiteSpace(setting))
+            if (string.IsNullOrWhiteSpace(setting))
             {
-                return Path.GetFullPath(Environment.ExpandEnvironmentVariables(setting));
+                setting = Path.Combine("Velvodex", "CdsStore.xml");
             }
-            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Velvodex", "CdsStore.xml");
+            // A relative path lies in the common application data folder, so that every program finds
+            // the same store whatever its working folder.
+            var path = Environment.ExpandEnvironmentVariables(setting).Replace('\\', Path.DirectorySeparatorChar);
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), path);
         }
 
         /// <summary>
