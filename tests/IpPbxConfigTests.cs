@@ -1,10 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Security.Principal;
 using System.Threading;
+using ConfigDataService.StandIn;
+using IpPbx.Configuration.Model.Entities;
+using IpPbx.DCF.Provisioning.Model;
 using IpPbxConfigurationEngine;
+using Microsoft.Win32;
+using SWConfigDataSharedLib.Config;
 using Xunit;
 
 namespace Tests
@@ -25,9 +32,10 @@ namespace Tests
     }
 
     /// <summary>
-    /// IpPbxConfig run through its Main, with the console captured (so one test at a time).
+    /// IpPbxConfig run through its Main, with the console captured (so one test at a time, in the
+    /// one collection of all console and store users).
     /// </summary>
-    [Collection("Console")]
+    [Collection("Store")]
     public class IpPbxConfigTests
     {
         private const string Ns = "http://www.pbxvendor.example/schemas/2008/IpPbxConfiguration";
@@ -46,10 +54,11 @@ namespace Tests
         /// <summary>
         /// Runs Main as the given user and returns its exit code and everything it wrote.
         /// </summary>
-        private static (int ExitCode, string Output) Run(IPrincipal user, params string[] args)
+        internal static (int ExitCode, string Output) Run(IPrincipal user, params string[] args)
         {
             var output = new StringWriter();
-            var (stdout, stderr, principal) = (Console.Out, Console.Error, Thread.CurrentPrincipal);
+            var (stdin, stdout, stderr, principal) = (Console.In, Console.Out, Console.Error, Thread.CurrentPrincipal);
+            Console.SetIn(new StringReader("n" + Environment.NewLine));
             Console.SetOut(output);
             Console.SetError(output);
             Thread.CurrentPrincipal = user;
@@ -59,13 +68,14 @@ namespace Tests
             }
             finally
             {
+                Console.SetIn(stdin);
                 Console.SetOut(stdout);
                 Console.SetError(stderr);
                 Thread.CurrentPrincipal = principal;
             }
         }
 
-        private static (int ExitCode, string Output) Run(params string[] args) =>
+        internal static (int ExitCode, string Output) Run(params string[] args) =>
             Run(new WindowsPrincipal(WindowsIdentity.GetCurrent()), args);
 
         [Fact]
@@ -122,6 +132,96 @@ namespace Tests
             Assert.Equal(3, exitCode);
             Assert.Contains("Administrator rights are required to use /c \"Config File\"", output);
             Assert.DoesNotContain("Greeting is", output);
+        }
+    }
+
+    /// <summary>
+    /// IpPbxConfig's database switches over a temp store and a fresh registry; no SQL Server runs
+    /// on this machine (the prompt of a run without /y is answered no).
+    /// </summary>
+    [Collection("Store")]
+    public class IpPbxConfigDatabaseTests : IDisposable
+    {
+        private static readonly string[] ValueNames = { "DBData", "DBReportingData" };
+        private readonly object[] savedValues;
+
+        public IpPbxConfigDatabaseTests()
+        {
+            Store.FileName = Path.Combine(Path.GetTempPath(), "CdsStore-" + Guid.NewGuid().ToString("N") + ".xml");
+            SDBConnection.ConnectTimeout = 1;
+            using (var key = Registry.LocalMachine.CreateSubKey(SDBConnection.RegistryKeyPath))
+            {
+                this.savedValues = ValueNames.Select(name => key.GetValue(name)).ToArray();
+                Array.ForEach(ValueNames, name => key.DeleteValue(name, false));
+            }
+        }
+
+        public void Dispose()
+        {
+            using (var key = Registry.LocalMachine.CreateSubKey(SDBConnection.RegistryKeyPath))
+            {
+                for (var i = 0; i < ValueNames.Length; i++)
+                {
+                    key.DeleteValue(ValueNames[i], false);
+                    if (this.savedValues[i] != null)
+                    {
+                        key.SetValue(ValueNames[i], this.savedValues[i]);
+                    }
+                }
+            }
+            File.Delete(Store.FileName);
+        }
+
+        [Fact]
+        public void DatabaseSwitchesWriteTheConnectionAndReportTheFailedSqlServerConnection()
+        {
+            var (exitCode, output) = IpPbxConfigTests.Run("/v");
+            Assert.Equal(0, exitCode);
+            Assert.Contains("IpPbx database: not configured", output);
+            Assert.Contains("Reporting database: not configured", output);
+            Assert.Equal(1, IpPbxConfigTests.Run("/ti").ExitCode);
+
+            (exitCode, output) = IpPbxConfigTests.Run("/ii", "localhost", "/di", "IpPbx", "/ui", "pbx", "/pi", "secret");
+            Assert.Equal(6, exitCode);
+            Assert.Contains("Database IpPbx on localhost does not exist. Create it? [y/n]", output);
+            (exitCode, output) = IpPbxConfigTests.Run("/di", "Other", "/y");
+            Assert.Equal(1, exitCode);
+            Assert.DoesNotContain("Create it?", output);
+            Assert.Contains("IpPbx database: Data Source=localhost;Initial Catalog=Other;User ID=pbx;Password=*****", IpPbxConfigTests.Run("/v").Output);
+
+            (exitCode, output) = IpPbxConfigTests.Run("/ti");
+            Assert.Equal(5, exitCode);
+            Assert.Contains("IpPbx database connection failed: ", output);
+            Assert.Equal(2, IpPbxConfigTests.Run("/restore").ExitCode);
+            foreach (var (job, reached) in new[] { ("/backup", "DatabaseManager.backupDataBase"), ("/restore /file x.bak", "DatabaseManager.restoreDataBase"), ("/l", "Setup.CheckDBSecurity") })
+            {
+                (exitCode, output) = IpPbxConfigTests.Run((job + " /ex").Split(' '));
+                Assert.Equal(1, exitCode);
+                Assert.Contains("SWConfigDataSharedLib.Exceptions.UserDbException", output);
+                Assert.Contains(reached, output);
+            }
+        }
+
+        [Fact]
+        public void UploadVendorPckgsImportsThePackageBesideTheProgramIntoTheStore()
+        {
+            var zip = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "IpPbx.DCF.Provisioning.Acme.zip");
+            var packageFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            try
+            {
+                new Content { PackageId = "acme-pkg", Version = "2.0", VendorName = "Acme" }.SerializeToFile(Path.Combine(packageFolder, "content.xml"));
+                ZipFile.CreateFromDirectory(packageFolder, zip);
+                new SDBConnection("Data Source=localhost;Initial Catalog=IpPbx;User ID=pbx;Password=secret").WriteToRegistry("Ippbx ConfigDataStore Configuration");
+
+                Assert.Equal(0, IpPbxConfigTests.Run("/uploadVendorPckgs").ExitCode);
+                var package = Assert.Single(Store.Read<List<VendorPackage>>(VendorPackage.StoreKey));
+                Assert.Equal(("acme-pkg", VendorPackageState.Active), (package.PackageId, package.State));
+            }
+            finally
+            {
+                File.Delete(zip);
+                Directory.Delete(packageFolder, true);
+            }
         }
     }
 }

@@ -10,6 +10,8 @@ namespace IpPbxConfig
         Exception = 1,
         InvalidArguments = 2,
         NotElevated = 3,
-        ValidationFailed = 4
+        ValidationFailed = 4,
+        ConnectionFailed = 5,
+        Cancelled = 6
     }
 }

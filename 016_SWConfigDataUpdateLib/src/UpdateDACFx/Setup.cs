@@ -107,7 +107,7 @@ namespace SWConfigDataUpdateLib.UpdateDACFx
         /// Registry key name under which both the production and the reporting connection strings
         /// are read and written.
         /// </summary>
-        private static string key = "Ippbx ConfigDataStore Configuration";
+        internal static string key = "Ippbx ConfigDataStore Configuration";
 
         /// <summary>
         /// The default admin profile name
