@@ -25,9 +25,10 @@ namespace Tests
     }
 
     /// <summary>
-    /// IpPbxConfig run through its Main, with the console captured (so one test at a time).
+    /// IpPbxConfig run through its Main, with the console captured (so one test at a time, with the
+    /// other store and console users).
     /// </summary>
-    [Collection("Console")]
+    [Collection("Store")]
     public class IpPbxConfigTests
     {
         private const string Ns = "http://www.pbxvendor.example/schemas/2008/IpPbxConfiguration";

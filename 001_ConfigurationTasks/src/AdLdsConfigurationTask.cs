@@ -8,7 +8,6 @@ using SWConfigDataClientLib;
 using SWConfigDataClientLib.Proxies.Users;
 using SWConfigDataClientLib.Data;
 using SWConfigDataClientLib.Proxies.GlobalConfig;
-using SWConfigDataClientLib.WSUser;
 using SWConfigDataSharedLib.Exceptions;
 using UpdateDACFx = SWConfigDataUpdateLib.UpdateDACFx;
 

@@ -9,10 +9,7 @@ using Microsoft.Win32;
 using SWConfigDataClientLib;
 using SWConfigDataClientLib.Proxies.GlobalConfig;
 using SWConfigDataClientLib.Proxies.Users;
-using SWConfigDataClientLib.WSUser;
-using SWConfigDataClientLib.WWConfiguration;
 using SWConfigDataSharedLib.Exceptions;
-using SWConfigDataSharedLib.WWConfiguration;
 using System.Security.Permissions;
 using System.Security.Principal;
 

@@ -11,10 +11,7 @@ using SWConfigDataClientLib.Proxies.FaxAdmin;
 using SWConfigDataClientLib.Proxies.FaxServerConfig;
 using SWConfigDataClientLib.Proxies.GlobalConfig;
 using SWConfigDataClientLib.Proxies.Users;
-using SWConfigDataClientLib.WSUser;
-using SWConfigDataClientLib.WWConfiguration;
 using SWConfigDataSharedLib.Exceptions;
-using SWConfigDataSharedLib.WWConfiguration;
 using System.Linq;
 
 namespace ConfigurationTasks

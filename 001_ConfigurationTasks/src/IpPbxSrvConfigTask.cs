@@ -16,7 +16,7 @@ namespace ConfigurationTasks
     using IpPbxConfigurationEngine;
     using SWConfigDataClientLib;
     using SWConfigDataClientLib.Data;
-    using SWConfigDataClientLib.Proxies.Dcf;
+    using SWConfigDataClientLib.Proxies.DCF;
     using SWConfigDataClientLib.Proxies.GlobalConfig;
     using SWConfigDataSharedLib;
     using SWConfigDataSharedLib.Exceptions;

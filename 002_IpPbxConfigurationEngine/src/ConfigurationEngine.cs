@@ -822,6 +822,7 @@ namespace IpPbxConfigurationEngine
                 else
                 {
                     taskSkipped = true;
+                    retValue = true;
                     LogMessage(TraceEventType.Verbose, "Task '{0}' not enabled, skip validation.", task.Name);
                 }
                 // calculate progress percentage here ...

@@ -15,6 +15,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using InstallationState = Beldanix.Contracts.Models.InstallationState;
 using BeldanixConfiguration = Beldanix.Contracts.Models.BeldanixConfiguration;
+using CertificateMode = Beldanix.Contracts.Models.CertificateMode;
 
 namespace Beldanix.Adapter.CDSAccess
 {

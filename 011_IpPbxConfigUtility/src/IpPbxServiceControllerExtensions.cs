@@ -25,7 +25,8 @@ namespace IpPbxConfigUtility {
 
         /// <summary>
         /// ServiceName throws InvalidOperationException when the service does not exist; that is
-        /// mapped to false.
+        /// mapped to false. Mono has no service control manager (NotImplementedException), so no
+        /// service is installed there.
         /// </summary>
         public static bool IsInstalled(this ServiceController sc) {
             if (sc == null) {
@@ -35,6 +36,7 @@ namespace IpPbxConfigUtility {
             try {
                 return !string.IsNullOrEmpty(sc.ServiceName);
             } catch (InvalidOperationException) {
+            } catch (NotImplementedException) {
             }
 
             return false;
@@ -49,7 +51,7 @@ namespace IpPbxConfigUtility {
             StartAndWait(sc, null);
         }
 
-        public static void StartAndWait(this ServiceController sc, string[] arguments) {
+        public static void StartAndWait(this ServiceController sc, params string[] arguments) {
             if (sc == null) {
                 throw new ArgumentNullException(new StackTrace().GetFrame(0).GetMethod().ToString());
             }

@@ -1,11 +1,22 @@
 // Stand-in for the CDS client library's connection manager: log-in and the facades of the CDS web
-// services, all served from the stand-in's store file.
+// services, all served from the stand-in's store file. The store is this machine's, so the service
+// of another server (WSBaseUrl) cannot be reached.
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.NetworkInformation;
 using System.Security.Principal;
 using IpPbx.Configuration.Model.Info;
+using SWConfigDataClientLib.Proxies.AccessProfiles;
 using SWConfigDataClientLib.Proxies.Admin;
 using SWConfigDataClientLib.Proxies.DCF;
+using SWConfigDataClientLib.Proxies.FaxAdmin;
+using SWConfigDataClientLib.Proxies.FeatureProfiles;
 using SWConfigDataClientLib.Proxies.Files;
 using SWConfigDataClientLib.Proxies.GlobalConfig;
+using SWConfigDataClientLib.Proxies.Groups;
+using SWConfigDataClientLib.Proxies.Locations;
+using SWConfigDataClientLib.Proxies.Users;
 using SWConfigDataSharedLib.Exceptions;
 
 namespace SWConfigDataClientLib
@@ -52,6 +63,7 @@ namespace SWConfigDataClientLib
         /// </summary>
         public WindowsAuthenticationResult ApplyCurrentWindowsAccount(string domain, bool useTrustedConnection)
         {
+            this.CheckServerReachable();
             var identity = WindowsIdentity.GetCurrent();
             return new WindowsAuthenticationResult
             {
@@ -62,12 +74,54 @@ namespace SWConfigDataClientLib
         }
 
         /// <summary>
-        /// The stand-in keeps no user passwords, so a log-in with user name and password cannot be
-        /// checked and is refused as the service refuses unknown credentials.
+        /// Logs in with a user's log-in and password as set by UserEnum.SetUserCredentials.
         /// </summary>
         public UserCredentialsAuthenticationResult ApplyCredentials(string username, string password)
         {
-            throw new SBaseException("Log-in with user name and password is not available: the configuration data service stand-in keeps no user passwords.");
+            this.CheckServerReachable();
+            var userId = UserEnum.FindUserId(username, password);
+            return new UserCredentialsAuthenticationResult
+            {
+                UserName = username,
+                UserId = userId,
+                ResultType = userId == 0 ? UserCredentialsAuthenticationResultType.UserCredentialsAuthenticationResultTypeFailed
+                    : UserCredentialsAuthenticationResultType.UserCredentialsAuthenticationResultTypeSuccess,
+            };
+        }
+
+        public UserEnum GetUserEnum()
+        {
+            return new UserEnum();
+        }
+
+        public GroupEnum GetGroupEnum()
+        {
+            return new GroupEnum();
+        }
+
+        public LocationEnum GetLocationEnum()
+        {
+            return new LocationEnum();
+        }
+
+        public AccessProfileEnum GetAccessProfileEnum()
+        {
+            return new AccessProfileEnum();
+        }
+
+        public FeatureProfileEnum GetFeatureProfileEnum()
+        {
+            return new FeatureProfileEnum();
+        }
+
+        public GlobalConfigEntry GetGlobalConfigEntry()
+        {
+            return GlobalConfigEntry.Read();
+        }
+
+        public FaxAdminFacade GetFaxAdminFacade()
+        {
+            return new FaxAdminFacade();
         }
 
         public GlobalConfigItems GetGlobalConfigItems()
@@ -93,6 +147,31 @@ namespace SWConfigDataClientLib
         public FilesFacade GetFilesFacade()
         {
             return new FilesFacade();
+        }
+
+        /// <summary>
+        /// The service is reached on this machine only: WSBaseUrl empty, ".", localhost, a loopback
+        /// address or this machine's name or address.
+        /// </summary>
+        private void CheckServerReachable()
+        {
+            var host = (this.WSBaseUrl ?? string.Empty).Trim();
+            if (Uri.TryCreate(host, UriKind.Absolute, out var uri) && !string.IsNullOrEmpty(uri.Host))
+            {
+                host = uri.Host;
+            }
+            if (host.Length == 0 || host == "." || string.Equals(host, "localhost", StringComparison.OrdinalIgnoreCase)
+                || string.Equals(host, Environment.MachineName, StringComparison.OrdinalIgnoreCase)
+                || string.Equals(host, Dns.GetHostName(), StringComparison.OrdinalIgnoreCase))
+            {
+                return;
+            }
+            if (IPAddress.TryParse(host, out var address) && (IPAddress.IsLoopback(address)
+                || NetworkInterface.GetAllNetworkInterfaces().SelectMany(x => x.GetIPProperties().UnicastAddresses).Any(x => x.Address.Equals(address))))
+            {
+                return;
+            }
+            throw new SBaseException("The configuration data service on '" + host + "' cannot be reached.");
         }
     }
 }

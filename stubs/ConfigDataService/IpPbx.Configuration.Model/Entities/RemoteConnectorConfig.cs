@@ -5,6 +5,18 @@ using System.Collections.Generic;
 
 namespace IpPbx.Configuration.Model.Entities
 {
+    /// <summary>
+    /// How the remote connector's root and server certificates are had; the task file names the
+    /// modes auto and manual.
+    /// </summary>
+    public enum CertificateMode
+    {
+        Automatic,
+        Manual,
+        auto = Automatic,
+        manual = Manual,
+    }
+
     public class EndPoint
     {
         public string Host { get; set; } = string.Empty;
@@ -23,6 +35,17 @@ namespace IpPbx.Configuration.Model.Entities
         public EndPoint ConnectorEndpoint { get; set; } = new EndPoint();
 
         public DateTime? ClientCertificateExpirationDate { get; set; }
+
+        public CertificateMode CertificateMode { get; set; }
+
+        public bool CreateClientCertificatesAutomatically { get; set; }
+
+        /// <summary>
+        /// Thumbprints of the root and server certificates in the LocalMachine\My store.
+        /// </summary>
+        public string RootCertificateThumbprint { get; set; }
+
+        public string ServerCertificateThumbprint { get; set; }
 
         /// <summary>
         /// The distinct host names of both endpoints.

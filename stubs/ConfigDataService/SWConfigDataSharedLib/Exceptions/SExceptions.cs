@@ -23,4 +23,14 @@ namespace SWConfigDataSharedLib.Exceptions
         {
         }
     }
+
+    /// <summary>
+    /// A configuration data store operation that failed.
+    /// </summary>
+    public class SConfigDataException : SBaseException
+    {
+        public SConfigDataException(string message) : base(message)
+        {
+        }
+    }
 }

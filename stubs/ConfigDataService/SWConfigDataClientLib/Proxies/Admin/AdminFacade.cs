@@ -1,12 +1,19 @@
 // Stand-in for the CDS admin facade: the Beldanix configuration and certificate info of the server
-// profile, the control center configuration and admin users, served from the stand-in's store file;
-// and the online DNS registration, which this system cannot reach.
+// profile, the control center configuration and admin users, the mail server configuration, the
+// administrative profiles, users' log-ins, the connected sites and the remote connector's
+// certificates (in LocalMachine\My), served from the stand-in's store file; and the online DNS
+// registration, which this system cannot reach.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Security.Cryptography.X509Certificates;
 using ConfigDataService.StandIn;
+using IpPbx.Certificate;
 using IpPbx.Configuration.Model.Entities;
 using IpPbx.Configuration.Model.Info;
+using SWConfigDataLib.Datamanager;
+using SWConfigDataLib.Factories;
 using SWConfigDataSharedLib.Exceptions;
 
 namespace SWConfigDataClientLib.Proxies.Admin
@@ -127,6 +134,160 @@ namespace SWConfigDataClientLib.Proxies.Admin
         public void RemoveDnsChallenge(string profile)
         {
             throw OnlineDnsUnreachable();
+        }
+
+        public MailServerConfiguration GetMailServerConfiguration()
+        {
+            var config = new DMGlobalConfig(null);
+            return new MailServerConfiguration
+            {
+                MailMode = (MailMode)Convert.ToInt32(config.ReadGlobalConfigItem("CDS", "GlobalConfig", "MailMode", 0, false)),
+                SmtpServer = config.ReadGlobalConfigItem("CDS", "GlobalConfig", "MailServer") as string,
+                SmtpPort = Convert.ToInt32(config.ReadGlobalConfigItem("CDS", "GlobalConfig", "SmtpPort", 0, false)),
+                SenderAddress = config.ReadGlobalConfigItem("CDS", "GlobalConfig", "VoiceMailSenderAddress") as string,
+                SmtpUserName = config.ReadGlobalConfigItem("Server", "Mail", "SmtpUserName") as string,
+                UseSmtpAuthentication = Convert.ToBoolean(config.ReadGlobalConfigItem("Server", "Mail", "UseSmtpAuthentication", false, false)),
+                SmtpWithTls = Convert.ToBoolean(config.ReadGlobalConfigItem("Server", "Mail", "SmtpWithTls", false, false)),
+            };
+        }
+
+        /// <summary>
+        /// Stores the configuration; a new password is kept encrypted.
+        /// </summary>
+        public void PutMailServerConfiguration(MailServerConfiguration configuration)
+        {
+            var config = new DMGlobalConfig(null);
+            config.WriteGlobalConfigItem("CDS", "GlobalConfig", "MailMode", (int)configuration.MailMode);
+            config.WriteGlobalConfigItem("CDS", "GlobalConfig", "MailServer", configuration.SmtpServer);
+            config.WriteGlobalConfigItem("CDS", "GlobalConfig", "SmtpPort", configuration.SmtpPort);
+            config.WriteGlobalConfigItem("CDS", "GlobalConfig", "VoiceMailSenderAddress", configuration.SenderAddress);
+            config.WriteGlobalConfigItem("Server", "Mail", "SmtpUserName", configuration.SmtpUserName);
+            config.WriteGlobalConfigItem("Server", "Mail", "UseSmtpAuthentication", configuration.UseSmtpAuthentication);
+            config.WriteGlobalConfigItem("Server", "Mail", "SmtpWithTls", configuration.SmtpWithTls);
+            if (configuration.NewSmtpPasswordSet)
+            {
+                config.WriteGlobalConfigItem("Server", "Mail", "SmtpPasswordEncrypted", EncryptionCertificateProvider.GetDefault().Encrypt(configuration.NewSmtpPassword ?? string.Empty));
+            }
+        }
+
+        public AdminProfilesView GetAdminProfilesView()
+        {
+            var view = new AdminProfilesView();
+            view.AddRange(StoreList.Read<AdminProfile>(AdminProfile.StoreKey)
+                .Select(x => new AdminProfileEntry { AdminProfileID = x.AdminProfileID, Name = x.Name, DisplayName = x.DisplayName ?? x.Name }));
+            return view;
+        }
+
+        /// <summary>
+        /// The ID of the user with that log-in, 0 when there is none.
+        /// </summary>
+        public int GetUserIdByLogin(string login)
+        {
+            return StoreList.Read<User>(User.StoreKey).Find(x => string.Equals(x.Login, login, StringComparison.OrdinalIgnoreCase))?.UserID ?? 0;
+        }
+
+        /// <summary>
+        /// The sites of the inter-site installation; this server is the local site, registered in
+        /// the store when it is not yet.
+        /// </summary>
+        public List<ConnectedSiteEntry> GetConnectedSites()
+        {
+            var sites = StoreList.Update<Site>(Site.StoreKey, list =>
+            {
+                if (!list.Any(x => x.IsLocal))
+                {
+                    list.Add(new Site { SiteId = list.Count == 0 ? 1 : list.Max(x => x.SiteId) + 1, Name = Dns.GetHostName(), IsLocal = true });
+                }
+            });
+            return sites.Select(x => new ConnectedSiteEntry { ConnectedIpPbxID = x.SiteId, Name = x.Name, IsLocalSite = x.IsLocal }).ToList();
+        }
+
+        public bool IsRootCertificateAvailable()
+        {
+            return FindCertificate(RemoteConnector().RootCertificateThumbprint) != null;
+        }
+
+        public bool IsServerCertificateAvailable()
+        {
+            return FindCertificate(RemoteConnector().ServerCertificateThumbprint) != null;
+        }
+
+        /// <summary>
+        /// The stand-in keeps the root's key in the machine store (system managed) and issues no
+        /// user client certificates.
+        /// </summary>
+        public RemoteConnectorCertificateInfo GetRemoteConnectorCertificateInfo()
+        {
+            var rootCert = this.IsRootCertificateAvailable();
+            return new RemoteConnectorCertificateInfo { RootCert = rootCert, ManagedCertificateSecurity = rootCert, NumberUserClientCerts = 0 };
+        }
+
+        /// <summary>
+        /// Replaces the remote connector's root and server certificates (for the connector
+        /// endpoint's host, else this server) with new ones in LocalMachine\My.
+        /// </summary>
+        public void CreateAllRemoteConnectorCertificates(bool delteAllUserCertificates)
+        {
+            var config = RemoteConnector();
+            var host = string.IsNullOrWhiteSpace(config.ConnectorEndpoint?.Host) ? Dns.GetHostName() : config.ConnectorEndpoint.Host;
+            var flags = X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet;
+            var generator = new X509CertGenerator();
+            generator.SetDistinguishedNames("Remote Connector Root " + host, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, null);
+            var root = generator.CreateRootCert(flags);
+            generator.SetDistinguishedNames(host, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, new List<string> { host });
+            var server = generator.CreateServerCert(root, flags, true);
+            this.DeleteRootCertificate();
+            RemoveCertificate(config.ServerCertificateThumbprint);
+            var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
+            store.Open(OpenFlags.ReadWrite | OpenFlags.MaxAllowed);
+            store.Add(root);
+            store.Add(server);
+            store.Close();
+            Store.Update<RemoteConnectorConfig>(RemoteConnectorConfig.StoreKey, x =>
+            {
+                x.RootCertificateThumbprint = root.Thumbprint;
+                x.ServerCertificateThumbprint = server.Thumbprint;
+            });
+        }
+
+        public void DeleteRootCertificate()
+        {
+            RemoveCertificate(RemoteConnector().RootCertificateThumbprint);
+            Store.Update<RemoteConnectorConfig>(RemoteConnectorConfig.StoreKey, x => x.RootCertificateThumbprint = null);
+        }
+
+        /// <summary>
+        /// Releases the facade; the stand-in holds no connection to give back.
+        /// </summary>
+        public void FreeForReuse()
+        {
+        }
+
+        private static RemoteConnectorConfig RemoteConnector() => Store.Read<RemoteConnectorConfig>(RemoteConnectorConfig.StoreKey) ?? new RemoteConnectorConfig();
+
+        private static X509Certificate2 FindCertificate(string thumbprint)
+        {
+            if (string.IsNullOrEmpty(thumbprint))
+            {
+                return null;
+            }
+            var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
+            store.Open(OpenFlags.ReadOnly);
+            var found = store.Certificates.Find(X509FindType.FindByThumbprint, thumbprint, false);
+            store.Close();
+            return found.Count > 0 ? found[0] : null;
+        }
+
+        private static void RemoveCertificate(string thumbprint)
+        {
+            var certificate = FindCertificate(thumbprint);
+            if (certificate != null)
+            {
+                var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
+                store.Open(OpenFlags.ReadWrite | OpenFlags.MaxAllowed);
+                store.Remove(certificate);
+                store.Close();
+            }
         }
 
         private static string ConfigurationKey(string profile) => "BeldanixConfiguration/" + profile;

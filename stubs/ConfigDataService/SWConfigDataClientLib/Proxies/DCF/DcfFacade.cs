@@ -1,6 +1,7 @@
 // Stand-in for the CDS facade of the device configuration framework (DCF): the phones' provisioning
 // URL and the DCF devices, served from the stand-in's store file ("DcfProvisioning", "UserDcfDevices"),
-// and the vendor packages ("VendorPackages"), imported from package files in "Files".
+// and the vendor packages ("VendorPackages"), imported from package files in "Files". The online
+// firmware information service (FIS) cannot be reached from this system.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,6 +21,19 @@ namespace SWConfigDataClientLib.Proxies.DCF
         private const string ProvisioningKey = "DcfProvisioning";
         private const string DevicesKey = "UserDcfDevices";
         private const int ProvisioningPort = 9100;
+
+        /// <summary>
+        /// Milliseconds a service call may take.
+        /// </summary>
+        public int Timeout { get; set; }
+
+        /// <summary>
+        /// Fetches the phones' firmware information from the online firmware information service.
+        /// </summary>
+        public bool UpdateDcfFirmwareInfosFromFis()
+        {
+            throw new SBaseException("The firmware information service cannot be reached from this system.");
+        }
 
         /// <summary>
         /// Marks the LDAP configuration as changed, so phones fetch it with their next provisioning.

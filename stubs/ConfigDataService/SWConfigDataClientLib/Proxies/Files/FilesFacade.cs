@@ -1,5 +1,10 @@
 // Stand-in for the CDS client library's files service facade: files kept in the stand-in's store.
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using ConfigDataService.StandIn;
+using IpPbx.Configuration.Model.Entities;
 using SWConfigDataClientLib.SProxyObject;
 using SWConfigDataWSLib.Server.FileDataLocations;
 
@@ -9,13 +14,20 @@ namespace SWConfigDataClientLib.Proxies.Files
     {
         Global,
         User,
-        Group
+        Group,
+        SW_FILE_SCOPE_DEFAULT = Global,
     }
 
     public enum PreDefinedFileCategory
     {
         Misc,
-        Vendor
+        Vendor,
+        Document,
+        SW_FILE_PREDEF_CAT_DOCUMENT = Document,
+    }
+
+    public class FileListPrimaryCollection : List<FileListEntry>
+    {
     }
 
     public class FilesFacade
@@ -30,6 +42,25 @@ namespace SWConfigDataClientLib.Proxies.Files
                 scope == FileScope.User ? userOrGroupId : 0, scope == FileScope.Group ? userOrGroupId : 0, hidden, isPrivate, description,
                 system, readOnly, compressed, culture, sourceFileName, overwrite, 0, false, null);
             return new FileListEntry { FileID = fileId, Name = name };
+        }
+
+        /// <summary>
+        /// The stored files of that name, scope, category and user or group; hidden ones only with
+        /// includeHidden.
+        /// </summary>
+        public FileListPrimaryCollection GetFileList(string name, FileScope scope, PreDefinedFileCategory category, int userOrGroupId, bool includeHidden)
+        {
+            var list = new FileListPrimaryCollection();
+            list.AddRange(StoreList.Read<IpPbxFile>(IpPbxFile.StoreKey)
+                .Where(x => string.Equals(x.Name, name, StringComparison.OrdinalIgnoreCase) && x.Scope == (int)scope && x.Category == category.ToString()
+                    && (scope == FileScope.User ? x.UserID : scope == FileScope.Group ? x.GroupID : 0) == userOrGroupId && (includeHidden || !x.Hidden))
+                .Select(x => new FileListEntry { FileID = x.FileID, Name = x.Name }));
+            return list;
+        }
+
+        public void DeleteIpPbxFile(Guid fileId)
+        {
+            SWConfigDataLib.File.DMFiles.DeleteFile(fileId);
         }
     }
 }
