@@ -24,6 +24,7 @@ using Serilog.Events;
 using Xunit;
 using BeldanixConfiguration = IpPbx.Configuration.Model.Entities.BeldanixConfiguration;
 using InstallationState = Beldanix.Contracts.Models.InstallationState;
+using CertificateMode = Beldanix.Contracts.Models.CertificateMode;
 
 namespace Tests
 {
