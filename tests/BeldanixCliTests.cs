@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.CommandLine;
 using System.Linq;
+using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using Beldanix.Adapter.CDSAccess;
@@ -45,8 +47,6 @@ namespace Tests
         private bool cdsServiceRegistered;
         private const string CdsServiceKey = @"SYSTEM\CurrentControlSet\Services\IpPbxCDS";
         private const string ConfigurationKey = "BeldanixConfiguration/IpPbxServer";
-        // The verb of the VelvodexON DNS group, as CommandlineParser names it.
-        private const string DnsVerb = "sw" + "yxondns";
 
         public BeldanixCliTests()
         {
@@ -85,9 +85,13 @@ namespace Tests
 
         private void RegisterCdsService()
         {
-            this.cdsServiceRegistered = true;
             using (var localMachine = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
             {
+                using (var existing = localMachine.OpenSubKey(CdsServiceKey))
+                {
+                    this.cdsServiceRegistered = existing == null;
+                }
+
                 localMachine.CreateSubKey(CdsServiceKey).Dispose();
             }
         }
@@ -121,6 +125,18 @@ namespace Tests
 
             this.thumbprints.Add(new X509Certificate2(certificate.GetEncoded()).Thumbprint);
             return this.thumbprints.Last();
+        }
+
+        /// <summary>
+        /// The verb of the VelvodexON DNS group, found by its description in the parser's commands.
+        /// </summary>
+        private static string DnsVerb()
+        {
+            using (var engine = new CommandlineEngine())
+            {
+                var root = (RootCommand)typeof(CommandlineParser).GetField("_rootCommand", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(new CommandlineParser(engine));
+                return root.Children.OfType<Command>().Single(command => command.Description == "Commands using VelvodexON DNS.").Name;
+            }
         }
 
         private int Run(params string[] args)
@@ -160,7 +176,7 @@ namespace Tests
                 Assert.Contains("  " + verb + " ", help);
             }
 
-            foreach (var expertVerb in new[] { "install", DnsVerb, "renew-letsencrypt" })
+            foreach (var expertVerb in new[] { "install", DnsVerb(), "renew-letsencrypt" })
             {
                 Assert.DoesNotContain(expertVerb, help);
             }
@@ -199,14 +215,14 @@ namespace Tests
 
         [Theory]
         [InlineData("configure automatic -e a@b.example")]
-        [InlineData(DnsVerb + " update")]
-        [InlineData(DnsVerb + " challenge add -t x")]
-        [InlineData(DnsVerb + " challenge remove")]
+        [InlineData("{dns} update")]
+        [InlineData("{dns} challenge add -t x")]
+        [InlineData("{dns} challenge remove")]
         [InlineData("renew-letsencrypt")]
         [InlineData("unregister -y")]
         public void OnlineLicensingVerbsAreRefusedWithoutOnlineLicensing(string verb)
         {
-            Assert.Equal(3, this.Run(verb.Split(' ')));
+            Assert.Equal(3, this.Run(verb.Replace("{dns}", DnsVerb()).Split(' ')));
             Assert.Contains("For this command Velvodex Online Licensing must be used.", this.messages);
             Assert.Null(Store.Read<BeldanixConfiguration>(ConfigurationKey));
         }

@@ -21,6 +21,7 @@ namespace Tests
         {
             var file = WriteTaskFile("<IpPbxConfiguration><Task>");
             Assert.Throws<XmlException>(() => new ConfigurationEngine().LoadTaskConfiguration(file, true));
+            File.Delete(file);
         }
 
         [Fact]
@@ -34,6 +35,7 @@ namespace Tests
             Assert.Throws<TypeLoadException>(() => engine.LoadTaskConfiguration(file, true));
             Assert.Contains(messages, m => m.Contains("Type not found No.Such.Task, NoSuchAssembly"));
             Assert.Empty(engine.TaskQueue);
+            File.Delete(file);
         }
     }
 }

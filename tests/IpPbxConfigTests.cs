@@ -36,14 +36,22 @@ namespace Tests
     /// one collection of all console and store users).
     /// </summary>
     [Collection("Store")]
-    public class IpPbxConfigTests
+    public class IpPbxConfigTests : IDisposable
     {
         private const string Ns = "http://www.pbxvendor.example/schemas/2008/IpPbxConfiguration";
+        private static readonly List<string> TaskFiles = new List<string>();
+
+        public void Dispose()
+        {
+            TaskFiles.ForEach(File.Delete);
+            TaskFiles.Clear();
+        }
 
         private static string WriteTaskFile(string xml)
         {
             var file = Path.GetTempFileName();
             File.WriteAllText(file, xml);
+            TaskFiles.Add(file);
             return file;
         }
 
@@ -203,24 +211,39 @@ namespace Tests
         }
 
         [Fact]
-        public void UploadVendorPckgsImportsThePackageBesideTheProgramIntoTheStore()
+        public void UploadVendorPckgsImportsThePackagesBesideTheProgramAndSkipsOnesWithoutContent()
         {
-            var zip = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "IpPbx.DCF.Provisioning.Acme.zip");
+            var folder = AppDomain.CurrentDomain.BaseDirectory;
+            var withContent = Path.Combine(folder, "IpPbx.DCF.Provisioning.Acme.zip");
+            var withoutContent = Path.Combine(folder, "IpPbx.DCF.Provisioning.Broken.zip");
             var packageFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
             try
             {
                 new Content { PackageId = "acme-pkg", Version = "2.0", VendorName = "Acme" }.SerializeToFile(Path.Combine(packageFolder, "content.xml"));
-                ZipFile.CreateFromDirectory(packageFolder, zip);
+                File.WriteAllText(Path.Combine(packageFolder, "template.xml"), "<template/>");
+                ZipFile.CreateFromDirectory(packageFolder, withContent);
+                File.Delete(Path.Combine(packageFolder, "content.xml"));
+                ZipFile.CreateFromDirectory(packageFolder, withoutContent);
                 new SDBConnection("Data Source=localhost;Initial Catalog=IpPbx;User ID=pbx;Password=secret").WriteToRegistry("Ippbx ConfigDataStore Configuration");
 
                 Assert.Equal(0, IpPbxConfigTests.Run("/uploadVendorPckgs").ExitCode);
+                Assert.Equal(0, IpPbxConfigTests.Run("/uploadVendorPckgs").ExitCode);
                 var package = Assert.Single(Store.Read<List<VendorPackage>>(VendorPackage.StoreKey));
-                Assert.Equal(("acme-pkg", VendorPackageState.Active), (package.PackageId, package.State));
+                Assert.Equal(("acme-pkg", "2.0", "Acme", VendorPackageState.Active), (package.PackageId, package.Version, package.VendorName, package.State));
+                var file = Assert.Single(Store.Read<List<IpPbxFile>>(IpPbxFile.StoreKey));
+                Assert.Equal((file.FileID, "Vendor"), (package.FileID, file.Category));
             }
             finally
             {
-                File.Delete(zip);
+                File.Delete(withContent);
+                File.Delete(withoutContent);
                 Directory.Delete(packageFolder, true);
+                // Setup unpacks each package into the temp folder, under the package's vendor name.
+                foreach (var unpacked in new[] { "Acme", "Broken" }.Select(name => Path.Combine(Path.GetTempPath(), name)).Where(Directory.Exists))
+                {
+                    Directory.Delete(unpacked, true);
+                }
+                File.Delete(Path.Combine(Path.GetTempPath(), "acme-pkg.zip"));
             }
         }
     }

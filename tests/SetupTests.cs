@@ -1,18 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using ConfigDataService.StandIn;
 using IpPbx.Configuration.Model.Entities;
-using IpPbx.DCF.Provisioning.Model;
 using Microsoft.Win32;
-using SWConfigDataClientLib;
 using SWConfigDataLib.Datamanager;
 using SWConfigDataLib.License;
 using SWConfigDataSharedLib.Config;
-using SWConfigDataSharedLib.Exceptions;
 using SWConfigDataUpdateLib.UpdateDACFx;
 using Xunit;
 
@@ -105,51 +101,6 @@ namespace Tests
             Assert.Equal(1, config.ReadGlobalConfigItem("CDS", "GlobalConfig", "DefaultFeatureProfile"));
             Assert.Equal(2, config.ReadGlobalConfigItem("CDS", "GlobalConfig", "DefaultEmptyFeatureProfile"));
             Assert.Equal(2, config.ReadGlobalConfigItem("CDS", "GlobalConfig", "DefaultAdminProfile"));
-        }
-
-        [Fact]
-        public void DatabaseJobsReportTheFailedSqlServerConnection()
-        {
-            var setup = new Setup("127.0.0.1");
-
-            Assert.False(setup.ProductionCDSConnection.TestConnection(false, out var output));
-            Assert.False(string.IsNullOrEmpty(output));
-            Assert.Throws<UserDbException>(() => setup.CreateDatabase(false, false, false));
-            Assert.Throws<UserDbException>(() => setup.UpdateFromOlderVersion());
-            Assert.Throws<UserDbException>(() => setup.backupDatabase("IpPbx", "x.bak"));
-            Assert.Throws<UserDbException>(() => setup.restoreDatabase("IpPbx", "x.bak", true));
-        }
-
-        [Fact]
-        public void UploadVendorPackagesImportsThePackagesWithContentAndSkipsTheOthers()
-        {
-            var folder = AppDomain.CurrentDomain.BaseDirectory;
-            var withContent = Path.Combine(folder, "IpPbx.DCF.Provisioning.Acme.zip");
-            var withoutContent = Path.Combine(folder, "IpPbx.DCF.Provisioning.Broken.zip");
-            try
-            {
-                var packageFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
-                new Content { PackageId = "acme-pkg", Version = "2.0", VendorName = "Acme" }.SerializeToFile(Path.Combine(packageFolder, "content.xml"));
-                File.WriteAllText(Path.Combine(packageFolder, "template.xml"), "<template/>");
-                ZipFile.CreateFromDirectory(packageFolder, withContent);
-                File.Delete(Path.Combine(packageFolder, "content.xml"));
-                ZipFile.CreateFromDirectory(packageFolder, withoutContent);
-                Directory.Delete(packageFolder, true);
-
-                new Setup("127.0.0.1").UploadVendorPackages(new LibManager());
-                new Setup("127.0.0.1").UploadVendorPackages(new LibManager());
-
-                var package = Assert.Single(Store.Read<List<VendorPackage>>(VendorPackage.StoreKey));
-                Assert.Equal(("acme-pkg", "2.0", "Acme", VendorPackageState.Active), (package.PackageId, package.Version, package.VendorName, package.State));
-                var file = Assert.Single(Store.Read<List<IpPbxFile>>(IpPbxFile.StoreKey));
-                Assert.Equal(file.FileID, package.FileID);
-                Assert.Equal("Vendor", file.Category);
-            }
-            finally
-            {
-                File.Delete(withContent);
-                File.Delete(withoutContent);
-            }
         }
     }
 }

@@ -293,7 +293,7 @@ namespace Beldanix.Engine
                 return false;
             }
 
-            // In Certificate mode a differing host only produces a warning, and validation
+            // In Manual mode a differing host only produces a warning, and validation
             // continues.
             if (beldanixConfig.TlsCertificateMode == CertificateMode.Manual &&
                 !remoteConnectorAccessInfo.AuthenticationEndpointHost.Equals(beldanixConfig.Servername,

@@ -16,14 +16,7 @@ using Beldanix.Contracts.Interfaces;
 using Beldanix.Contracts.Models;
 using IpPbxConfigUtility;
 using Newtonsoft.Json.Linq;
-using Org.BouncyCastle.Asn1.X509;
-using Org.BouncyCastle.Crypto;
-using Org.BouncyCastle.Crypto.Generators;
-using Org.BouncyCastle.Crypto.Operators;
-using Org.BouncyCastle.Math;
-using Org.BouncyCastle.Pkcs;
-using Org.BouncyCastle.Security;
-using Org.BouncyCastle.X509;
+using IpPbx.Certificate;
 using Serilog;
 using SWConfigDataSharedLib.Config;
 
@@ -44,7 +37,6 @@ namespace Beldanix.Adapter.Windows
         private const int AlmostExpiredDays = 30;
         // Stays under the 825 days that clients accept for a TLS server certificate.
         private const int SelfSignedValidityDays = 820;
-        private const int SelfSignedKeySize = 2048;
         private const X509KeyStorageFlags MachineKeyFlags = X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet | X509KeyStorageFlags.Exportable;
 
         private readonly ILogger logger;
@@ -348,50 +340,10 @@ namespace Beldanix.Adapter.Windows
         {
             try
             {
-                var random = new SecureRandom();
-                var keyPairGenerator = new RsaKeyPairGenerator();
-                keyPairGenerator.Init(new KeyGenerationParameters(random, SelfSignedKeySize));
-                var keyPair = keyPairGenerator.GenerateKeyPair();
-
-                var subject = new X509Name("CN=" + subjectName);
-                var generator = new X509V3CertificateGenerator();
-                generator.SetSerialNumber(BigInteger.ProbablePrime(120, random));
-                generator.SetIssuerDN(subject);
-                generator.SetSubjectDN(subject);
-                generator.SetNotBefore(DateTime.UtcNow.AddDays(-1));
-                generator.SetNotAfter(DateTime.UtcNow.AddDays(SelfSignedValidityDays));
-                generator.SetPublicKey(keyPair.Public);
-                generator.AddExtension(X509Extensions.BasicConstraints, true, new BasicConstraints(false));
-                generator.AddExtension(X509Extensions.KeyUsage, true, new KeyUsage(KeyUsage.DigitalSignature | KeyUsage.KeyEncipherment));
-                generator.AddExtension(X509Extensions.ExtendedKeyUsage, false, new ExtendedKeyUsage(KeyPurposeID.id_kp_serverAuth));
-
-                var alternativeNames = new List<GeneralName>();
-                if (!string.IsNullOrWhiteSpace(subjectAlternativeName))
-                {
-                    alternativeNames.Add(new GeneralName(GeneralName.DnsName, subjectAlternativeName));
-                }
-
-                if (subjectAlternativeIpAddress != null)
-                {
-                    alternativeNames.Add(new GeneralName(GeneralName.IPAddress, subjectAlternativeIpAddress.ToString()));
-                }
-
-                if (alternativeNames.Count > 0)
-                {
-                    generator.AddExtension(X509Extensions.SubjectAlternativeName, false, new GeneralNames(alternativeNames.ToArray()));
-                }
-
-                var bouncyCertificate = generator.Generate(new Asn1SignatureFactory("SHA256WITHRSA", keyPair.Private, random));
-
-                // Handed over as PKCS#12, the one form that carries the private key into X509Certificate2.
-                var pkcs12 = new Pkcs12StoreBuilder().Build();
-                pkcs12.SetKeyEntry(subjectName, new AsymmetricKeyEntry(keyPair.Private), new[] { new X509CertificateEntry(bouncyCertificate) });
-                var transferPassword = Guid.NewGuid().ToString("N");
-                using (var stream = new MemoryStream())
-                {
-                    pkcs12.Save(stream, transferPassword.ToCharArray(), random);
-                    return Result.Ok(new X509Certificate2(stream.ToArray(), transferPassword, MachineKeyFlags));
-                }
+                var generator = new X509CertGenerator { ValiditySpan = TimeSpan.FromDays(SelfSignedValidityDays) };
+                var alternativeNames = new[] { subjectAlternativeName, subjectAlternativeIpAddress?.ToString() }.Where(name => !string.IsNullOrWhiteSpace(name)).ToList();
+                generator.SetDistinguishedNames(subjectName, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, alternativeNames);
+                return Result.Ok(generator.CreateSelfSignedCert(MachineKeyFlags));
             }
             catch (Exception ex)
             {

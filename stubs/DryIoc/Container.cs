@@ -42,14 +42,14 @@ namespace DryIoc
             this.Add(new Registration(typeof(TService), serviceKey) { ImplementationType = typeof(TImplementation), Reuse = reuse ?? Reuse.Transient });
         }
 
-        public void RegisterInstance<TService>(TService instance, object serviceKey = null)
+        public void RegisterInstance<TService>(TService instance)
         {
-            this.Add(new Registration(typeof(TService), serviceKey) { Instance = instance, Reuse = Reuse.Singleton });
+            this.Add(new Registration(typeof(TService), null) { Instance = instance, Reuse = Reuse.Singleton });
         }
 
-        public TService Resolve<TService>(object serviceKey = null)
+        public TService Resolve<TService>()
         {
-            return (TService)this.Resolve(typeof(TService), serviceKey);
+            return (TService)this.Resolve(typeof(TService), null);
         }
 
         public void Dispose()

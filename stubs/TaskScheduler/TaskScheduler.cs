@@ -66,17 +66,8 @@ namespace TaskScheduler
                 pDefinition.Principal.UserId = userId.ToString();
             }
 
-            if ((creation & _TASK_CREATION.TASK_DISABLE) != 0)
-            {
-                pDefinition.Settings.Enabled = false;
-            }
-
             var task = new RegisteredTask(taskPath, pDefinition);
-            if ((creation & _TASK_CREATION.TASK_VALIDATE_ONLY) == 0)
-            {
-                TaskStore.Write(task);
-            }
-
+            TaskStore.Write(task);
             return task;
         }
 

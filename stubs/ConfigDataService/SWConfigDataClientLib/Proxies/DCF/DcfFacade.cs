@@ -1,5 +1,5 @@
 // Stand-in for the CDS facade of the device configuration framework (DCF): the phones' provisioning
-// URL and the DCF devices, served from the stand-in's store file ("DcfProvisioning", "UserDcfDevices"),
+// URL and the DCF devices, served from the stand-in's store file ("DcfProvisioning", "DcfDevices"),
 // and the vendor packages ("VendorPackages"), imported from package files in "Files". The online
 // firmware information service (FIS) cannot be reached from this system.
 using System;
@@ -8,10 +8,10 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Net;
-using System.Xml.Linq;
 using ConfigDataService.StandIn;
 using IpPbx.Configuration.Model.Entities;
 using IpPbx.Configuration.Model.Parameters;
+using IpPbx.DCF.Provisioning.Model;
 using SWConfigDataSharedLib.Exceptions;
 
 namespace SWConfigDataClientLib.Proxies.DCF
@@ -19,7 +19,6 @@ namespace SWConfigDataClientLib.Proxies.DCF
     public class DcfFacade
     {
         private const string ProvisioningKey = "DcfProvisioning";
-        private const string DevicesKey = "UserDcfDevices";
         private const int ProvisioningPort = 9100;
 
         /// <summary>
@@ -75,7 +74,7 @@ namespace SWConfigDataClientLib.Proxies.DCF
             });
         }
 
-        public List<UserDcfDevice> GetUserDcfDevices(UserDcfDeviceQueryParameters parameters, out int totalCount)
+        public List<DcfDevice> GetUserDcfDevices(UserDcfDeviceQueryParameters parameters, out int totalCount)
         {
             var devices = this.Devices().Where(d => parameters == null || d.DcfDeviceType == parameters.DcfDeviceType).ToList();
             totalCount = devices.Count;
@@ -93,7 +92,7 @@ namespace SWConfigDataClientLib.Proxies.DCF
             {
                 throw new SBaseException("Vendor package file " + fileId + " not found");
             }
-            XElement content;
+            Content content;
             using (var zip = new ZipArchive(new MemoryStream(file.Data), ZipArchiveMode.Read))
             {
                 var entry = zip.GetEntry("content.xml");
@@ -101,16 +100,16 @@ namespace SWConfigDataClientLib.Proxies.DCF
                 {
                     throw new SBaseException("Vendor package file " + file.Name + " holds no content.xml");
                 }
-                using (var stream = entry.Open())
+                using (var reader = new StreamReader(entry.Open()))
                 {
-                    content = XElement.Load(stream);
+                    content = Content.Deserialize(reader.ReadToEnd());
                 }
             }
             var package = new VendorPackage
             {
-                PackageId = (string)content.Attribute("PackageId"),
-                Version = (string)content.Attribute("Version"),
-                VendorName = (string)content.Element("VendorName"),
+                PackageId = content.PackageId,
+                Version = content.Version,
+                VendorName = content.VendorName,
                 State = VendorPackageState.Inactive,
                 FileID = fileId
             };
@@ -148,9 +147,9 @@ namespace SWConfigDataClientLib.Proxies.DCF
                 ?? throw new SBaseException("Vendor package " + packageId + " " + version + " not found");
         }
 
-        private List<UserDcfDevice> Devices()
+        private List<DcfDevice> Devices()
         {
-            return Store.Read<List<UserDcfDevice>>(DevicesKey) ?? new List<UserDcfDevice>();
+            return StoreList.Read<DcfDevice>(DcfDevice.StoreKey);
         }
     }
 
