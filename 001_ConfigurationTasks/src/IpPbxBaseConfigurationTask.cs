@@ -6,8 +6,8 @@ using IpPbxConfigurationEngine;
 namespace ConfigurationTasks
 {
     /// <summary>
-    /// Base of the IpPbx configuration tasks: the installation modes the task file selects, the
-    /// parameter checks in the form the tasks call them, and the CDS service settings.
+    /// Base of the IpPbx configuration tasks: the installation modes the task file selects and the
+    /// CDS service settings.
     /// </summary>
     public abstract class IpPbxBaseConfigurationTask : BaseConfigurationTask
     {
@@ -37,13 +37,6 @@ namespace ConfigurationTasks
         /// </summary>
         protected bool IsPowerCloudMode => this.IsParameterPresent("PowerCloudMode", true)
             && this.Parameters["PowerCloudMode"].ToString() == "true";
-
-        // The tasks name the engine's noLogging flag ignoreQuotes.
-        protected new bool IsParameterPresent(string parameterName, bool ignoreQuotes) => base.IsParameterPresent(parameterName, ignoreQuotes);
-
-        protected new bool IsParameterBoolean(string parameterName, bool ignoreQuotes) => base.IsParameterBoolean(parameterName, ignoreQuotes);
-
-        protected new bool IsParameterNumeric(string parameterName, bool ignoreQuotes) => base.IsParameterNumeric(parameterName, ignoreQuotes);
 
         /// <summary>
         /// Sets the application setting of the CDS web service library in the service's config file

@@ -60,7 +60,7 @@ namespace ConfigurationTasks
         {
             get
             {
-                if (!IsParameterPresent("SystemManagedCertificateSecurity", ignoreQuotes: true)) return false;
+                if (!IsParameterPresent("SystemManagedCertificateSecurity", noLogging: true)) return false;
                 if (!IsParameterBoolean("SystemManagedCertificateSecurity")) return false;
                 return (bool)Parameters["SystemManagedCertificateSecurity"];
             }
@@ -80,7 +80,7 @@ namespace ConfigurationTasks
             retVal &= IsParameterPresent("IpPbxServerName");
             retVal &= IsParameterPresent("CertificateMode");
 
-            if (IsParameterBoolean("EnableRemoteAccess", ignoreQuotes: true) && Convert.ToBoolean(Parameters["EnableRemoteAccess"]))
+            if (IsParameterBoolean("EnableRemoteAccess", noLogging: true) && Convert.ToBoolean(Parameters["EnableRemoteAccess"]))
             {
                 // When all four endpoint values are missing or empty, nothing is checked and
                 // remoteAndAuthParameterValid stays false, so ConfigureEndpoints leaves the stored
@@ -125,9 +125,9 @@ namespace ConfigurationTasks
                 // With remote access off, the values are only recorded, not required; a malformed
                 // value does not fail validation here.
                 parametersPresentAndCorrectFormat["ConnectorEndpoint"] = ParameterPresentAndNotEmpty("ConnectorEndpoint");
-                parametersPresentAndCorrectFormat["ConnectorPort"] = IsParameterNumeric("ConnectorPort", ignoreQuotes: true);
+                parametersPresentAndCorrectFormat["ConnectorPort"] = IsParameterNumeric("ConnectorPort", noLogging: true);
                 parametersPresentAndCorrectFormat["AuthenticationEndpoint"] = ParameterPresentAndNotEmpty("AuthenticationEndpoint");
-                parametersPresentAndCorrectFormat["AuthenticationPort"] = IsParameterNumeric("AuthenticationPort", ignoreQuotes: true);
+                parametersPresentAndCorrectFormat["AuthenticationPort"] = IsParameterNumeric("AuthenticationPort", noLogging: true);
             }
 
             if (retVal)
@@ -239,7 +239,7 @@ namespace ConfigurationTasks
                 ConfigureRemoteConnectorRegistry(Parameters["AdditionalTcpForwardingPortsCloud"].ToString());
             }
 
-            if (!IsPowerCloudMode && IsParameterPresent("AdditionalTcpForwardingPorts", ignoreQuotes: true))
+            if (!IsPowerCloudMode && IsParameterPresent("AdditionalTcpForwardingPorts", noLogging: true))
             {
                 ConfigureRemoteConnectorRegistry(Parameters["AdditionalTcpForwardingPorts"].ToString());
             }
@@ -255,8 +255,8 @@ namespace ConfigurationTasks
             // END
 
             config = globalConfigEnum.GetRemoteConnectorConfig();
-            enabledRemoteAccess = IsParameterBoolean("EnableRemoteAccess", ignoreQuotes: true) && Convert.ToBoolean(Parameters["EnableRemoteAccess"]);
-            overwriteExistingRemoteAccess = IsParameterBoolean("OverwriteEndpointConfiguration", ignoreQuotes: true) && Convert.ToBoolean(Parameters["OverwriteEndpointConfiguration"]);
+            enabledRemoteAccess = IsParameterBoolean("EnableRemoteAccess", noLogging: true) && Convert.ToBoolean(Parameters["EnableRemoteAccess"]);
+            overwriteExistingRemoteAccess = IsParameterBoolean("OverwriteEndpointConfiguration", noLogging: true) && Convert.ToBoolean(Parameters["OverwriteEndpointConfiguration"]);
             // Remote access counts as configured only when both endpoints exist; this decides
             // whether the enabled flag may be set without an overwrite.
             remoteAccessConfigFound = config.AuthenticationEndpoint != null && config.ConnectorEndpoint != null;
@@ -286,7 +286,7 @@ namespace ConfigurationTasks
         private bool ValidatePortOf(string parameter)
         {
             // Valid ports are 1 to 65535; 0 is rejected.
-            bool retVal = IsParameterNumeric(parameter, ignoreQuotes: true) && Enumerable.Range(1, 65535).Contains(Convert.ToInt32(Parameters[parameter]));
+            bool retVal = IsParameterNumeric(parameter, noLogging: true) && Enumerable.Range(1, 65535).Contains(Convert.ToInt32(Parameters[parameter]));
 
             if (!retVal)
             {
@@ -298,12 +298,12 @@ namespace ConfigurationTasks
 
         private bool ParameterPresentAndNotEmpty(string parameter)
         {
-            return IsParameterPresent(parameter, ignoreQuotes: true) && !string.IsNullOrEmpty((string)Parameters[parameter]);
+            return IsParameterPresent(parameter, noLogging: true) && !string.IsNullOrEmpty((string)Parameters[parameter]);
         }
 
         private bool ParameterNotPresentOrEmpty(string parameter)
         {
-            return !IsParameterPresent(parameter, ignoreQuotes: true) || (IsParameterPresent(parameter, ignoreQuotes: true) && string.IsNullOrEmpty((string)Parameters[parameter]));
+            return !IsParameterPresent(parameter, noLogging: true) || (IsParameterPresent(parameter, noLogging: true) && string.IsNullOrEmpty((string)Parameters[parameter]));
         }
 
         private bool EndpointsAreDifferent(string endpoint1, string endpoint2)

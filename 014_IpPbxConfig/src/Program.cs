@@ -288,7 +288,8 @@ namespace IpPbxConfig
         ///
         private static void RunTaskFile(CommandLineParameters parameters, string configurationFile, bool run)
         {
-            LoadConfigurationTasks();
+            // The engine finds the task types in the loaded assemblies.
+            Assembly.Load("ConfigurationTasks");
             using (ConfigurationEngine engine = new ConfigurationEngine())
             {
                 foreach (string argument in (parameters.UnattendedArguments ?? String.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
@@ -316,22 +317,6 @@ namespace IpPbxConfig
                 {
                     engine.RunQueue();
                 }
-            }
-        }
-
-        /// <summary>
-        /// Loads the ConfigurationTasks assembly when it lies beside the program, so that the
-        /// engine finds its task types.
-        /// </summary>
-        ///
-        private static void LoadConfigurationTasks()
-        {
-            try
-            {
-                Assembly.Load("ConfigurationTasks");
-            }
-            catch (FileNotFoundException)
-            {
             }
         }
     }

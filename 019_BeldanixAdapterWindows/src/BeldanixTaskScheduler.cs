@@ -176,7 +176,7 @@ namespace Beldanix.Adapter.Windows
                 {
                     if (policy != IntPtr.Zero)
                     {
-                        NativeMethods.LsaClose(policy);
+                        IpPbxConfigUtility.NativeMethods.LsaClose(policy);
                     }
                 }
             }, cancellationToken);

@@ -5,11 +5,11 @@ namespace Beldanix.Adapter.Windows
 {
     /// <summary>
     /// Win32 declarations for what .NET does not offer: the certificate stores of a service account
-    /// and the user rights of the local security authority.
+    /// (opened through Crypt32) and the user rights of the local security authority.
     /// </summary>
     internal static class NativeMethods
     {
-        public const uint CertStoreProvSystem = 10;
+        public const int CertStoreProvSystem = 10;
         public const uint CertSystemStoreServices = 5 << 16;
         public const int PolicyCreateAccount = 0x00000010;
         public const int PolicyLookupNames = 0x00000800;
@@ -33,20 +33,11 @@ namespace Beldanix.Adapter.Windows
             public string Buffer;
         }
 
-        [DllImport("crypt32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
-        public static extern IntPtr CertOpenStore(IntPtr storeProvider, uint encodingType, IntPtr cryptProv, uint flags, string para);
-
-        [DllImport("crypt32.dll", SetLastError = true)]
-        public static extern bool CertCloseStore(IntPtr certStore, uint flags);
-
         [DllImport("advapi32.dll", CharSet = CharSet.Unicode)]
         public static extern uint LsaOpenPolicy(LsaUnicodeString[] systemName, ref LsaObjectAttributes objectAttributes, int desiredAccess, out IntPtr policyHandle);
 
         [DllImport("advapi32.dll", CharSet = CharSet.Unicode)]
         public static extern uint LsaAddAccountRights(IntPtr policyHandle, byte[] accountSid, LsaUnicodeString[] userRights, uint countOfRights);
-
-        [DllImport("advapi32.dll")]
-        public static extern uint LsaClose(IntPtr policyHandle);
 
         [DllImport("advapi32.dll")]
         public static extern int LsaNtStatusToWinError(uint status);

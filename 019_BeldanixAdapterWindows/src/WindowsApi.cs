@@ -19,6 +19,7 @@ using Newtonsoft.Json.Linq;
 using IpPbx.Certificate;
 using Serilog;
 using SWConfigDataSharedLib.Config;
+using SWConfigDataSharedLib.Win32;
 
 namespace Beldanix.Adapter.Windows
 {
@@ -154,7 +155,7 @@ namespace Beldanix.Adapter.Windows
         {
             try
             {
-                var handle = NativeMethods.CertOpenStore(new IntPtr(NativeMethods.CertStoreProvSystem), 0, IntPtr.Zero, NativeMethods.CertSystemStoreServices, serviceName + @"\My");
+                var handle = Crypt32.CertOpenStore(NativeMethods.CertStoreProvSystem, 0, IntPtr.Zero, NativeMethods.CertSystemStoreServices, serviceName + @"\My");
                 if (handle == IntPtr.Zero)
                 {
                     return Result.Fail($"Could not open certificate store of service {serviceName}: {new Win32Exception(Marshal.GetLastWin32Error()).Message}");
@@ -162,7 +163,7 @@ namespace Beldanix.Adapter.Windows
 
                 // X509Store keeps its own duplicate of the handle.
                 var store = new X509Store(handle);
-                NativeMethods.CertCloseStore(handle, 0);
+                Crypt32.CertCloseStore(handle, 0);
                 return Result.Ok(store);
             }
             catch (Exception ex)

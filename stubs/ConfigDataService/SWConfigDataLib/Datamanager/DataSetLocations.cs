@@ -35,9 +35,6 @@ namespace SWConfigDataLib.Datamanager
 
     public class OrderBy
     {
-        public string Column { get; set; }
-
-        public bool Ascending { get; set; } = true;
     }
 
     public enum FileScope

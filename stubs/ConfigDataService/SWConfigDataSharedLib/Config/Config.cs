@@ -1,8 +1,6 @@
 // Stand-in for the CDS shared library's service configuration calls: the CDS service of the
 // stand-in is its store, which answers whenever it can be read.
-using System.Collections.Generic;
-using ConfigDataService.StandIn;
-using IpPbx.Configuration.Model.Entities;
+using SWConfigDataLib.Datamanager;
 
 namespace SWConfigDataSharedLib.Config
 {
@@ -13,9 +11,8 @@ namespace SWConfigDataSharedLib.Config
         /// </summary>
         public static bool GetSetupModusEnabled(string ipAddress, ushort tcpPort)
         {
-            var items = Store.Read<List<GlobalConfigItem>>(GlobalConfigItem.StoreKey) ?? new List<GlobalConfigItem>();
-            var item = items.Find(x => x.Is("CDS", "Setup", "SetupModus"));
-            return item != null && System.Convert.ToInt32(item.Value) != 0;
+            var value = new DMGlobalConfig(null).ReadGlobalConfigItem("CDS", "Setup", "SetupModus");
+            return value != null && System.Convert.ToInt32(value) != 0;
         }
     }
 }

@@ -13,5 +13,9 @@ namespace SWConfigDataSharedLib.Win32
         [DllImport("crypt32.dll", SetLastError = true)]
         [return: MarshalAs(UnmanagedType.Bool)]
         public static extern bool CertControlStore(IntPtr hCertStore, uint flags, uint ctrlType, IntPtr pvCtrlPara);
+
+        [DllImport("crypt32.dll", SetLastError = true)]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public static extern bool CertCloseStore(IntPtr hCertStore, uint flags);
     }
 }

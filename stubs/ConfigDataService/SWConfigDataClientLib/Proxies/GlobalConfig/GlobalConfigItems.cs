@@ -2,9 +2,7 @@
 // as a list under "GlobalConfigItems" (the same list the data managers of the database setup write).
 // A fresh store holds none: its server type is then Standalone, which is not Master.
 using System;
-using ConfigDataService.StandIn;
 using IpPbx.Configuration.Controller.Adapter;
-using IpPbx.Configuration.Model.Entities;
 using SWConfigDataLib.Datamanager;
 
 namespace SWConfigDataClientLib.Proxies.GlobalConfig
@@ -22,11 +20,7 @@ namespace SWConfigDataClientLib.Proxies.GlobalConfig
         /// </summary>
         public ServerType ServerType
         {
-            get
-            {
-                var value = StoreList.Read<GlobalConfigItem>(GlobalConfigItem.StoreKey).Find(x => x.Is("CDS", "GlobalConfig", "ServerType"))?.Value;
-                return value is int type ? (ServerType)type : ServerType.Standalone;
-            }
+            get => (ServerType)this.ReadGlobalConfigIntItem("CDS", "GlobalConfig", "ServerType", (int)ServerType.Standalone);
         }
 
         public int DefaultAdminProfileID => this.ReadGlobalConfigIntItem("CDS", "GlobalConfig", "DefaultAdminProfile");
