@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Principal;
 using System.Threading;
+using System.Xml.Linq;
 using ConfigDataService.StandIn;
 using IpPbx.Configuration.Model.Entities;
 using Microsoft.Win32;
@@ -37,6 +38,12 @@ namespace Tests
 
         private static string Task(string id, string type, string parameters = "", string attributes = "") =>
             "<Task Id=\"" + id + "\" Type=\"ConfigurationTasks." + type + ", ConfigurationTasks\" " + attributes + ">" + parameters + "</Task>";
+
+        /// <summary>
+        /// The task of that name in the task scheduler file, null when it is not registered.
+        /// </summary>
+        private static XElement ScheduledTask(string name) => !File.Exists(TaskScheduler.TaskStore.FileName) ? null :
+            XDocument.Load(TaskScheduler.TaskStore.FileName).Root.Elements("Task").FirstOrDefault(e => (string)e.Attribute("Path") == "\\" + name);
 
         private static string Parameter(string name, string value) => "<Parameter Name=\"" + name + "\">" + value + "</Parameter>";
 
@@ -116,12 +123,12 @@ namespace Tests
         {
             var cdrs = Task("Cdrs", "DeleteCdrsConfigTask", Parameter("DeleteCdrsUserName", "cdruser") + Parameter("DeleteCdrsPassword", "secret"));
             Assert.Contains("PowerCloud Installation --> skipping", Run("/c", cdrs, "/cp", "PowerCloudMode=true").Output);
-            Assert.Throws<FileNotFoundException>(() => new TaskScheduler.TaskScheduler().GetFolder("\\").GetTask("DeleteCDRs"));
+            Assert.Null(ScheduledTask("DeleteCDRs"));
 
             Run("/c", cdrs);
             Run("/c", cdrs);
-            var task = new TaskScheduler.TaskScheduler().GetFolder("\\").GetTask("DeleteCDRs");
-            Assert.Equal(("cdruser", TaskScheduler._TASK_LOGON_TYPE.TASK_LOGON_S4U), (task.Definition.Principal.UserId, task.Definition.Principal.LogonType));
+            var task = ScheduledTask("DeleteCDRs");
+            Assert.Equal(("cdruser", "TASK_LOGON_S4U"), ((string)task.Attribute("UserId"), (string)task.Attribute("LogonType")));
         }
 
         [Fact]
@@ -178,7 +185,7 @@ namespace Tests
 
             Assert.Equal(0, exitCode);
             Assert.Empty(Users());
-            Assert.NotNull(new TaskScheduler.TaskScheduler().GetFolder("\\").GetTask("DeleteCDRs"));
+            Assert.NotNull(ScheduledTask("DeleteCDRs"));
             Assert.Equal(0, Item("CDS", "GlobalConfig", "MessagingSystem"));
         }
     }

@@ -100,7 +100,7 @@ namespace IpPbxConfigUtility {
             public IntPtr lpsaActions;
         }
 
-        [StructLayout(LayoutKind.Sequential)]
+        [StructLayout(LayoutKind.Sequential, Pack = 4)]
         struct TOKEN_PRIVILEGES {
             public uint PrivilegeCount;
             public long Luid;

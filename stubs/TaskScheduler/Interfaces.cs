@@ -4,8 +4,6 @@ namespace TaskScheduler
 {
     public interface ITaskService
     {
-        bool Connected { get; }
-
         void Connect(object serverName, object user, object domain, object password);
 
         ITaskFolder GetFolder(string path);
@@ -15,23 +13,13 @@ namespace TaskScheduler
 
     public interface ITaskFolder
     {
-        string Path { get; }
-
         IRegisteredTask RegisterTaskDefinition(string path, ITaskDefinition pDefinition, int flags, object userId, object password, _TASK_LOGON_TYPE logonType, object sddl);
-
-        IRegisteredTask GetTask(string path);
 
         void DeleteTask(string name, int flags);
     }
 
     public interface IRegisteredTask
     {
-        string Name { get; }
-
-        string Path { get; }
-
-        ITaskDefinition Definition { get; }
-
         void Run(object parameters);
     }
 
@@ -66,44 +54,31 @@ namespace TaskScheduler
 
     public interface ITaskSettings
     {
-        bool Enabled { get; set; }
-
         string ExecutionTimeLimit { get; set; }
     }
 
     public interface ITriggerCollection : System.Collections.IEnumerable
     {
-        int Count { get; }
-
         ITrigger Create(_TASK_TRIGGER_TYPE2 type);
     }
 
     public interface ITrigger
     {
-        _TASK_TRIGGER_TYPE2 Type { get; }
-
         string StartBoundary { get; set; }
-
-        bool Enabled { get; set; }
     }
 
     public interface IDailyTrigger : ITrigger
     {
         short DaysInterval { get; set; }
-
-        string RandomDelay { get; set; }
     }
 
     public interface IActionCollection : System.Collections.IEnumerable
     {
-        int Count { get; }
-
         IAction Create(_TASK_ACTION_TYPE type);
     }
 
     public interface IAction
     {
-        _TASK_ACTION_TYPE Type { get; }
     }
 
     public interface IExecAction : IAction

@@ -37,38 +37,23 @@ namespace TaskScheduler
 
     internal class TaskSettings : ITaskSettings
     {
-        public bool Enabled { get; set; } = true;
-
         public string ExecutionTimeLimit { get; set; } = "PT72H";
     }
 
     internal class Trigger : IDailyTrigger
     {
-        public Trigger(_TASK_TRIGGER_TYPE2 type)
-        {
-            this.Type = type;
-        }
-
-        public _TASK_TRIGGER_TYPE2 Type { get; }
-
         public string StartBoundary { get; set; }
 
-        public bool Enabled { get; set; } = true;
-
         public short DaysInterval { get; set; } = 1;
-
-        public string RandomDelay { get; set; }
     }
 
     internal class TriggerCollection : ITriggerCollection
     {
         private readonly List<ITrigger> triggers = new List<ITrigger>();
 
-        public int Count => this.triggers.Count;
-
         public ITrigger Create(_TASK_TRIGGER_TYPE2 type)
         {
-            var trigger = new Trigger(type);
+            var trigger = new Trigger();
             this.triggers.Add(trigger);
             return trigger;
         }
@@ -78,8 +63,6 @@ namespace TaskScheduler
 
     internal class ExecAction : IExecAction
     {
-        public _TASK_ACTION_TYPE Type => _TASK_ACTION_TYPE.TASK_ACTION_EXEC;
-
         public string Path { get; set; }
 
         public string Arguments { get; set; }
@@ -90,8 +73,6 @@ namespace TaskScheduler
     internal class ActionCollection : IActionCollection
     {
         private readonly List<IAction> actions = new List<IAction>();
-
-        public int Count => this.actions.Count;
 
         public IAction Create(_TASK_ACTION_TYPE type)
         {

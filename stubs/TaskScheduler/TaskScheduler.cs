@@ -10,8 +10,6 @@ namespace TaskScheduler
 {
     public class TaskScheduler : ITaskService
     {
-        public bool Connected { get; private set; }
-
         public void Connect(object serverName, object user, object domain, object password)
         {
             // Only the local task service exists here; a named remote server cannot be reached.
@@ -19,8 +17,6 @@ namespace TaskScheduler
             {
                 throw new COMException("The remote task service cannot be reached.", unchecked((int)0x800706BA));
             }
-
-            this.Connected = true;
         }
 
         public ITaskFolder GetFolder(string path)
@@ -71,11 +67,6 @@ namespace TaskScheduler
             return task;
         }
 
-        public IRegisteredTask GetTask(string path)
-        {
-            return TaskStore.Read(this.TaskPath(path)) ?? throw new FileNotFoundException("The system cannot find the file specified.", path);
-        }
-
         public void DeleteTask(string name, int flags)
         {
             if (!TaskStore.Delete(this.TaskPath(name)))
@@ -97,8 +88,6 @@ namespace TaskScheduler
             this.Path = path;
             this.Definition = definition;
         }
-
-        public string Name => this.Path.Substring(this.Path.LastIndexOf('\\') + 1);
 
         public string Path { get; }
 

@@ -97,16 +97,12 @@ namespace TaskScheduler
                 new XAttribute("UserId", definition.Principal.UserId ?? string.Empty),
                 new XAttribute("LogonType", definition.Principal.LogonType),
                 new XAttribute("RunLevel", definition.Principal.RunLevel),
-                new XAttribute("Enabled", definition.Settings.Enabled),
                 new XAttribute("ExecutionTimeLimit", definition.Settings.ExecutionTimeLimit ?? string.Empty),
                 new XAttribute("LastRunTime", task.LastRunTime.ToString("o", CultureInfo.InvariantCulture)),
                 new XAttribute("LastTaskResult", task.LastTaskResult),
                 definition.Triggers.Cast<Trigger>().Select(t => new XElement("Trigger",
-                    new XAttribute("Type", t.Type),
                     new XAttribute("StartBoundary", t.StartBoundary ?? string.Empty),
-                    new XAttribute("Enabled", t.Enabled),
-                    new XAttribute("DaysInterval", t.DaysInterval),
-                    new XAttribute("RandomDelay", t.RandomDelay ?? string.Empty))),
+                    new XAttribute("DaysInterval", t.DaysInterval))),
                 definition.Actions.Cast<IExecAction>().Select(a => new XElement("Exec",
                     new XAttribute("Path", a.Path ?? string.Empty),
                     new XAttribute("Arguments", a.Arguments ?? string.Empty),
@@ -121,15 +117,12 @@ namespace TaskScheduler
             definition.Principal.UserId = (string)element.Attribute("UserId");
             definition.Principal.LogonType = (_TASK_LOGON_TYPE)Enum.Parse(typeof(_TASK_LOGON_TYPE), (string)element.Attribute("LogonType"));
             definition.Principal.RunLevel = (_TASK_RUNLEVEL)Enum.Parse(typeof(_TASK_RUNLEVEL), (string)element.Attribute("RunLevel"));
-            definition.Settings.Enabled = (bool)element.Attribute("Enabled");
             definition.Settings.ExecutionTimeLimit = (string)element.Attribute("ExecutionTimeLimit");
             foreach (var t in element.Elements("Trigger"))
             {
-                var trigger = (IDailyTrigger)definition.Triggers.Create((_TASK_TRIGGER_TYPE2)Enum.Parse(typeof(_TASK_TRIGGER_TYPE2), (string)t.Attribute("Type")));
+                var trigger = (IDailyTrigger)definition.Triggers.Create(_TASK_TRIGGER_TYPE2.TASK_TRIGGER_DAILY);
                 trigger.StartBoundary = (string)t.Attribute("StartBoundary");
-                trigger.Enabled = (bool)t.Attribute("Enabled");
                 trigger.DaysInterval = (short)(int)t.Attribute("DaysInterval");
-                trigger.RandomDelay = (string)t.Attribute("RandomDelay");
             }
 
             foreach (var a in element.Elements("Exec"))

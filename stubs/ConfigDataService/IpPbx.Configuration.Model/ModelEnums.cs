@@ -18,8 +18,6 @@ namespace IpPbx.Configuration.Model
     [Flags]
     public enum ReportEntryType
     {
-        Info = 1,
-        Warning = 2,
-        Error = 4
+        Info = 1
     }
 }

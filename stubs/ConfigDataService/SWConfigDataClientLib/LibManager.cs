@@ -23,15 +23,12 @@ namespace SWConfigDataClientLib
 {
     public enum AuthenticationMode
     {
-        Windows,
-        Credentials
+        Windows
     }
 
     public enum BaseProtocol
     {
-        net_tcp,
-        http,
-        https
+        net_tcp
     }
 
     public class LibManager

@@ -1,5 +1,9 @@
 // Stand-in for the CDS entity of a Windows account granted an administrative profile, stored by
 // the stand-in as a list under "AdminUsers".
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
 namespace IpPbx.Configuration.Model.Entities
 {
     public class AdminUser
@@ -18,5 +22,14 @@ namespace IpPbx.Configuration.Model.Entities
         public bool IsSid { get; set; }
 
         public string AdminProfileName { get; set; }
+
+        /// <summary>
+        /// The id of the account in the list: the one it already has, else the next free one.
+        /// </summary>
+        public static int UserIdFor(List<AdminUser> users, string account)
+        {
+            return users.Find(u => string.Equals(u.Account, account, StringComparison.OrdinalIgnoreCase))?.UserId
+                ?? (users.Count == 0 ? 1 : users.Max(u => u.UserId) + 1);
+        }
     }
 }

@@ -10,9 +10,7 @@ namespace IpPbx.Configuration.Model.Entities
 
     public enum PresenceStatusSyncMode
     {
-        Off,
-        OneWay,
-        TwoWay
+        Off
     }
 
     public enum UserSyncType

@@ -6,7 +6,5 @@ namespace SWConfigDataClientLib.SProxyObject
     public class FileListEntry
     {
         public Guid FileID { get; set; }
-
-        public string Name { get; set; }
     }
 }

@@ -19,9 +19,10 @@ namespace SWConfigDataLib.Datamanager
         {
             StoreList.Update<AdminUser>(AdminUser.StoreKey, users =>
             {
+                var userId = AdminUser.UserIdFor(users, account);
                 users.RemoveAll(x => x.IsSid == isSid && string.Equals(x.Account, account, StringComparison.OrdinalIgnoreCase)
                     && x.AdminProfileName == adminProfileName);
-                users.Add(new AdminUser { Account = account, IsSid = isSid, AdminProfileName = adminProfileName });
+                users.Add(new AdminUser { UserId = userId, Account = account, IsSid = isSid, AdminProfileName = adminProfileName });
             });
         }
 

@@ -1,5 +1,5 @@
 // Stand-in for the CDS data manager of database files: kept in the stand-in's store under
-// "Files", each file's data in its own entry (so no file data is ever left without its file).
+// "Files", each file's data in the file's row (so no file data is ever left without its file).
 using System;
 using System.Collections.Generic;
 using ConfigDataService.StandIn;

@@ -1,5 +1,4 @@
-// Stand-in for the CDS shared library's database exception: a failed database operation with its
-// error kind.
+// Stand-in for the CDS shared library's database exception: a failed database operation.
 using System.Data.SqlClient;
 
 namespace SWConfigDataSharedLib.Exceptions
@@ -17,14 +16,10 @@ namespace SWConfigDataSharedLib.Exceptions
 
         public UserDbException(Err error, string message) : base(message)
         {
-            this.Error = error;
         }
 
         public UserDbException(SqlException exception) : base(exception.Message, exception)
         {
-            this.Error = Err.DbProxy_SqlError;
         }
-
-        public Err Error { get; }
     }
 }

@@ -36,7 +36,7 @@ namespace SWConfigDataClientLib.Proxies.Admin
                 // An identity already registered keeps its id.
                 if (!list.Any(u => string.Equals(u.Account, windowsIdentity, StringComparison.OrdinalIgnoreCase)))
                 {
-                    list.Add(new AdminUser { UserId = list.Count == 0 ? 1 : list.Max(u => u.UserId) + 1, Account = windowsIdentity, Name = name });
+                    list.Add(new AdminUser { UserId = AdminUser.UserIdFor(list, windowsIdentity), Account = windowsIdentity, Name = name });
                 }
             });
             return users.First(u => string.Equals(u.Account, windowsIdentity, StringComparison.OrdinalIgnoreCase)).UserId;
@@ -199,7 +199,7 @@ namespace SWConfigDataClientLib.Proxies.Admin
                     list.Add(new Site { SiteId = list.Count == 0 ? 1 : list.Max(x => x.SiteId) + 1, Name = Dns.GetHostName(), IsLocal = true });
                 }
             });
-            return sites.Select(x => new ConnectedSiteEntry { ConnectedIpPbxID = x.SiteId, Name = x.Name, IsLocalSite = x.IsLocal }).ToList();
+            return sites.Select(x => new ConnectedSiteEntry { ConnectedIpPbxID = x.SiteId, IsLocalSite = x.IsLocal }).ToList();
         }
 
         public bool IsRootCertificateAvailable()

@@ -23,8 +23,6 @@ namespace SWConfigDataClientLib.Proxies.Admin
     {
         public int ConnectedIpPbxID { get; set; }
 
-        public string Name { get; set; }
-
         public bool IsLocalSite { get; set; }
     }
 

@@ -41,7 +41,7 @@ namespace SWConfigDataClientLib.Proxies.Files
             var fileId = new GenericFileOperationAdapter(null).AddFile(name, (SWConfigDataLib.Datamanager.FileScope)scope, category.ToString(),
                 scope == FileScope.User ? userOrGroupId : 0, scope == FileScope.Group ? userOrGroupId : 0, hidden, isPrivate, description,
                 system, readOnly, compressed, culture, sourceFileName, overwrite, 0, false, null);
-            return new FileListEntry { FileID = fileId, Name = name };
+            return new FileListEntry { FileID = fileId };
         }
 
         /// <summary>
@@ -54,7 +54,7 @@ namespace SWConfigDataClientLib.Proxies.Files
             list.AddRange(StoreList.Read<IpPbxFile>(IpPbxFile.StoreKey)
                 .Where(x => string.Equals(x.Name, name, StringComparison.OrdinalIgnoreCase) && x.Scope == (int)scope && x.Category == category.ToString()
                     && (scope == FileScope.User ? x.UserID : scope == FileScope.Group ? x.GroupID : 0) == userOrGroupId && (includeHidden || !x.Hidden))
-                .Select(x => new FileListEntry { FileID = x.FileID, Name = x.Name }));
+                .Select(x => new FileListEntry { FileID = x.FileID }));
             return list;
         }
 

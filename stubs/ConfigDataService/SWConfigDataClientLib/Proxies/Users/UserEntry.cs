@@ -19,7 +19,6 @@ namespace SWConfigDataClientLib.Proxies.Users
     public enum PasswordPolicyEnabled
     {
         PasswordPolicyDisabled,
-        PasswordPolicyEnforced,
     }
 
     public class UserEntry
