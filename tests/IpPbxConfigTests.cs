@@ -11,6 +11,8 @@ using IpPbx.Configuration.Model.Entities;
 using IpPbx.DCF.Provisioning.Model;
 using IpPbxConfigurationEngine;
 using Microsoft.Win32;
+using Org.BouncyCastle.Pkcs;
+using Org.BouncyCastle.X509;
 using SWConfigDataSharedLib.Config;
 using Xunit;
 
@@ -152,6 +154,7 @@ namespace Tests
     {
         private static readonly string[] ValueNames = { "DBData", "DBReportingData" };
         private readonly object[] savedValues;
+        private readonly string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
 
         public IpPbxConfigDatabaseTests()
         {
@@ -178,7 +181,26 @@ namespace Tests
                 }
             }
             File.Delete(Store.FileName);
+            Directory.Delete(this.folder, true);
         }
+
+        private static void WriteConnection() =>
+            new SDBConnection("Data Source=localhost;Initial Catalog=IpPbx;User ID=pbx;Password=secret").WriteToRegistry("Ippbx ConfigDataStore Configuration");
+
+        /// <summary>
+        /// The certificate chain of a PKCS#12 file without password, its own certificate first.
+        /// </summary>
+        private static X509Certificate[] ReadChain(string file)
+        {
+            var store = new Pkcs12StoreBuilder().Build();
+            using (var stream = File.OpenRead(file))
+            {
+                store.Load(stream, new char[0]);
+            }
+            return store.GetCertificateChain(store.Aliases.First(store.IsKeyEntry)).Select(x => x.Certificate).ToArray();
+        }
+
+        private static bool PhoneRemoteFunctionality() => Store.Read<OpenVpnServerConfig>(OpenVpnServerConfig.StoreKey).PhoneRemoteFunctionality;
 
         [Fact]
         public void DatabaseSwitchesWriteTheConnectionAndReportTheFailedSqlServerConnection()
@@ -224,7 +246,7 @@ namespace Tests
                 ZipFile.CreateFromDirectory(packageFolder, withContent);
                 File.Delete(Path.Combine(packageFolder, "content.xml"));
                 ZipFile.CreateFromDirectory(packageFolder, withoutContent);
-                new SDBConnection("Data Source=localhost;Initial Catalog=IpPbx;User ID=pbx;Password=secret").WriteToRegistry("Ippbx ConfigDataStore Configuration");
+                WriteConnection();
 
                 Assert.Equal(0, IpPbxConfigTests.Run("/uploadVendorPckgs").ExitCode);
                 Assert.Equal(0, IpPbxConfigTests.Run("/uploadVendorPckgs").ExitCode);
@@ -245,6 +267,72 @@ namespace Tests
                 }
                 File.Delete(Path.Combine(Path.GetTempPath(), "acme-pkg.zip"));
             }
+        }
+
+        [Fact]
+        public void ResetGivesTheComputerANewLicensingIdentity()
+        {
+            WriteConnection();
+            Assert.Equal(0, IpPbxConfigTests.Run("/r").ExitCode);
+            var first = Store.Read<string>("LicenseInstanceId");
+            Assert.Equal(0, IpPbxConfigTests.Run("/r").ExitCode);
+            Assert.NotNull(first);
+            Assert.NotEqual(first, Store.Read<string>("LicenseInstanceId"));
+        }
+
+        [Fact]
+        public void AnImportedFileIsExportedWithTheSameBytes()
+        {
+            WriteConnection();
+            var file = Path.Combine(this.folder, "notes.txt");
+            File.WriteAllBytes(file, new byte[] { 0, 1, 2, 255 });
+            Assert.Equal(1, IpPbxConfigTests.Run("/importFile", Path.Combine(this.folder, "missing.txt")).ExitCode);
+            Assert.Equal(0, IpPbxConfigTests.Run("/importFile", file).ExitCode);
+
+            var location = Path.Combine(this.folder, "out") + Path.DirectorySeparatorChar;
+            Assert.Equal(0, IpPbxConfigTests.Run("/exportFile", "notes.txt", "/exportLocation", location).ExitCode);
+            Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(Path.Combine(location, "notes.txt")));
+            Assert.Equal(1, IpPbxConfigTests.Run("/exportFile", "missing.txt", "/exportLocation", location).ExitCode);
+        }
+
+        [Fact]
+        public void VpnServerSetupKeepsItsCertificateAndRefusesABadEndpoint()
+        {
+            var (exitCode, output) = IpPbxConfigTests.Run("/vpnSrvSetup", "PublicHost=vpn.example.test;PublicPort=99999;Protocol=udp");
+            Assert.Equal(2, exitCode);
+            Assert.Contains("PublicPort must be a number from 1 to 65535", output);
+            Assert.Null(Store.Read<OpenVpnServerConfig>(OpenVpnServerConfig.StoreKey));
+
+            var endpoint = "PublicHost=vpn.example.test;PublicPort=1194;Protocol=udp";
+            Assert.Equal(0, IpPbxConfigTests.Run("/vpnSrvSetup", endpoint, "/certLocation", Path.Combine(this.folder, "first.p12")).ExitCode);
+            Assert.Equal(0, IpPbxConfigTests.Run("/vpnSrvSetup", endpoint, "/certLocation", Path.Combine(this.folder, "second.p12")).ExitCode);
+            var chain = ReadChain(Path.Combine(this.folder, "first.p12"));
+            Assert.Equal(chain, ReadChain(Path.Combine(this.folder, "second.p12")));
+            Assert.Equal(2, chain.Length);
+            Assert.True(PhoneRemoteFunctionality());
+        }
+
+        [Fact]
+        public void VpnServerUpdateWritesTheCertificateAndTheRevocationListOfItsRoot()
+        {
+            Assert.Equal(1, IpPbxConfigTests.Run("/vpnSrvUpdate", "/certLocation", this.folder).ExitCode);
+            IpPbxConfigTests.Run("/vpnSrvSetup", "PublicHost=vpn.example.test;PublicPort=443;Protocol=tcp");
+            Assert.Equal(2, IpPbxConfigTests.Run("/vpnSrvUpdate").ExitCode);
+
+            Assert.Equal(0, IpPbxConfigTests.Run("/vpnSrvUpdate", "/certLocation", this.folder).ExitCode);
+            var root = ReadChain(Path.Combine(this.folder, "OpenVpnServer.p12"))[1];
+            var crl = new X509CrlParser().ReadCrl(File.ReadAllBytes(Path.Combine(this.folder, "OpenVpnServer.crl.pem")));
+            crl.Verify(root.GetPublicKey());
+            Assert.Equal(root.SubjectDN, crl.IssuerDN);
+            Assert.Null(crl.GetRevokedCertificates());
+        }
+
+        [Fact]
+        public void VpnServerUninstallTurnsTheRemoteFunctionalityForPhoneDevicesOff()
+        {
+            IpPbxConfigTests.Run("/vpnSrvSetup", "PublicHost=vpn.example.test;PublicPort=1194;Protocol=udp");
+            Assert.Equal(0, IpPbxConfigTests.Run("/vpnSrvUninstall").ExitCode);
+            Assert.False(PhoneRemoteFunctionality());
         }
     }
 }

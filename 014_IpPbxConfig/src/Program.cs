@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -9,6 +10,8 @@ using IpPbxConfigUtility;
 using IpPbxConfigurationEngine;
 using RJH.CommandLineHelper;
 using SWConfigDataClientLib;
+using SWConfigDataClientLib.Proxies.Files;
+using SWConfigDataClientLib.Proxies.OpenVpn;
 using SWConfigDataSharedLib.Config;
 using SWConfigDataSharedLib.Exceptions;
 using SWConfigDataUpdateLib.UpdateDACFx;
@@ -91,6 +94,32 @@ namespace IpPbxConfig
                 if (parameters.UploadVendorPckgs)
                 {
                     new Setup().UploadVendorPackages(new LibManager());
+                }
+                if (parameters.ResetLicenseID)
+                {
+                    new Setup().SetInstanceId(Guid.NewGuid().ToString());
+                    Console.WriteLine("The local computer licensing identity was reset.");
+                }
+                if (parameters.ImportFile != null)
+                {
+                    ImportFile(parameters.ImportFile);
+                }
+                if (parameters.ExportFile != null)
+                {
+                    ExportFile(parameters.ExportFile, parameters.ExportLocation);
+                }
+                if (parameters.VpnServerSetup != null)
+                {
+                    SetupVpnServer(ParseVpnServerSetup(parameters.VpnServerSetup), parameters.CertLocation);
+                }
+                if (parameters.VpnServerUninstall)
+                {
+                    new LibManager().GetOpenVpnFacade().SetPhoneRemoteFunctionality(false);
+                    Console.WriteLine("Remote functionality for phone devices disabled.");
+                }
+                if (parameters.VpnServerUpdate)
+                {
+                    UpdateVpnServer(parameters.CertLocation);
                 }
                 if (parameters.TestIpPbxDB)
                 {
@@ -292,13 +321,8 @@ namespace IpPbxConfig
             Assembly.Load("ConfigurationTasks");
             using (ConfigurationEngine engine = new ConfigurationEngine())
             {
-                foreach (string argument in (parameters.UnattendedArguments ?? String.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+                foreach (string[] nameValue in NameValuePairs(parameters.UnattendedArguments, "/cp"))
                 {
-                    string[] nameValue = argument.Split(new[] { '=' }, 2);
-                    if (nameValue.Length != 2)
-                    {
-                        throw new IpPbxConfigException(ExitCode.InvalidArguments, "/cp: '" + argument + "' is not name=value");
-                    }
                     engine.CommandLineParameters[nameValue[0]] = nameValue[1];
                 }
                 engine.MessageLogged += (sender, e) =>
@@ -318,6 +342,170 @@ namespace IpPbxConfig
                     engine.RunQueue();
                 }
             }
+        }
+
+        /// <summary>
+        /// The name=value pairs, separated by ';', of the switch's value.
+        /// </summary>
+        ///
+        private static IEnumerable<string[]> NameValuePairs(string value, string switchName)
+        {
+            foreach (string argument in (value ?? String.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] nameValue = argument.Split(new[] { '=' }, 2);
+                if (nameValue.Length != 2)
+                {
+                    throw new IpPbxConfigException(ExitCode.InvalidArguments, switchName + ": '" + argument + "' is not name=value");
+                }
+                yield return nameValue;
+            }
+        }
+
+        /// <summary>
+        /// The file at the location: in it under the file name when it is a folder (an existing one,
+        /// or one to create when the location ends with a separator), else the location itself.
+        /// </summary>
+        ///
+        private static string TargetFile(string location, string fileName)
+        {
+            char last = location[location.Length - 1];
+            if (last == Path.DirectorySeparatorChar || last == Path.AltDirectorySeparatorChar || Directory.Exists(location))
+            {
+                return Path.Combine(Directory.CreateDirectory(location).FullName, fileName);
+            }
+            return Path.GetFullPath(location);
+        }
+
+        /// <summary>
+        /// Stores the file in the database under its name, global scope, misc category, replacing
+        /// one of the same name.
+        /// </summary>
+        ///
+        private static void ImportFile(string file)
+        {
+            if (!File.Exists(file))
+            {
+                throw new IpPbxConfigException("/importFile: file " + file + " not found");
+            }
+            string name = Path.GetFileName(file);
+            new Setup().AddFileEx(name, SWConfigDataLib.Datamanager.FileScope.Global, PreDefinedFileCategory.Misc.ToString(), 0, 0,
+                false, false, String.Empty, false, false, false, String.Empty, Path.GetFullPath(file), true);
+            Console.WriteLine("File {0} imported.", name);
+        }
+
+        /// <summary>
+        /// Writes the database file of that name (global scope, misc category) to the location, by
+        /// default into the current folder.
+        /// </summary>
+        ///
+        private static void ExportFile(string name, string location)
+        {
+            FilesFacade filesFacade = new LibManager().GetFilesFacade();
+            FileListPrimaryCollection files = filesFacade.GetFileList(name, FileScope.Global, PreDefinedFileCategory.Misc, 0, true);
+            if (files.Count == 0)
+            {
+                throw new IpPbxConfigException("/exportFile: file " + name + " not found in the database");
+            }
+            string target = TargetFile(location ?? Environment.CurrentDirectory, name);
+            File.WriteAllBytes(target, filesFacade.GetIpPbxFileData(files[0].FileID));
+            Console.WriteLine("File {0} exported to {1}.", name, target);
+        }
+
+        /// <summary>
+        /// The OpenVPN server settings of /vpnSrvSetup: PublicHost, PublicPort (1 to 65535) and
+        /// Protocol (udp or tcp) as name=value pairs.
+        /// </summary>
+        ///
+        private static OpenVpnServerSetup ParseVpnServerSetup(string value)
+        {
+            OpenVpnServerSetup setup = new OpenVpnServerSetup();
+            foreach (string[] nameValue in NameValuePairs(value, "/vpnSrvSetup"))
+            {
+                switch (nameValue[0].Trim().ToLowerInvariant())
+                {
+                    case "publichost":
+                        setup.PublicHost = nameValue[1].Trim();
+                        break;
+                    case "publicport":
+                        setup.PublicPort = Int32.TryParse(nameValue[1].Trim(), NumberStyles.None, CultureInfo.InvariantCulture, out int port) ? port : 0;
+                        break;
+                    case "protocol":
+                        setup.Protocol = nameValue[1].Trim().ToLowerInvariant();
+                        break;
+                    default:
+                        throw new IpPbxConfigException(ExitCode.InvalidArguments, "/vpnSrvSetup: unknown property '" + nameValue[0] + "'");
+                }
+            }
+            if (String.IsNullOrEmpty(setup.PublicHost))
+            {
+                throw new IpPbxConfigException(ExitCode.InvalidArguments, "/vpnSrvSetup: PublicHost must be set");
+            }
+            if (setup.PublicPort < 1 || setup.PublicPort > 65535)
+            {
+                throw new IpPbxConfigException(ExitCode.InvalidArguments, "/vpnSrvSetup: PublicPort must be a number from 1 to 65535");
+            }
+            if (setup.Protocol != "udp" && setup.Protocol != "tcp")
+            {
+                throw new IpPbxConfigException(ExitCode.InvalidArguments, "/vpnSrvSetup: Protocol must be udp or tcp");
+            }
+            return setup;
+        }
+
+        /// <summary>
+        /// Gets the OpenVPN server certificate from the CDS (which creates it when there is none),
+        /// saves the public endpoint and turns the remote functionality for phone devices on; with
+        /// /certLocation the certificate is written there.
+        /// </summary>
+        ///
+        private static void SetupVpnServer(OpenVpnServerSetup setup, string certLocation)
+        {
+            OpenVpnFacade openVpnFacade = new LibManager().GetOpenVpnFacade();
+            byte[] certificate = openVpnFacade.GetOpenVpnServerCertificate(true);
+            openVpnFacade.SetOpenVpnServerEndpoint(setup.PublicHost, setup.PublicPort, setup.Protocol);
+            openVpnFacade.SetPhoneRemoteFunctionality(true);
+            Console.WriteLine("OpenVPN server endpoint {0}:{1} ({2}) saved, remote functionality for phone devices enabled.",
+                setup.PublicHost, setup.PublicPort, setup.Protocol);
+            if (certLocation != null)
+            {
+                WriteVpnServerCertificate(certificate, certLocation);
+            }
+        }
+
+        /// <summary>
+        /// Writes the OpenVPN server certificate (PKCS#12 with its key and root, no password) to the
+        /// location and returns the file.
+        /// </summary>
+        ///
+        private static string WriteVpnServerCertificate(byte[] certificate, string certLocation)
+        {
+            string file = TargetFile(certLocation, "OpenVpnServer.p12");
+            File.WriteAllBytes(file, certificate);
+            Console.WriteLine("OpenVPN server certificate written to {0}.", file);
+            return file;
+        }
+
+        /// <summary>
+        /// Writes the OpenVPN server certificate and, beside it, the CDS's certificate revocation
+        /// list (PEM) to /certLocation.
+        /// </summary>
+        ///
+        private static void UpdateVpnServer(string certLocation)
+        {
+            if (certLocation == null)
+            {
+                throw new IpPbxConfigException(ExitCode.InvalidArguments, "/vpnSrvUpdate: set the location with /certLocation");
+            }
+            OpenVpnFacade openVpnFacade = new LibManager().GetOpenVpnFacade();
+            byte[] certificate = openVpnFacade.GetOpenVpnServerCertificate(false);
+            if (certificate == null)
+            {
+                throw new IpPbxConfigException("/vpnSrvUpdate: there is no OpenVPN server certificate yet, set the server up with /vpnSrvSetup");
+            }
+            string crlFile = Path.ChangeExtension(WriteVpnServerCertificate(certificate, certLocation), ".crl.pem");
+            File.WriteAllText(crlFile, "-----BEGIN X509 CRL-----\n" +
+                Convert.ToBase64String(openVpnFacade.GetOpenVpnCertificateRevocationList(), Base64FormattingOptions.InsertLineBreaks) +
+                "\n-----END X509 CRL-----\n");
+            Console.WriteLine("Certificate revocation list written to {0}.", crlFile);
         }
     }
 }

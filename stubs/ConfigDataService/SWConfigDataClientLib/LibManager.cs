@@ -16,6 +16,7 @@ using SWConfigDataClientLib.Proxies.Files;
 using SWConfigDataClientLib.Proxies.GlobalConfig;
 using SWConfigDataClientLib.Proxies.Groups;
 using SWConfigDataClientLib.Proxies.Locations;
+using SWConfigDataClientLib.Proxies.OpenVpn;
 using SWConfigDataClientLib.Proxies.Users;
 using SWConfigDataSharedLib.Exceptions;
 
@@ -144,6 +145,11 @@ namespace SWConfigDataClientLib
         public FilesFacade GetFilesFacade()
         {
             return new FilesFacade();
+        }
+
+        public OpenVpnFacade GetOpenVpnFacade()
+        {
+            return new OpenVpnFacade();
         }
 
         /// <summary>

@@ -58,6 +58,14 @@ namespace SWConfigDataClientLib.Proxies.Files
             return list;
         }
 
+        /// <summary>
+        /// The data of the stored file.
+        /// </summary>
+        public byte[] GetIpPbxFileData(Guid fileId)
+        {
+            return StoreList.Read<IpPbxFile>(IpPbxFile.StoreKey).Find(x => x.FileID == fileId)?.Data;
+        }
+
         public void DeleteIpPbxFile(Guid fileId)
         {
             SWConfigDataLib.File.DMFiles.DeleteFile(fileId);
