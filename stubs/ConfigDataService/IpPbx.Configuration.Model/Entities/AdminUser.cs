@@ -2,7 +2,7 @@
 // the stand-in as a list under "AdminUsers".
 using System;
 using System.Collections.Generic;
-using System.Linq;
+using ConfigDataService.StandIn;
 
 namespace IpPbx.Configuration.Model.Entities
 {
@@ -29,7 +29,7 @@ namespace IpPbx.Configuration.Model.Entities
         public static int UserIdFor(List<AdminUser> users, string account)
         {
             return users.Find(u => string.Equals(u.Account, account, StringComparison.OrdinalIgnoreCase))?.UserId
-                ?? (users.Count == 0 ? 1 : users.Max(u => u.UserId) + 1);
+                ?? StoreList.NextId(users, u => u.UserId);
         }
     }
 }

@@ -113,7 +113,7 @@ namespace SWConfigDataLib.Datamanager
                     var profile = profiles.Find(x => x.FeatureProfileID == row.FeatureProfileID);
                     if (profile == null)
                     {
-                        profile = new FeatureProfile { FeatureProfileID = profiles.Select(x => x.FeatureProfileID).DefaultIfEmpty(0).Max() + 1 };
+                        profile = new FeatureProfile { FeatureProfileID = StoreList.NextId(profiles, x => x.FeatureProfileID) };
                         profiles.Add(profile);
                     }
                     profile.Name = row.Name;

@@ -106,7 +106,7 @@ namespace SWConfigDataLib.Datamanager
                     var profile = profiles.Find(x => x.AdminProfileID == row.AdminProfileID);
                     if (profile == null)
                     {
-                        profile = new AdminProfile { AdminProfileID = profiles.Select(x => x.AdminProfileID).DefaultIfEmpty(0).Max() + 1 };
+                        profile = new AdminProfile { AdminProfileID = StoreList.NextId(profiles, x => x.AdminProfileID) };
                         profiles.Add(profile);
                     }
                     profile.Name = row.Name;

@@ -62,7 +62,7 @@ namespace SWConfigDataClientLib.Proxies.AccessProfiles
                     profiles.RemoveAll(x => profile.ProfileID != 0 && x.ProfileID == profile.ProfileID);
                     if (profile.ProfileID == 0)
                     {
-                        profile.ProfileID = profiles.Count == 0 ? 1 : profiles.Max(x => x.ProfileID) + 1;
+                        profile.ProfileID = StoreList.NextId(profiles, x => x.ProfileID);
                     }
                     profiles.Add(profile);
                 }

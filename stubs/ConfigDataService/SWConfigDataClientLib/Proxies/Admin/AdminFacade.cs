@@ -196,7 +196,7 @@ namespace SWConfigDataClientLib.Proxies.Admin
             {
                 if (!list.Any(x => x.IsLocal))
                 {
-                    list.Add(new Site { SiteId = list.Count == 0 ? 1 : list.Max(x => x.SiteId) + 1, Name = Dns.GetHostName(), IsLocal = true });
+                    list.Add(new Site { SiteId = StoreList.NextId(list, x => x.SiteId), Name = Dns.GetHostName(), IsLocal = true });
                 }
             });
             return sites.Select(x => new ConnectedSiteEntry { ConnectedIpPbxID = x.SiteId, IsLocalSite = x.IsLocal }).ToList();

@@ -104,16 +104,7 @@ namespace SWConfigDataClientLib.Proxies.Groups
                 {
                     var group = entry.Entity;
                     group.Members = entry.MembershipEntryCollection.Select(x => new GroupMember { UserID = x.UserID, Position = x.Position }).ToList();
-                    var index = groups.FindIndex(x => x.GroupId == group.GroupId);
-                    if (group.GroupId == 0 || index < 0)
-                    {
-                        group.GroupId = groups.Count == 0 ? 1 : groups.Max(x => x.GroupId) + 1;
-                        groups.Add(group);
-                    }
-                    else
-                    {
-                        groups[index] = group;
-                    }
+                    StoreList.Save(groups, group, x => x.GroupId, id => group.GroupId = id);
                 }
             });
         }

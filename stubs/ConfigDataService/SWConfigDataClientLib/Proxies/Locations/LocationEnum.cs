@@ -93,16 +93,7 @@ namespace SWConfigDataClientLib.Proxies.Locations
             {
                 foreach (var location in this.PrimaryCollection.Select(x => x.Entity))
                 {
-                    var index = locations.FindIndex(x => x.LocationID == location.LocationID);
-                    if (location.LocationID == 0 || index < 0)
-                    {
-                        location.LocationID = locations.Count == 0 ? 1 : locations.Max(x => x.LocationID) + 1;
-                        locations.Add(location);
-                    }
-                    else
-                    {
-                        locations[index] = location;
-                    }
+                    StoreList.Save(locations, location, x => x.LocationID, id => location.LocationID = id);
                 }
             });
         }

@@ -140,16 +140,7 @@ namespace SWConfigDataClientLib.Proxies.Users
         /// </summary>
         internal static void Save(List<User> users, User user)
         {
-            var index = users.FindIndex(x => x.UserID == user.UserID);
-            if (user.UserID == 0 || index < 0)
-            {
-                user.UserID = users.Count == 0 ? 1 : users.Max(x => x.UserID) + 1;
-                users.Add(user);
-            }
-            else
-            {
-                users[index] = user;
-            }
+            StoreList.Save(users, user, x => x.UserID, id => user.UserID = id);
         }
     }
 
