@@ -158,6 +158,24 @@ namespace Tests
         }
 
         [Fact]
+        public void UsersGroupsTaskLogsInAsTheContainerAdminWithTheDefaultsOfMissingParameters()
+        {
+            using (var features = Registry.LocalMachine.CreateSubKey(FeaturesKey))
+            {
+                features.SetValue("IpPbxSrv", string.Empty);
+            }
+            StoreList.Update<AdminProfile>(AdminProfile.StoreKey, x => x.Add(new AdminProfile { AdminProfileID = 1, Name = "IpPbxAdministrator" }));
+            var container = Parameter("ContainerInstallation", "true");
+            Run("/c", Task("UsersGroups", "UsersGroupsConfigTask", container));
+            Assert.Equal("cadmin", Users()[0].ShortName);
+
+            Registry.LocalMachine.DeleteSubKeyTree(FeaturesKey);
+            var (exitCode, output) = Run("/c", Task("UsersGroups", "UsersGroupsConfigTask", container + Parameter("ContainerAdminUserName", "Admin")));
+            Assert.Equal(0, exitCode);
+            Assert.DoesNotContain("Connection to ConfigDataStore failed", output);
+        }
+
+        [Fact]
         public void AStepThatNeedsAWindowsServiceEndsTheQueueWithTheErrorItReports()
         {
             using (var features = Registry.LocalMachine.CreateSubKey(FeaturesKey))

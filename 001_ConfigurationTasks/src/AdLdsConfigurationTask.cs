@@ -180,7 +180,7 @@ namespace ConfigurationTasks
         {
             try
             {
-                ServiceController ldapService = new ServiceController(ldapServiceName);
+                using ServiceController ldapService = new ServiceController(ldapServiceName);
 
                 NativeMethods.SetDefaultRecoveryOptions(ldapService.ServiceHandle);
             }
@@ -208,13 +208,13 @@ namespace ConfigurationTasks
                 UseShellExecute = false
             }))
             {
-                // Both streams are drained before WaitForExit so a full output pipe cannot block
-                // the child and hang the wait.
+                // Standard error is drained in the background while standard output is read, so
+                // neither full pipe can block the child and hang the wait.
+                var errorResult = procHandle.StandardError.ReadToEndAsync();
                 procHandle.StandardOutput.ReadToEnd();
-                string errorResult = procHandle.StandardError.ReadToEnd();
                 procHandle.WaitForExit();
 
-                return errorResult;
+                return errorResult.Result;
             }
         }
     }

@@ -137,7 +137,7 @@ namespace ConfigurationTasks
 
             //write registry information
 
-            var cfgMgrServiceConfigRegistryKey = UtilityMethods.OpenOEMServiceOptionsKey("ConferenceMgr");
+            using var cfgMgrServiceConfigRegistryKey = UtilityMethods.OpenOEMServiceOptionsKey("ConferenceMgr");
 
             if (cfgMgrServiceConfigRegistryKey != null)
                 cfgMgrServiceConfigRegistryKey.SetValue("ConferenceUser", conferenceUserName);

@@ -34,6 +34,7 @@ namespace ConfigurationTasks
                     catch (SBaseException sbe)
                     {
                         LogException(TraceEventType.Error, sbe, "Connection to ConfigDataStore failed");
+                        throw;
                     }
                 }
                 return libManager;
@@ -137,12 +138,9 @@ namespace ConfigurationTasks
             // A missing settings record is reported as an exception, so it is caught and replaced
             // with a fresh entry.
             FaxServerConfigEntry faxConfig = null;
-            FaxAdminFacade _faxadminfacade = null;
+            FaxAdminFacade _faxadminfacade = CDSLibManager.GetFaxAdminFacade();
             try
             {
-                 // If GetFaxAdminFacade itself throws, the facade stays null and the write below
-                 // fails with a null reference, which is not one of the exceptions caught there.
-                 _faxadminfacade = CDSLibManager.GetFaxAdminFacade();
                 faxConfig = _faxadminfacade.GetFaxServerSettings();
             }
             catch (SBaseException sbe)

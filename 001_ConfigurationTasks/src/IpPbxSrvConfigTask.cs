@@ -67,7 +67,7 @@ namespace ConfigurationTasks
             {
                 string transportMode = this.Parameters["DefaultTransportMode"].ToString().ToUpperInvariant().Trim();
                 // The value is upper-cased and trimmed before it is checked, so " udp" passes.
-                // DoWork, however, writes the raw parameter.
+                // DoWork writes it in the same form.
                 if (transportMode != string.Empty && !transportMode.Equals("UDP") && !transportMode.Equals("TCP"))
                 {
                     this.LogMessage(TraceEventType.Error, "Parameter 'DefaultTransportMode' has invalid value: '{0}'. Valid values are 'TCP','UDP' or leave empty.", transportMode);
@@ -113,7 +113,7 @@ namespace ConfigurationTasks
                 if (this.Parameters.ContainsKey("DefaultTransportMode"))
                 {
                     GlobalConfigItems gcsObject = libManager.GetGlobalConfigItems();
-                    string defaultTransportMode = (string)this.Parameters["DefaultTransportMode"];
+                    string defaultTransportMode = ((string)this.Parameters["DefaultTransportMode"]).ToUpperInvariant().Trim();
                     this.LogMessage(TraceEventType.Information, "DefaultTransportMode: '{0}'", defaultTransportMode);
                     gcsObject.WriteGlobalConfigItem("Client", "SIP", "DefaultTransportMode", defaultTransportMode);
                 }
@@ -407,10 +407,9 @@ namespace ConfigurationTasks
             }
             else
             {
-                // The existing folder is replaced when its root does not end in "/"
-                // (Path.GetPathRoot returns "" for a relative path and "C:\" for a local one), or
-                // when it equals the old default. Otherwise the stored folder is kept.
-                if (!Path.GetPathRoot(globalConfig.RecFolder).EndsWith(@"/", StringComparison.OrdinalIgnoreCase) || this.IsDefaultMilaBexRecordingFolder(globalConfig.RecFolder))
+                // The existing folder is replaced when it is a relative path (no drive or network
+                // root), or when it equals the old default. Otherwise the stored folder is kept.
+                if (!Path.IsPathRooted(globalConfig.RecFolder) || this.IsDefaultMilaBexRecordingFolder(globalConfig.RecFolder))
                 {
                     globalConfig.RecFolder = completPath;
                 }
@@ -746,10 +745,11 @@ namespace ConfigurationTasks
 
                     // 2) Search the name in all access profiles
                     id = this.FindAccessProfileByName(accessProfilesEnum, profile);
-                    // A profile that already exists under the same localized name is reused
-                    // without storing its ID. It is therefore searched again on every run.
+                    // A profile that already exists under the same localized name is reused, and
+                    // its ID is stored like that of a new one.
                     if (id >= 0)
                     {
+                        globalConfig.WriteGlobalConfigItem(SetupGlobalConfigSectionName, "AccessProfile", profile.GlobalConfigName, (int)id);
                         continue;
                     }
 

@@ -166,10 +166,8 @@ namespace ConfigurationTasks
                     string locationTimeZone = (string)this.Parameters["LocationTimeZone"];
                     if (string.IsNullOrEmpty(locationTimeZone))
                     {
-                        // An empty time zone falls back to the current user's standard time zone
-                        // name. That name must still resolve as a system time zone id below, or
-                        // the task fails.
-                        locationTimeZone = TimeZone.CurrentTimeZone.StandardName;
+                        // An empty time zone falls back to the id of the local system time zone.
+                        locationTimeZone = TimeZoneInfo.Local.Id;
                         this.LogMessage(TraceEventType.Information, "No timezone for default location defined, using current user's time zone '{0}'", (object)locationTimeZone);
                     }
                     try

@@ -315,12 +315,13 @@ namespace ConfigurationTasks
         }
 
         /// <summary>
-        /// Parses the mode by enum name; a value that does not match a CertificateMode name logs an
-        /// error and leaves certificates unchanged.
+        /// Maps the validated values "auto" and "manual" to the CertificateMode; any other value
+        /// logs an error and leaves certificates unchanged.
         /// </summary>
         private void ConfigureCertificates(LibManager libManager, ref RemoteConnectorConfig config)
         {
-            if (!Enum.TryParse((string)Parameters["CertificateMode"], out CertificateMode certificateMode))
+            CertificateMode certificateMode = (string)Parameters["CertificateMode"] == "auto" ? CertificateMode.Automatic : CertificateMode.Manual;
+            if ((string)Parameters["CertificateMode"] != "auto" && (string)Parameters["CertificateMode"] != "manual")
             {
                 LogMessage(TraceEventType.Error, "configured certificate mode: '{0}' is invalid!", (string)Parameters["CertificateMode"]);
                 return;
@@ -513,9 +514,9 @@ namespace ConfigurationTasks
         {
             LogMessage(TraceEventType.Information, "ConfigureRemoteConnectorRegistry: {0}", additionalTcpForwardingPorts);
 
-            // Repeats the cloud check, so in non-cloud mode this method changes nothing in the
-            // registry.
-            if (IsPowerCloudMode && IsParameterPresent("AdditionalTcpForwardingPortsCloud"))
+            // Each caller passes the list of its mode: the cloud list in cloud mode, the other one
+            // otherwise.
+            if (IsPowerCloudMode || IsParameterPresent("AdditionalTcpForwardingPorts", noLogging: true))
             {
                 var portList = additionalTcpForwardingPorts.Split(',').ToList();
                 var key = UtilityMethods.OpenOemServiceOptionsKey("IpPbxConnectSrv", true);

@@ -134,8 +134,8 @@ namespace ConfigurationTasks
                 if (IsContainerInstallation && !UtilityMethods.IsFeatureInstalled("IpPbxSrv"))
                 {
                     libManager = UtilityMethods.GetDefaultLibManager((string)Parameters["IpPbxServerName"],
-                        (string)Parameters["ContainerAdminUserName"],
-                        (string)Parameters["ContainerAdminUserPassword"]);
+                        ContainerAdminUserName,
+                        ContainerAdminUserPassword);
                 }
                 else
                 {
@@ -145,6 +145,7 @@ namespace ConfigurationTasks
             catch (SBaseException sbaseex)
             {
                 LogException(TraceEventType.Error, sbaseex, "Connection to ConfigDataStore failed");
+                return;
             }
 
 

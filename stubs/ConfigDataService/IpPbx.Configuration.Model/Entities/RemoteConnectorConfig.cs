@@ -13,8 +13,6 @@ namespace IpPbx.Configuration.Model.Entities
     {
         Automatic,
         Manual,
-        auto = Automatic,
-        manual = Manual,
     }
 
     public class EndPoint
