@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
@@ -9,6 +11,7 @@ using Microsoft.Win32;
 using SWConfigDataLib.Datamanager;
 using SWConfigDataLib.License;
 using SWConfigDataSharedLib.Config;
+using SWConfigDataUpdateLib.DataManager;
 using SWConfigDataUpdateLib.UpdateDACFx;
 using Xunit;
 
@@ -101,6 +104,46 @@ namespace Tests
             Assert.Equal(1, config.ReadGlobalConfigItem("CDS", "GlobalConfig", "DefaultFeatureProfile"));
             Assert.Equal(2, config.ReadGlobalConfigItem("CDS", "GlobalConfig", "DefaultEmptyFeatureProfile"));
             Assert.Equal(2, config.ReadGlobalConfigItem("CDS", "GlobalConfig", "DefaultAdminProfile"));
+        }
+
+        [Fact]
+        public void CheckStaticConfigurationClearsTwoFactorOnlyForNonAdminProfiles()
+        {
+            new Setup("127.0.0.1").CheckStaticConfiguration(ServerType.Express);
+            var config = new DMGlobalConfig(null);
+            var profiles = Store.Read<List<AdminProfile>>(AdminProfile.StoreKey);
+            profiles.ForEach(x => config.WriteGlobalConfigItem("CDS", "STS", "T2A_" + x.DisplayName, 1));
+
+            new Setup("127.0.0.1").CheckStaticConfiguration(ServerType.Express);
+
+            Assert.Equal(new object[] { 1, 0 }, profiles.Select(x => config.ReadGlobalConfigItem("CDS", "STS", "T2A_" + x.DisplayName)));
+        }
+
+        [Fact]
+        public void ConnectionManagerTakesAnAdapterWithOnlyASelectCommand()
+        {
+            var connection = new SqlConnection();
+            var adapter = new SqlDataAdapter(new SqlCommand("select 1"));
+
+            new ConnectionManager(ref connection, string.Empty).setCommandTimeout(adapter, 60);
+
+            Assert.Equal(60, adapter.SelectCommand.CommandTimeout);
+        }
+
+        [Fact]
+        public void ConnectionManagerKeepsTheRowsItSaved()
+        {
+            var connection = new SqlConnection();
+            var table = new DataTable("Items");
+            table.Columns.Add("Name");
+            table.Rows.Add("a");
+            var adapter = new SqlDataAdapter { InsertCommand = new SqlCommand("insert") };
+            // Stands in for the database: the row is taken as written.
+            adapter.RowUpdating += (sender, e) => { e.Row.AcceptChanges(); e.Status = UpdateStatus.SkipCurrentRow; };
+
+            new ConnectionManager(ref connection, string.Empty).updateHelperForNoDelete(adapter, table);
+
+            Assert.Equal(("a", DataRowState.Unchanged), Assert.Single(table.Rows.Cast<DataRow>().Select(x => ((string)x["Name"], x.RowState))));
         }
     }
 }

@@ -143,7 +143,8 @@ namespace SWConfigDataUpdateLib.DataManager
 
     public void setCommandTimeout(SqlCommand cmd, int timeout)
     {
-      cmd.CommandTimeout = timeout;
+      if (cmd != null)
+        cmd.CommandTimeout = timeout;
     }
 
     /// <summary>
@@ -170,9 +171,9 @@ namespace SWConfigDataUpdateLib.DataManager
     /// </summary>
     public override void close()
     {
-      // Only acts when the flag shows the connection as not opened, so close does nothing after
-      // open has run.
-      if (!this.connectionOpened)
+      // Only acts when the flag shows the connection as opened, so repeated close calls are
+      // harmless.
+      if (this.connectionOpened)
       {
         connection.Close();
         this.connectionIdle = false;
@@ -303,11 +304,12 @@ namespace SWConfigDataUpdateLib.DataManager
         // The copy keeps the source table name so adapter table mappings still apply.
         modTable.TableName = dt.TableName;
         da.Update(modTable);
-        // The update runs on a copy, so the matching rows are removed from the original table
-        // afterwards to keep it in sync.
-        foreach (DataRow dr in modTable.Rows)
+        // The update runs on a copy, so the matching rows of the original table are accepted
+        // afterwards to keep it in sync: deleted rows leave it, saved rows stay unchanged.
+        foreach (DataRow dr in new ArrayList(dt.Rows))
         {
-          dt.Rows.Remove(dr);
+          if ((dr.RowState & states) != 0)
+            dr.AcceptChanges();
         }
       }
     }

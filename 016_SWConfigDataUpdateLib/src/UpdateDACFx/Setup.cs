@@ -1518,7 +1518,7 @@ namespace SWConfigDataUpdateLib.UpdateDACFx
                 string sCompanyName = SResourceManager.Localize(SStringResources.CompanyName);
                 string key = "Software\\" + sCompanyName + "\\ConfigDataStore\\CurrentVersion\\Options";
 
-                Microsoft.Win32.RegistryKey regKey64 = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(key, true);
+                using Microsoft.Win32.RegistryKey regKey64 = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(key, true);
 
                 // Must match the key and value that WriteToRegistry("CDSMaintenanceAccessKey",
                 // "DBMaintenanceData") writes.
@@ -1932,7 +1932,8 @@ namespace SWConfigDataUpdateLib.UpdateDACFx
                     if (value)
                     {
                         ClassTrace.TraceWarning("CheckStaticConfigurationCDS", "TwoFactor authentication is for non admins is activated, TwoFactor authentication will be deactivated. (Not relevant for VelvodexON)");
-                        SetTwoFactorAuthenticationRequiredForAllAdminProfiles(m_CDSDBConnection.ConnectionString(false), false);
+                        foreach (var adminProfile in new UserDataAdapter(m_CDSDBConnection.ConnectionString(false)).GetAdministratorProfiles(true).Where(adminProfile => adminProfile.AdminProfileEntries.All(x => x.APIRoleName != BuildInRoles.IpPbxAdminExMgmt.ToString())))
+                            globalConfigManager.WriteGlobalConfigItem("CDS", "STS", "T2A_" + adminProfile.DisplayName, 0);
                     }
                     
                     new ServiceConfigDataAdapter(m_CDSDBConnection.ConnectionString(false)).GetRemoteConnectorClientMode(ClassTrace);
@@ -3044,6 +3045,12 @@ namespace SWConfigDataUpdateLib.UpdateDACFx
                         {
                             if (!HttpConfig.SetSslCertificate(9101, Guid.NewGuid(), cert.Thumbprint, out result))
                             {
+                                // The certificate that 9100 still uses stays in the store.
+                                if (HttpConfig.GetSslCertificate(9100, out appId, out _)?.Thumbprint == cert.Thumbprint)
+                                {
+                                    cert = null;
+                                    continue;
+                                }
                                 X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
                                 store.Open(OpenFlags.ReadWrite | OpenFlags.MaxAllowed);
                                 store.Remove(cert);
@@ -3322,14 +3329,14 @@ namespace SWConfigDataUpdateLib.UpdateDACFx
 
             ReplicationType replicationType = GetReplicationInfo(out DistributerInstance, out DistributerDB, out SubscriberInstance, out SubscriberDB);
             if (replicationType == ReplicationType.None) return;
-            if (replicationType == ReplicationType.Publication)
+            if ((replicationType & ReplicationType.Publication) != 0)
             {
                 string commandLine = String.Format("osql -S {0} -E -Q \"EXEC sp_replicationdboption '{1}', 'merge publish', false\"",
                   DistributerInstance,
                   DistributerDB);
                 throw new SBaseException(SMessageResources.DbReplicationFoundPublish, commandLine);
             }
-            else if (replicationType == ReplicationType.Subscriber)
+            else if ((replicationType & ReplicationType.Subscriber) != 0)
             {
                 string commandLine = String.Format("osql -S {0} -E -d {1} -Q \"EXEC sp_mergesubscription_cleanup '{2}', '{3}', 'ippbx_merge_publ'\"",
                     SubscriberInstance,
