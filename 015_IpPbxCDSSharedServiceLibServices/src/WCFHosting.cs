@@ -786,8 +786,8 @@ namespace IpPbxCDSSharedServiceLib.Services
                     if (m_bTcp == true)
                     {
                         // As with pipes, a missing validator means the TCP endpoint is left out.
-                        // Both JWT modes check ms_JasonWebTokenValidator, even though
-                        // JasonWebToken later uses ms_NamedPipesAuthenticationManager.
+                        // JasonWebTokenLegacy checks ms_JasonWebTokenValidator, JasonWebToken the
+                        // ms_NamedPipesAuthenticationManager it later uses.
                         if (m_AuthenticationType == AuthentificationType.IpPbxUserNamePassword && ms_UserNameValidator == null)
                         {
                             // cannot start service if no validator is given
@@ -798,7 +798,7 @@ namespace IpPbxCDSSharedServiceLib.Services
                             // cannot start service if no validator is given
                             // skip the configuration of this web service
                         }
-                        else if (m_AuthenticationType == AuthentificationType.JasonWebToken && ms_JasonWebTokenValidator == null)
+                        else if (m_AuthenticationType == AuthentificationType.JasonWebToken && ms_NamedPipesAuthenticationManager == null)
                         {
                             // cannot start service if no validator is given
                             // skip the configuration of this web service
@@ -975,7 +975,7 @@ namespace IpPbxCDSSharedServiceLib.Services
                             }
 
                             // https://msdn.microsoft.com/en-us/library/ms731305(v=vs.90).aspx
-                            m_ServiceHost.Authorization.PrincipalPermissionMode = PrincipalPermissionMode.None;
+                            m_ServiceHost.Authorization.PrincipalPermissionMode = m_AuthenticationType == AuthentificationType.JasonWebToken ? PrincipalPermissionMode.Custom : PrincipalPermissionMode.None;
 
                             List<IAuthorizationPolicy> policies2 = new List<IAuthorizationPolicy>();
                             policies2.Add(new SWAuthorizationPolicy());
