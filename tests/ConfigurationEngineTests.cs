@@ -37,5 +37,17 @@ namespace Tests
             Assert.Empty(engine.TaskQueue);
             File.Delete(file);
         }
+
+        [Fact]
+        public void GetTaskOfAKnownTaskThatIsNotQueuedIsNull()
+        {
+            var file = WriteTaskFile("<IpPbxConfiguration xmlns=\"http://www.pbxvendor.example/schemas/2008/IpPbxConfiguration\">" +
+                "<Task Id=\"Dcf\" Type=\"ConfigurationTasks.DcfConfigTask, ConfigurationTasks\" /></IpPbxConfiguration>");
+            var engine = new ConfigurationEngine();
+            engine.LoadTaskConfiguration(file, false);
+            Assert.Contains("Dcf", engine.TaskNames);
+            Assert.Null(engine.GetTask("Dcf"));
+            File.Delete(file);
+        }
     }
 }

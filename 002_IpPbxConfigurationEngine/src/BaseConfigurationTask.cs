@@ -309,6 +309,7 @@ namespace IpPbxConfigurationEngine
             catch (FileNotFoundException fnfex)
             {
                 LogMessage(TraceEventType.Warning, "Could not load type '{0}':{1}", typeName, fnfex.ToString());
+                throw;
             }
         }
 

@@ -352,8 +352,8 @@ namespace IpPbxConfigurationEngine
                 return null;
             }
             // TaskNames holds every known type, not only queued ones, so a known but unqueued name
-            // makes First throw instead of returning null.
-            return TaskQueue.First(task => task.Name == taskName);
+            // finds no queued task and gives null.
+            return TaskQueue.FirstOrDefault(task => task.Name == taskName);
         }
 
         /// <summary>

@@ -102,7 +102,7 @@ namespace IpPbxConfigurationEngine
         void LoadTaskConfiguration(string configurationFile, bool queueTasks);
 
         /// <summary>
-        /// Returns the first queued task with a matching name, or null when the name is unknown.
+        /// Returns the first queued task with a matching name, or null when no queued task has it.
         /// </summary>
         IConfigurationTask GetTask(string taskName);
 
