@@ -226,7 +226,8 @@ namespace Beldanix.Engine
         /// <summary>
         /// Notifies other components first, while the stored states still describe what is
         /// installed. It then deprovisions with the stored thumbprint and clears the configuration
-        /// and registry. Failures after the first read are not checked, and Ok is still returned.
+        /// and registry. Only a failed read or a failed clearing of the configuration or registry
+        /// fails the result.
         /// </summary>
         public Task<Result> RemoveCertificateAsync(IProgress<int> progress, CancellationToken cancellationToken)
         {
@@ -249,10 +250,17 @@ namespace Beldanix.Engine
                 await DeprovisionServices(services, getCertificateInfoResult.Value.Thumbprint, progress,
                     cancellationToken).ConfigureAwait(false);
 
-                await engineSetConfigurationCommand.RemoveBeldanixCertificateInfoAsync(progress, cancellationToken)
+                var removeCertificateInfoResult = await engineSetConfigurationCommand.RemoveBeldanixCertificateInfoAsync(progress, cancellationToken)
                     .ConfigureAwait(false);
 
-                windowsApi.RemoveRegistryEntries();
+                var removeRegistryResult = windowsApi.RemoveRegistryEntries();
+
+                var clearResult = Result.Merge(removeCertificateInfoResult, removeRegistryResult);
+                if (clearResult.IsFailed)
+                {
+                    return clearResult.WithError(new BeldanixError(ErrorCode.RemoveCertificateFailed,
+                        "Could not clear certificate info or registry entries"));
+                }
 
                 return Result.Ok();
             }, cancellationToken);
@@ -303,8 +311,12 @@ namespace Beldanix.Engine
                     var oldCertThumbprintResult =
                         await provisioningAdapter.GetProvisionedCertificateThumbprintAsync(progress,
                             cancellationToken);
-                    // Value is read without checking the result. With FluentResults, reading Value
-                    // from a failed result throws.
+                    // A service with no certificate bound yet has no old certificate to remove.
+                    if (oldCertThumbprintResult.IsFailed)
+                    {
+                        continue;
+                    }
+
                     var oldCertThumbprint = oldCertThumbprintResult.Value;
 
                     if (newCertThumbprint.Equals(oldCertThumbprint, StringComparison.InvariantCultureIgnoreCase))

@@ -130,6 +130,10 @@ namespace Beldanix.Engine
             logger.Verbose("GenerateCdsSelfSignedCertificatesAsync");
 
             var getBeldanixConfigurationResult = await beldanixConfiguration.GetBeldanixConfigurationAsync(progress, cancellationToken);
+            if (getBeldanixConfigurationResult.IsFailed)
+                return getBeldanixConfigurationResult.ToResult().WithError(new BeldanixError(
+                    ErrorCode.GenerateCdsSelfSignedCertificatesFailed, "Get beldanix config failed"));
+
             if (getBeldanixConfigurationResult.IsSuccess &&
                 getBeldanixConfigurationResult.Value.TlsCertificateMode == CertificateMode.SelfSigned)
             {
