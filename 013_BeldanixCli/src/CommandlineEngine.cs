@@ -402,10 +402,11 @@ namespace Beldanix.Cli
                 .Resolve<IBeldanixVelvodexOnDns>()
                 .RemoveDnsAsync(null, this.cancellationTokenSource.Token);
 
-            // A failed removal is logged but the command still returns success.
+            // A failed removal is logged and the command fails.
             if (resultRemoveDns.IsFailed)
             {
                 this.logger.Error("Could not remove DNS registration");
+                return CommandFailedExitCode;
             }
 
             return CommandSucceededExitCode;
