@@ -73,6 +73,7 @@ namespace IpPbxConfig
         protected IpPbxConfigException(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
+            this.ExitCode = (ExitCode)info.GetValue("ExitCode", typeof(ExitCode));
         }
 
         /// <summary>
@@ -90,9 +91,8 @@ namespace IpPbxConfig
         {
             // Add values for serialization
             base.GetObjectData(info, context);
-            // Stores the exit code under the key "ExitCode" so a serialized copy keeps it. The
-            // protected deserializing constructor does not read this key back, so after a round
-            // trip ExitCode falls back to its default, ExitCode.Exception.
+            // Stores the exit code under the key "ExitCode" so a serialized copy keeps it; the
+            // protected deserializing constructor reads it back.
             info.AddValue("ExitCode", ExitCode, typeof(ExitCode));
         }
     }
