@@ -143,6 +143,16 @@ namespace Tests
             Assert.Contains("Administrator rights are required to use /c \"Config File\"", output);
             Assert.DoesNotContain("Greeting is", output);
         }
+
+        [Fact]
+        public void UtilitiesLogAnAccountNameWithABrace()
+        {
+            var utilities = new IpPbxConfigUtility.Utilities();
+            var messages = new List<string>();
+            utilities.TraceMessage += (sender, e) => messages.Add(e.Message);
+            Record.Exception(() => utilities.SetApplicationDCOMPermissions("{00000000-0000-0000-0000-000000000001}", new NTAccount("PBX", "svc{pbx}"), true, true, true));
+            Assert.Contains(@"AppId: '00000000-0000-0000-0000-000000000001' / Account: 'PBX\svc{pbx}' / Launch: True", messages.FirstOrDefault());
+        }
     }
 
     /// <summary>

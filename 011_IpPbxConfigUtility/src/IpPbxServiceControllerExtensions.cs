@@ -129,13 +129,11 @@ namespace IpPbxConfigUtility {
                 Console.Write(@"Stopping {0}", sc.DisplayName);
             }
 
-            // A disabled service that is still running is not stopped here either.
+            // A disabled service that is still running is stopped as well; only the note differs.
             if (!IsEnabled(sc)) {
                 if (GenerateConsoleOutput) {
                     Console.WriteLine(@" - Service is disabled");
                 }
-
-                return;
             }
 
             TimeSpan timeout = new TimeSpan(0, 0, 0, 0, 250);
@@ -234,8 +232,9 @@ namespace IpPbxConfigUtility {
                 throw new ArgumentNullException(new StackTrace().GetFrame(0).GetMethod().ToString());
             }
 
-            // The return value is ignored, so a failed change goes unreported.
-            NativeMethods.ChangeServiceConfig(sc.ServiceHandle, ServiceNoChange, (uint)startType, ServiceNoChange, null, null, IntPtr.Zero, null, null, null, null);
+            if (!NativeMethods.ChangeServiceConfig(sc.ServiceHandle, ServiceNoChange, (uint)startType, ServiceNoChange, null, null, IntPtr.Zero, null, null, null, null)) {
+                throw new Win32Exception(Marshal.GetLastWin32Error());
+            }
         }
 
         public static bool ChangeDelayedAutoStart(this ServiceController sc, bool delayed) {
@@ -281,7 +280,9 @@ namespace IpPbxConfigUtility {
                 dependenciesStr = string.Empty;
             }
 
-            NativeMethods.ChangeServiceConfig(sc.ServiceHandle, ServiceNoChange, ServiceNoChange, ServiceNoChange, null, null, IntPtr.Zero, dependenciesStr, null, null, null);
+            if (!NativeMethods.ChangeServiceConfig(sc.ServiceHandle, ServiceNoChange, ServiceNoChange, ServiceNoChange, null, null, IntPtr.Zero, dependenciesStr, null, null, null)) {
+                throw new Win32Exception(Marshal.GetLastWin32Error());
+            }
         }
 
         public static void SetDefaultRecoveryOptions(this ServiceController sc) {
@@ -297,7 +298,9 @@ namespace IpPbxConfigUtility {
                 throw new ArgumentNullException(new StackTrace().GetFrame(0).GetMethod().ToString());
             }
 
-            NativeMethods.ChangeServiceConfig(sc.ServiceHandle, ServiceNoChange, ServiceDisabled, ServiceNoChange, null, null, IntPtr.Zero, null, null, null, null);
+            if (!NativeMethods.ChangeServiceConfig(sc.ServiceHandle, ServiceNoChange, ServiceDisabled, ServiceNoChange, null, null, IntPtr.Zero, null, null, null, null)) {
+                throw new Win32Exception(Marshal.GetLastWin32Error());
+            }
         }
     }
 }

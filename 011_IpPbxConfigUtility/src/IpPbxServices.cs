@@ -187,11 +187,13 @@ namespace IpPbxConfigUtility {
                 ServiceController sc = new ServiceController(serviceName);
                 if (sc.IsInstalled())
                     serviceList.Add(sc);
+                else
+                    sc.Dispose();
             }
 
             foreach (string serviceName in serviceNames)
             {
-                ServiceController sc = new ServiceController(serviceName);
+                using ServiceController sc = new ServiceController(serviceName);
                 if (sc.IsInstalled())
                     foreach (ServiceController dependentSc in sc.DependentServices)
                         serviceList.Add(dependentSc);
@@ -199,6 +201,9 @@ namespace IpPbxConfigUtility {
 
             foreach (ServiceController sc in serviceList)
                 sc.StartAndWait();
+
+            foreach (ServiceController sc in serviceList)
+                sc.Dispose();
 
             GetRunning();
             servicesHadBeenStopped = false;
@@ -227,11 +232,15 @@ namespace IpPbxConfigUtility {
             if (sc.Status == ServiceControllerStatus.Running)
                 if (!stoppedServices.Cast<ServiceController>().Any(service => service.ServiceName == sc.ServiceName))
                     stoppedServices.Add(sc);
+            if (!stoppedServices.Contains(sc))
+                sc.Dispose();
         }
 
         void GetRunning()
         {
-            // Rebuilt from scratch each call; earlier entries are discarded.
+            // Rebuilt from scratch each call; earlier entries are disposed and discarded.
+            foreach (ServiceController sc in stoppedServices)
+                sc.Dispose();
             stoppedServices.Clear();
 
             foreach (string serviceName in serviceNames)
@@ -239,11 +248,13 @@ namespace IpPbxConfigUtility {
                 ServiceController sc = new ServiceController(serviceName);
                 if (sc.IsInstalled())
                     AddToList(sc);
+                else
+                    sc.Dispose();
             }
 
             foreach (string serviceName in serviceNames)
             {
-                ServiceController sc = new ServiceController(serviceName);
+                using ServiceController sc = new ServiceController(serviceName);
                 if (sc.IsInstalled())
                     foreach (ServiceController dependentService in sc.DependentServices)
                         AddToList(dependentService);

@@ -113,7 +113,6 @@ namespace IpPbxConfigUtility
                     string.Format(CultureInfo.InvariantCulture, message, arguments) :
                     message,
             };
-            messageEventArgs.Message = string.Format(CultureInfo.InvariantCulture, messageEventArgs.Message, arguments);
             TraceMessage(this, messageEventArgs);
         }
 
@@ -361,10 +360,9 @@ namespace IpPbxConfigUtility
 
                 foreach (var relevantService in firewallRelevantServices)
                 {
-                    // Unlike the Vista path, names are not trimmed here, so a space after a comma
-                    // becomes part of the service name. Services that are disabled are skipped as
-                    // well as those not installed.
-                    using (var service = new ServiceController(relevantService))
+                    // As on the Vista path, each name is trimmed. Services that are disabled are
+                    // skipped as well as those not installed.
+                    using (var service = new ServiceController(relevantService.Trim()))
                     {
                         if (!service.IsInstalled() || !service.IsEnabled())
                         {
@@ -855,7 +853,7 @@ namespace IpPbxConfigUtility
                             NativeMethods.AdjustTakeOwnershipPrivilege(true);
                             restoreTakenOwnership = true;
 
-                            var currentWindowsIdentity = WindowsIdentity.GetCurrent();
+                            using var currentWindowsIdentity = WindowsIdentity.GetCurrent();
                             var accessRights = privateKeyFileInfo.GetAccessControl(AccessControlSections.Owner);
                             accessRights.SetOwner(currentWindowsIdentity.Owner);
                             privateKeyFileInfo.SetAccessControl(accessRights);
