@@ -66,6 +66,13 @@ namespace Tests
         }
 
         [Fact]
+        public void MultiCastFiltersDifferingInCaseAreOneKey()
+        {
+            var filters = new HashSet<MultiCastFilter> { new MultiCastFilter { Vendor = "Snom", Model = "D785" }, new MultiCastFilter { Vendor = "SNOM", Model = "d785" } };
+            Assert.Single(filters);
+        }
+
+        [Fact]
         public void SipUserAgentExpressionChecksTheVendor()
         {
             var expression = new SipUserAgentRegExpression { RegularExpression = @"^(\w+)-(\w+)/([\d.]+)", VendorPosition = 1, ProductNamePosition = 2 };

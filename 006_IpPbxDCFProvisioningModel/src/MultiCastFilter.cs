@@ -32,14 +32,13 @@ namespace IpPbx.DCF.Provisioning.Model
         }
 
         /// <summary>
-        /// The hash uses the raw, case-sensitive text, so "Snom"/"x" and "SNOM"/"x" are Equal but
-        /// usually hash differently; hashed collections may then treat them as distinct.
+        /// The hash ignores case like Equals, so "Snom"/"x" and "SNOM"/"x" hash alike.
         /// </summary>
         public override int GetHashCode()
         {
             if (Vendor != null && Model != null)
             {
-                return (Vendor + Model).GetHashCode();
+                return StringComparer.OrdinalIgnoreCase.GetHashCode(Vendor + Model);
             }
 
             return base.GetHashCode();

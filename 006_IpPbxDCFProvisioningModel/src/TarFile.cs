@@ -24,9 +24,8 @@ namespace IpPbx.DCF.Provisioning.Model
                 }
                 memoryStream.Flush();
 
-                // GetBuffer returns the whole internal buffer, which can be longer than the
-                // written length, so trailing zero bytes may follow the archive.
-                return memoryStream.GetBuffer();
+                // ToArray returns only the written bytes, not the unused end of the buffer.
+                return memoryStream.ToArray();
             }
         }
 
