@@ -56,7 +56,7 @@ namespace Beldanix.Adapter.CertProvisioning
 
                 try
                 {
-                    var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
+                    using var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
                     store.Open(OpenFlags.ReadWrite);
 
                     var certs = store.Certificates.Find(

@@ -109,7 +109,7 @@ namespace Beldanix.Adapter.CertProvisioning
             try
             {
                 // Add certificate to LocalMachine\My store
-                var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
+                using var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
                 store.Open(OpenFlags.ReadWrite);
                 {
                     store.Add(certificate);

@@ -51,10 +51,11 @@ namespace Beldanix.Adapter.CertProvisioning
                 var res = windowsApi.AllowAccountToAccessPrivateKey(certificate, "NT AUTHORITY\\NetworkService");
                 if (res.IsFailed)
                 {
+                    serviceStore.Value.Close();
                     return res;
                 }
 
-                var store = serviceStore.Value;
+                using var store = serviceStore.Value;
                 try
                 {
                     RemoveAllCerts(store);
@@ -87,6 +88,7 @@ namespace Beldanix.Adapter.CertProvisioning
                 }
 
                 RemoveAllCerts(store.Value);
+                store.Value.Close();
                 return Result.Ok();
             }, cancellationToken);
         }

@@ -149,7 +149,7 @@ namespace Beldanix.Adapter.CertProvisioning
             // add certificate to local store
             try
             {
-                var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
+                using var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
 
                 store.Open(OpenFlags.ReadWrite);
                 store.Add(certificate);

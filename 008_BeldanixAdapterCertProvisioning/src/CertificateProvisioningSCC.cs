@@ -60,7 +60,7 @@ namespace Beldanix.Adapter.CertProvisioning
 
                 try
                 {
-                    var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
+                    using var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
 
                     store.Open(OpenFlags.ReadWrite);
                     store.Add(certificate);
