@@ -14,7 +14,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The configuration tasks (001) as IpPbxConfig runs them from a task file (/c, /vc), over a
+    /// The configuration tasks (ConfigurationTasks) as IpPbxConfig runs them from a task file (/c, /vc), over a
     /// temporary CDS store and task scheduler file.
     /// </summary>
     [Collection("Store")]

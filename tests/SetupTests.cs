@@ -18,7 +18,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The jobs of 016's Setup over a temp CDS store, with the IpPbx connection in the registry
+    /// The jobs of SWConfigDataUpdateLib's Setup over a temp CDS store, with the IpPbx connection in the registry
     /// pointing at this machine, where no SQL Server runs.
     /// </summary>
     [Collection("Store")]
