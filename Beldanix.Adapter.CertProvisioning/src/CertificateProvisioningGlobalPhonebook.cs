@@ -119,8 +119,8 @@ namespace Beldanix.Adapter.CertProvisioning
             var enumerator = store.Certificates.GetEnumerator();
             while (enumerator.MoveNext())
             {
-                var currert = enumerator.Current;
-                store.Remove(currert);
+                var currentCertificate = enumerator.Current;
+                store.Remove(currentCertificate);
             }
         }
     }
