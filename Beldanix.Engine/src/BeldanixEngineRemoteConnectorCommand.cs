@@ -167,25 +167,25 @@ namespace Beldanix.Engine
                         "Generating self-signed certificate failed"));
                 }
 
-                var cdsProvisioningProviderResult =
+                var cdsProvisioningAdapterResult =
                     certificateProvisioningProvider.GetCertificateProvisioningAdapter(IpPbxServices.ConfigDataStore);
-                if (cdsProvisioningProviderResult.IsFailed)
+                if (cdsProvisioningAdapterResult.IsFailed)
                 {
-                    return cdsProvisioningProviderResult.ToResult().WithError(new BeldanixError(
+                    return cdsProvisioningAdapterResult.ToResult().WithError(new BeldanixError(
                         ErrorCode.GenerateCdsSelfSignedCertificatesFailed,
                         "Could not get cds provisioning adapter"));
                 }
 
-                var provisionedCertificateThumbprint = await cdsProvisioningProviderResult.Value.GetProvisionedCertificateThumbprintAsync(progress, cancellationToken);
+                var provisionedCertificateThumbprint = await cdsProvisioningAdapterResult.Value.GetProvisionedCertificateThumbprintAsync(progress, cancellationToken);
                 // Any previously provisioned certificate is removed before the new one is
                 // provisioned. The result of the removal is ignored, so a failed removal does not
                 // stop provisioning.
                 if (provisionedCertificateThumbprint.IsSuccess && !string.IsNullOrWhiteSpace(provisionedCertificateThumbprint.Value))
                 {
-                    await cdsProvisioningProviderResult.Value.RemoveCertificateFromStore(provisionedCertificateThumbprint.Value, progress, cancellationToken);
+                    await cdsProvisioningAdapterResult.Value.RemoveCertificateFromStore(provisionedCertificateThumbprint.Value, progress, cancellationToken);
                 }
 
-                var provisioningResult = await cdsProvisioningProviderResult.Value.ProvisionAsync(certificateResult.Value, progress, cancellationToken);
+                var provisioningResult = await cdsProvisioningAdapterResult.Value.ProvisionAsync(certificateResult.Value, progress, cancellationToken);
                 if (provisioningResult.IsFailed)
                 {
                     return provisioningResult.ToResult().WithError(new BeldanixError(
@@ -259,8 +259,7 @@ namespace Beldanix.Engine
             {
                 logger.Verbose("Try to parse ip address {IpAddressFromRegistry}", ipAddressFromRegistryResult.Value);
 
-                var ipAddress = IPAddress.Parse(ipAddressFromRegistryResult.Value);
-                return ipAddress;
+                return IPAddress.Parse(ipAddressFromRegistryResult.Value);
             }
             catch (Exception e)
             {

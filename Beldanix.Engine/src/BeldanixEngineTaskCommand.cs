@@ -144,12 +144,12 @@ namespace Beldanix.Engine {
         private Result<string> GetBeldanixCliFilepath() {
             // MainModule can be null, and FileInfo throws on a null or invalid path. The catch
             // below turns both cases into a failed Result.
-            var working = Process.GetCurrentProcess().MainModule?.FileName;
+            var runningExecutablePath = Process.GetCurrentProcess().MainModule?.FileName;
             string beldanixCliFilepath;
 
             try {
                 // Beldanix.Cli.exe is expected in the same folder as the running executable.
-                beldanixCliFilepath = Path.Combine(new FileInfo(working).DirectoryName, BeldanixEngineTaskCommand.BeldanixCliExe);
+                beldanixCliFilepath = Path.Combine(new FileInfo(runningExecutablePath).DirectoryName, BeldanixEngineTaskCommand.BeldanixCliExe);
             }
             catch (Exception ex) {
                 this.logger.Error("GetBeldanixCliFilepath failed with: {errorMessage}", ex.Message);
