@@ -201,7 +201,7 @@ namespace Beldanix.Engine
 
         /// <summary>
         /// Delegates renewal to the generator. On failure it logs to the event log and adds
-        /// BeldanixCertRenewFailed to the generator's errors.
+        /// RenewCertificateFailed to the generator's errors.
         /// </summary>
         public Task<Result> RenewCertificateAsync(IProgress<int> progress, CancellationToken cancellationToken)
         {

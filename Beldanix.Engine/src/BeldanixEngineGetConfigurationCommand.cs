@@ -10,7 +10,7 @@ namespace Beldanix.Engine
 {
     /// <summary>
     /// Thin wrapper around IBeldanixConfiguration. Each read logs, and on failure adds
-    /// BeldanixConfigGetValueFailed (or BeldanixConfigTrustCheckFailed for the trust check) to the
+    /// GetBeldanixConfigFailed (or IsTrustEstablishedFailed for the trust check) to the
     /// underlying errors.
     /// </summary>
     public class BeldanixEngineGetConfigurationCommand : IBeldanixEngineGetConfigurationCommand
