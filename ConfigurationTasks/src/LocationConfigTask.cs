@@ -54,10 +54,10 @@ namespace ConfigurationTasks
                 }
                 catch (TimeZoneNotFoundException ex)
                 {
-                    this.LogException(TraceEventType.Information, (Exception)ex, "Time zone '{0}' not found. Will use time zone of current user", (object)id);
+                    this.LogException(TraceEventType.Information, ex, "Time zone '{0}' not found. Will use time zone of current user", id);
                 }
             }
-            this.LogMessage(TraceEventType.Information, "done, result={0}", (object)isValid);
+            this.LogMessage(TraceEventType.Information, "done, result={0}", isValid);
             return isValid;
         }
 
@@ -66,7 +66,7 @@ namespace ConfigurationTasks
             this.LogMessage(TraceEventType.Information, "starting");
             if (!IpPbxServices.IsInstalled("IpPbxSrv"))
             {
-                this.LogMessage(TraceEventType.Information, "{0} is not installed, skip this task.", (object)"IpPbxSrv");
+                this.LogMessage(TraceEventType.Information, "{0} is not installed, skip this task.", "IpPbxSrv");
             }
             else
             {
@@ -77,32 +77,32 @@ namespace ConfigurationTasks
                 }
                 catch (SBaseException ex)
                 {
-                    this.LogException(TraceEventType.Error, (Exception)ex, "Connection to ConfigDataStore failed");
+                    this.LogException(TraceEventType.Error, ex, "Connection to ConfigDataStore failed");
                     return;
                 }
                 // This is 1 when a default location already exists and 0 otherwise. It decides
                 // between create and update, and whether a write failure is fatal.
-                int num = 0;
-                LocationEnum locationEnum = (LocationEnum)null;
+                int defaultLocationFound = 0;
+                LocationEnum locationEnum = null;
                 try
                 {
                     locationEnum = libManager.GetLocationEnum();
                     this.LogMessage(TraceEventType.Verbose, "Get default location from CDS");
                     locationEnum.ExecuteFilterDefaultLocation();
-                    // If the lookup throws, num stays 0 and the task goes on to create a new
-                    // location.
-                    num = locationEnum.MoveNext() ? 1 : 0;
+                    // If the lookup throws, defaultLocationFound stays 0 and the task goes on to create
+                    // a new location.
+                    defaultLocationFound = locationEnum.MoveNext() ? 1 : 0;
                 }
                 catch (SConfigDataException ex)
                 {
-                    this.LogException(TraceEventType.Information, (Exception)ex, "Default location could not be determined");
+                    this.LogException(TraceEventType.Information, ex, "Default location could not be determined");
                 }
                 catch (SConfigException ex)
                 {
-                    this.LogException(TraceEventType.Information, (Exception)ex, "Default location could not be determined");
+                    this.LogException(TraceEventType.Information, ex, "Default location could not be determined");
                 }
                 LocationEntry locationEntry;
-                if (num == 0)
+                if (defaultLocationFound == 0)
                 {
                     this.LogMessage(TraceEventType.Information, "Default location not found. A new one will be created");
                     locationEntry = new LocationEntry();
@@ -126,7 +126,7 @@ namespace ConfigurationTasks
                     {
                         this.LogMessage(TraceEventType.Information, "Default location properties will be updated");
                         // locationEnum can still be null here only if GetLocationEnum itself
-                        // threw, but then num would be 0, so this branch is a guard.
+                        // threw, but then defaultLocationFound would be 0, so this branch is a guard.
                         if (locationEnum == null)
                         {
                             throw new IpPbxConfigTaskException("Location enum not present");
@@ -168,16 +168,16 @@ namespace ConfigurationTasks
                     {
                         // An empty time zone falls back to the id of the local system time zone.
                         locationTimeZone = TimeZoneInfo.Local.Id;
-                        this.LogMessage(TraceEventType.Information, "No timezone for default location defined, using current user's time zone '{0}'", (object)locationTimeZone);
+                        this.LogMessage(TraceEventType.Information, "No timezone for default location defined, using current user's time zone '{0}'", locationTimeZone);
                     }
                     try
                     {
                         this.LogMessage(TraceEventType.Information, "Default location timezone: {0}",
-                                        (object)TimeZoneInfo.FindSystemTimeZoneById(locationTimeZone).DisplayName);
+                                        TimeZoneInfo.FindSystemTimeZoneById(locationTimeZone).DisplayName);
                     }
                     catch (TimeZoneNotFoundException ex)
                     {
-                        this.LogException(TraceEventType.Error, (Exception)ex, "Time zone '{0}' not found. Cannot continue", (object)locationTimeZone);
+                        this.LogException(TraceEventType.Error, ex, "Time zone '{0}' not found. Cannot continue", locationTimeZone);
                         // The error is rethrown so that no location is stored with an unresolvable
                         // time zone.
                         throw;
@@ -188,20 +188,20 @@ namespace ConfigurationTasks
                 {
                     // Only a new entry has to be added to the collection; an existing one is
                     // already tracked by the enumerator.
-                    if (num == 0)
-                        locationEnum.PrimaryCollection.Add((LocationEntryBase)locationEntry);
-                    // When num is 0 after a failed lookup, locationEnum may be null, and this
-                    // throws a NullReferenceException that the SBaseException handler does not
-                    // catch.
+                    if (defaultLocationFound == 0)
+                        locationEnum.PrimaryCollection.Add(locationEntry);
+                    // When defaultLocationFound is 0 after a failed lookup, locationEnum may be null,
+                    // and this throws a NullReferenceException that the SBaseException handler does
+                    // not catch.
                     locationEnum.Update();
                 }
                 catch (SBaseException ex)
                 {
-                    this.LogException(TraceEventType.Error, (Exception)ex, "Could not write default location parameter");
+                    this.LogException(TraceEventType.Error, ex, "Could not write default location parameter");
                     // A failed update leaves the earlier default location in place, so setup
                     // continues. A failed first creation leaves no location at all, so the error
                     // is rethrown.
-                    if (num != 0)
+                    if (defaultLocationFound != 0)
                     {
                         this.LogMessage(TraceEventType.Error, "Modifying default location failed. Proceed with setup because error is not fatal during update.");
                         return;
