@@ -304,12 +304,12 @@ namespace ConfigurationTasks
         public static void SetWhenNull<T>(this FaxServerConfigEntry faxConfig, string propertyName, T value)
         {
             var funcName = "Is" + propertyName + "Null";
-            var obj = System.Linq.Expressions.Expression.Parameter(typeof(FaxServerConfigEntry), "obj");
+            var entryParameter = System.Linq.Expressions.Expression.Parameter(typeof(FaxServerConfigEntry), "entry");
             var body = System.Linq.Expressions.Expression.PropertyOrField(
-                (System.Linq.Expressions.Expression)obj, funcName);
+                entryParameter, funcName);
 
             // The check is compiled on every call; cost is paid once per setting.
-            var func = System.Linq.Expressions.Expression.Lambda<Func<FaxServerConfigEntry, bool>>(body, obj).Compile();
+            var func = System.Linq.Expressions.Expression.Lambda<Func<FaxServerConfigEntry, bool>>(body, entryParameter).Compile();
 
             if (func(faxConfig))
             {
