@@ -160,35 +160,35 @@ namespace ConfigurationTasks
                     // check, it's a thumbprint :-)
                     if (retVal)
                     {
-                        string roottoCheck = (string)Parameters["RootCertificateThumbprint"];
-                        string tocheck = (string)Parameters["ServerCertificateThumbprint"];
+                        string rootThumbprint = (string)Parameters["RootCertificateThumbprint"];
+                        string serverThumbprint = (string)Parameters["ServerCertificateThumbprint"];
 
-                        LogMessage(TraceEventType.Information, "RootCertThumbprint   (before):{0} has length of {1}", roottoCheck, roottoCheck.Length);
-                        LogMessage(TraceEventType.Information, "ServerCertThumbprint (before):{0} has length of {1}", tocheck, tocheck.Length);
+                        LogMessage(TraceEventType.Information, "RootCertThumbprint   (before):{0} has length of {1}", rootThumbprint, rootThumbprint.Length);
+                        LogMessage(TraceEventType.Information, "ServerCertThumbprint (before):{0} has length of {1}", serverThumbprint, serverThumbprint.Length);
 
                         // Removes every character that is not lowercase hex after ToLower, so
                         // separators such as spaces or colons are dropped, e.g. "AB:CD ..."
                         // becomes "abcd...". The result must be 40 hex characters, the length of a
                         // SHA-1 thumbprint.
                         string pattern = @"[^a-f0-9]";
-                        roottoCheck = Regex.Replace(roottoCheck.ToLower(), pattern, string.Empty, RegexOptions.None, TimeSpan.FromSeconds(5));
-                        tocheck = Regex.Replace(tocheck.ToLower(), pattern, string.Empty, RegexOptions.None, TimeSpan.FromSeconds(5));
+                        rootThumbprint = Regex.Replace(rootThumbprint.ToLower(), pattern, string.Empty, RegexOptions.None, TimeSpan.FromSeconds(5));
+                        serverThumbprint = Regex.Replace(serverThumbprint.ToLower(), pattern, string.Empty, RegexOptions.None, TimeSpan.FromSeconds(5));
 
-                        retVal &= roottoCheck.Length == 40;
+                        retVal &= rootThumbprint.Length == 40;
                         if (!retVal)
                         {
                             LogMessage(TraceEventType.Error, "RootCertThumbprint (after) has wrong format!", (string)Parameters["RootCertificateThumbprint"]);
                         }
 
-                        LogMessage(TraceEventType.Information, "RootCertThumbprint   (after):{0} has length of {1}", roottoCheck, roottoCheck.Length);
+                        LogMessage(TraceEventType.Information, "RootCertThumbprint   (after):{0} has length of {1}", rootThumbprint, rootThumbprint.Length);
 
-                        retVal &= tocheck.Length == 40;
+                        retVal &= serverThumbprint.Length == 40;
                         if (!retVal)
                         {
                             LogMessage(TraceEventType.Error, "ServerCertThumbprint (after) has wrong format!", (string)Parameters["ServerCertificateThumbprint"]);
                         }
 
-                        LogMessage(TraceEventType.Information, "ServerCertThumbprint (after):{0} has length of {1}", tocheck, tocheck.Length);
+                        LogMessage(TraceEventType.Information, "ServerCertThumbprint (after):{0} has length of {1}", serverThumbprint, serverThumbprint.Length);
                     }
                 }
                 else
@@ -226,7 +226,7 @@ namespace ConfigurationTasks
             }
             catch (SWConfigDataSharedLib.Exceptions.SBaseException getConfigDataEx)
             {
-                LogException(TraceEventType.Error, (Exception)getConfigDataEx, "Connection to ConfigDataStore failed!");
+                LogException(TraceEventType.Error, getConfigDataEx, "Connection to ConfigDataStore failed!");
                 return;
             }
 
@@ -420,17 +420,17 @@ namespace ConfigurationTasks
                 // delete all other (generated) root certificate before saving new cert infos
                 libManager.GetAdminFacade().DeleteRootCertificate();
 
-                string roottoCheck = (string)Parameters["RootCertificateThumbprint"];
-                string tocheck = (string)Parameters["ServerCertificateThumbprint"];
+                string rootThumbprint = (string)Parameters["RootCertificateThumbprint"];
+                string serverThumbprint = (string)Parameters["ServerCertificateThumbprint"];
                 // replace all non hex characters to be sure of onlny having hex characters
                 string pattern = @"[^a-f0-9]";
                 // Uses the same cleanup as validation, so the stored thumbprints are the
                 // normalized 40-character form.
-                roottoCheck = Regex.Replace(roottoCheck.ToLower(), pattern, string.Empty, RegexOptions.None, TimeSpan.FromSeconds(5));
-                tocheck = Regex.Replace(tocheck.ToLower(), pattern, string.Empty, RegexOptions.None, TimeSpan.FromSeconds(5));
+                rootThumbprint = Regex.Replace(rootThumbprint.ToLower(), pattern, string.Empty, RegexOptions.None, TimeSpan.FromSeconds(5));
+                serverThumbprint = Regex.Replace(serverThumbprint.ToLower(), pattern, string.Empty, RegexOptions.None, TimeSpan.FromSeconds(5));
 
-                config.RootCertificateThumbprint = roottoCheck;
-                config.ServerCertificateThumbprint = tocheck;
+                config.RootCertificateThumbprint = rootThumbprint;
+                config.ServerCertificateThumbprint = serverThumbprint;
 
                 // Set the new certificate mode in product DB after the certificates are loaded and validated!
                 // BEGIN
@@ -441,7 +441,7 @@ namespace ConfigurationTasks
                 Utilities utilities = new Utilities();
                 // Gives the connector service access to the server certificate identified by the
                 // cleaned thumbprint.
-                utilities.GrantServerCertificateAccess("IpPbxConnectSrv", tocheck);
+                utilities.GrantServerCertificateAccess("IpPbxConnectSrv", serverThumbprint);
             }
         }
 
