@@ -86,12 +86,12 @@ namespace ConfigurationTasks
                     "PT2M");
 
                 object accountName;
-                var ok = Parameters.TryGetValue("DeleteCdrsUserName", out accountName);
+                var userNameFound = Parameters.TryGetValue("DeleteCdrsUserName", out accountName);
 
                 object accountPassword;
-                var ok2 = Parameters.TryGetValue("DeleteCdrsPassword", out accountPassword);
+                var passwordFound = Parameters.TryGetValue("DeleteCdrsPassword", out accountPassword);
 
-                if (!ok || !ok2)
+                if (!userNameFound || !passwordFound)
                 {
                     throw new InvalidOperationException("Not able to retrieve account credentials for the DeleteCrds scheduled task!");
                 }

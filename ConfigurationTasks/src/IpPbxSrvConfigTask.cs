@@ -749,7 +749,7 @@ namespace ConfigurationTasks
                     // its ID is stored like that of a new one.
                     if (id >= 0)
                     {
-                        globalConfig.WriteGlobalConfigItem(SetupGlobalConfigSectionName, "AccessProfile", profile.GlobalConfigName, (int)id);
+                        globalConfig.WriteGlobalConfigItem(SetupGlobalConfigSectionName, "AccessProfile", profile.GlobalConfigName, id);
                         continue;
                     }
 

@@ -149,12 +149,12 @@ namespace ConfigurationTasks
 
             LogMessage(TraceEventType.Information, "3pcc service user '{0}' {1}", user.Name, user3pccExist ? "updated" : "created");
 
-            var services3pcc = UtilityMethods.OpenOemServiceOptionsKey("IpPbx3pcc", true);
-            if (services3pcc != null)
+            var serviceOptionsKey = UtilityMethods.OpenOemServiceOptionsKey("IpPbx3pcc", true);
+            if (serviceOptionsKey != null)
             {
                 // Stores the display name, not the internal name, for the service to read.
-                services3pcc.SetValue("3pccServiceUser", user.Name);
-                services3pcc.Close();
+                serviceOptionsKey.SetValue("3pccServiceUser", user.Name);
+                serviceOptionsKey.Close();
             }
 
             LogMessage(TraceEventType.Information, "finished");

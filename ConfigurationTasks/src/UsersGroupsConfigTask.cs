@@ -221,7 +221,7 @@ namespace ConfigurationTasks
                 // First throws if no profile has this exact name. The outer catch only handles
                 // SBaseException.
                 var adminProfileEntry = libManager.GetAdminFacade().GetAdminProfilesView().CreateSortableFilterCollection()
-                        .First<AdminProfileEntry>(user => user.Name.Equals("IpPbxAdministrator"));
+                        .First<AdminProfileEntry>(profile => profile.Name.Equals("IpPbxAdministrator"));
                 LogMessage(TraceEventType.Verbose, "System admin profile found. Id: '{0}' / Name: '{1}'",
                     adminProfileEntry.AdminProfileID,
                     adminProfileEntry.Name);
