@@ -527,8 +527,8 @@ namespace IpPbxConfigurationEngine
 
             try
             {
-                Type[] exportedTypes = assembly.GetTypes();
-                foreach (Type type in exportedTypes)
+                Type[] assemblyTypes = assembly.GetTypes();
+                foreach (Type type in assemblyTypes)
                 {
                     // inherit is false, so a subclass of a task type is not registered unless it
                     // has the attribute itself.
