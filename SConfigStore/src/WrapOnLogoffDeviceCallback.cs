@@ -19,6 +19,6 @@ internal class WrapOnLogoffDeviceCallback : IDisposable
         // first.
         Dispose(true);
         // No finalizer needs to run after explicit disposal.
-        GC.SuppressFinalize((object)this);
+        GC.SuppressFinalize(this);
     }
 }
