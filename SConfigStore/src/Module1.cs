@@ -31,63 +31,63 @@ partial class Module1
 
     /// <summary>
     /// Copy-assignment for CMForwardingParameterList. Both pointers are cast to the shared CMObject
-    /// base and btnl does the copy, so this only works while CMObject is the first or only base of
+    /// base and Copy does the copy, so this only works while CMObject is the first or only base of
     /// the type. Returns o for chaining.
     /// </summary>
-    internal unsafe static SConfigStore.SAdmin.CMForwardingParameterList* aovm(SConfigStore.SAdmin.CMForwardingParameterList* o, SConfigStore.SAdmin.CMForwardingParameterList* r)
+    internal unsafe static SConfigStore.SAdmin.CMForwardingParameterList* Assign(SConfigStore.SAdmin.CMForwardingParameterList* o, SConfigStore.SAdmin.CMForwardingParameterList* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
     /// <summary>
-    /// Copy-assignment through the CMObject base, the same pattern as aovm. Whether o == r is
-    /// handled is up to btnl, since nothing is checked here.
+    /// Copy-assignment through the CMObject base, the same pattern as the one above. Whether o == r is
+    /// handled is up to Copy, since nothing is checked here.
     /// </summary>
-    internal unsafe static SConfigStore.SAdmin.CMForwardingParameters* aovp(SConfigStore.SAdmin.CMForwardingParameters* o, SConfigStore.SAdmin.CMForwardingParameters* r)
+    internal unsafe static SConfigStore.SAdmin.CMForwardingParameters* Assign(SConfigStore.SAdmin.CMForwardingParameters* o, SConfigStore.SAdmin.CMForwardingParameters* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
     /// <summary>
-    /// Copy-assignment through btnl on the CMObject base. Any data the derived type adds beyond
-    /// CMObject is copied only if btnl covers it.
+    /// Copy-assignment through Copy on the CMObject base. Any data the derived type adds beyond
+    /// CMObject is copied only if Copy covers it.
     /// </summary>
-    internal unsafe static SConfigStore.SAdmin.CMClientSettingParameters* aovs(SConfigStore.SAdmin.CMClientSettingParameters* o, SConfigStore.SAdmin.CMClientSettingParameters* r)
+    internal unsafe static SConfigStore.SAdmin.CMClientSettingParameters* Assign(SConfigStore.SAdmin.CMClientSettingParameters* o, SConfigStore.SAdmin.CMClientSettingParameters* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
     /// <summary>
     /// The same CMObject-based copy-assignment, for CMBulkAdminResult.
     /// </summary>
-    internal unsafe static SConfigStore.SAdmin.CMBulkAdminResult* aovv(SConfigStore.SAdmin.CMBulkAdminResult* o, SConfigStore.SAdmin.CMBulkAdminResult* r)
+    internal unsafe static SConfigStore.SAdmin.CMBulkAdminResult* Assign(SConfigStore.SAdmin.CMBulkAdminResult* o, SConfigStore.SAdmin.CMBulkAdminResult* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
     /// <summary>
     /// The same CMObject-based copy-assignment, for CMSingleBulkAdminResult.
     /// </summary>
-    internal unsafe static SConfigStore.SAdmin.CMSingleBulkAdminResult* aovy(SConfigStore.SAdmin.CMSingleBulkAdminResult* o, SConfigStore.SAdmin.CMSingleBulkAdminResult* r)
+    internal unsafe static SConfigStore.SAdmin.CMSingleBulkAdminResult* Assign(SConfigStore.SAdmin.CMSingleBulkAdminResult* o, SConfigStore.SAdmin.CMSingleBulkAdminResult* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
     /// <summary>
     /// The same CMObject-based copy-assignment, for the result list type. Element handling is
-    /// whatever btnl does for the base.
+    /// whatever Copy does for the base.
     /// </summary>
-    internal unsafe static SConfigStore.SAdmin.CMBulkAdminResultList* aowb(SConfigStore.SAdmin.CMBulkAdminResultList* o, SConfigStore.SAdmin.CMBulkAdminResultList* r)
+    internal unsafe static SConfigStore.SAdmin.CMBulkAdminResultList* Assign(SConfigStore.SAdmin.CMBulkAdminResultList* o, SConfigStore.SAdmin.CMBulkAdminResultList* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
     /// <summary>
     /// The same CMObject-based copy-assignment, for CMTenantPbxInstanceResellerInfo.
     /// </summary>
-    internal unsafe static SConfigStore.SAdmin.CMTenantPbxInstanceResellerInfo* aowe(SConfigStore.SAdmin.CMTenantPbxInstanceResellerInfo* o, SConfigStore.SAdmin.CMTenantPbxInstanceResellerInfo* r)
+    internal unsafe static SConfigStore.SAdmin.CMTenantPbxInstanceResellerInfo* Assign(SConfigStore.SAdmin.CMTenantPbxInstanceResellerInfo* o, SConfigStore.SAdmin.CMTenantPbxInstanceResellerInfo* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
     /// <summary>
@@ -164,332 +164,332 @@ partial class Module1
     }
     /// <summary>
     /// Change-management types from here on follow one pattern: assignment casts both sides to
-    /// CMObject, calls btnl, and returns the target. A new subscription or event-args type needs
+    /// CMObject, calls Copy, and returns the target. A new subscription or event-args type needs
     /// the same three steps.
     /// </summary>
-    internal unsafe static SConfigStore.SChangeManagement.CMDataCacheSubscription* atcm(SConfigStore.SChangeManagement.CMDataCacheSubscription* o, SConfigStore.SChangeManagement.CMDataCacheSubscription* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMDataCacheSubscription* Assign(SConfigStore.SChangeManagement.CMDataCacheSubscription* o, SConfigStore.SChangeManagement.CMDataCacheSubscription* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
     /// <summary>
     /// The same CMObject copy-assignment, for CMPortLEDSubscription.
     /// </summary>
-    internal unsafe static SConfigStore.SChangeManagement.CMPortLEDSubscription* atcp(SConfigStore.SChangeManagement.CMPortLEDSubscription* o, SConfigStore.SChangeManagement.CMPortLEDSubscription* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMPortLEDSubscription* Assign(SConfigStore.SChangeManagement.CMPortLEDSubscription* o, SConfigStore.SChangeManagement.CMPortLEDSubscription* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
     /// <summary>
     /// Event-args types are copied in the same way as subscriptions, through the CMObject base.
     /// </summary>
-    internal unsafe static SConfigStore.SChangeManagement.CMActivatePortLedEventArgs* atcs(SConfigStore.SChangeManagement.CMActivatePortLedEventArgs* o, SConfigStore.SChangeManagement.CMActivatePortLedEventArgs* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMActivatePortLedEventArgs* Assign(SConfigStore.SChangeManagement.CMActivatePortLedEventArgs* o, SConfigStore.SChangeManagement.CMActivatePortLedEventArgs* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMForwardingSubscription* atcv(SConfigStore.SChangeManagement.CMForwardingSubscription* o, SConfigStore.SChangeManagement.CMForwardingSubscription* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMForwardingSubscription* Assign(SConfigStore.SChangeManagement.CMForwardingSubscription* o, SConfigStore.SChangeManagement.CMForwardingSubscription* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMForwardingEventArgs* atcy(SConfigStore.SChangeManagement.CMForwardingEventArgs* o, SConfigStore.SChangeManagement.CMForwardingEventArgs* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMForwardingEventArgs* Assign(SConfigStore.SChangeManagement.CMForwardingEventArgs* o, SConfigStore.SChangeManagement.CMForwardingEventArgs* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMUserAndInternalsSubscription* atdb(SConfigStore.SChangeManagement.CMUserAndInternalsSubscription* o, SConfigStore.SChangeManagement.CMUserAndInternalsSubscription* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMUserAndInternalsSubscription* Assign(SConfigStore.SChangeManagement.CMUserAndInternalsSubscription* o, SConfigStore.SChangeManagement.CMUserAndInternalsSubscription* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMUserAndInternalsEventArgs* atde(SConfigStore.SChangeManagement.CMUserAndInternalsEventArgs* o, SConfigStore.SChangeManagement.CMUserAndInternalsEventArgs* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMUserAndInternalsEventArgs* Assign(SConfigStore.SChangeManagement.CMUserAndInternalsEventArgs* o, SConfigStore.SChangeManagement.CMUserAndInternalsEventArgs* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMGlobalConfigSubscription* atdh(SConfigStore.SChangeManagement.CMGlobalConfigSubscription* o, SConfigStore.SChangeManagement.CMGlobalConfigSubscription* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMGlobalConfigSubscription* Assign(SConfigStore.SChangeManagement.CMGlobalConfigSubscription* o, SConfigStore.SChangeManagement.CMGlobalConfigSubscription* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMGlobalConfigEventArgs* atdk(SConfigStore.SChangeManagement.CMGlobalConfigEventArgs* o, SConfigStore.SChangeManagement.CMGlobalConfigEventArgs* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMGlobalConfigEventArgs* Assign(SConfigStore.SChangeManagement.CMGlobalConfigEventArgs* o, SConfigStore.SChangeManagement.CMGlobalConfigEventArgs* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMUserCertificateSubscription* atdn(SConfigStore.SChangeManagement.CMUserCertificateSubscription* o, SConfigStore.SChangeManagement.CMUserCertificateSubscription* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMUserCertificateSubscription* Assign(SConfigStore.SChangeManagement.CMUserCertificateSubscription* o, SConfigStore.SChangeManagement.CMUserCertificateSubscription* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMUserCertificateEventArgs* atdq(SConfigStore.SChangeManagement.CMUserCertificateEventArgs* o, SConfigStore.SChangeManagement.CMUserCertificateEventArgs* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMUserCertificateEventArgs* Assign(SConfigStore.SChangeManagement.CMUserCertificateEventArgs* o, SConfigStore.SChangeManagement.CMUserCertificateEventArgs* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMGlobalMediaConfigSubscription* atdt(SConfigStore.SChangeManagement.CMGlobalMediaConfigSubscription* o, SConfigStore.SChangeManagement.CMGlobalMediaConfigSubscription* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMGlobalMediaConfigSubscription* Assign(SConfigStore.SChangeManagement.CMGlobalMediaConfigSubscription* o, SConfigStore.SChangeManagement.CMGlobalMediaConfigSubscription* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMGlobalMediaConfigEventArgs* atdw(SConfigStore.SChangeManagement.CMGlobalMediaConfigEventArgs* o, SConfigStore.SChangeManagement.CMGlobalMediaConfigEventArgs* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMGlobalMediaConfigEventArgs* Assign(SConfigStore.SChangeManagement.CMGlobalMediaConfigEventArgs* o, SConfigStore.SChangeManagement.CMGlobalMediaConfigEventArgs* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMGlobalRecordingConfigSubscription* atdz(SConfigStore.SChangeManagement.CMGlobalRecordingConfigSubscription* o, SConfigStore.SChangeManagement.CMGlobalRecordingConfigSubscription* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMGlobalRecordingConfigSubscription* Assign(SConfigStore.SChangeManagement.CMGlobalRecordingConfigSubscription* o, SConfigStore.SChangeManagement.CMGlobalRecordingConfigSubscription* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMGlobalRecordingConfigEventArgs* atec(SConfigStore.SChangeManagement.CMGlobalRecordingConfigEventArgs* o, SConfigStore.SChangeManagement.CMGlobalRecordingConfigEventArgs* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMGlobalRecordingConfigEventArgs* Assign(SConfigStore.SChangeManagement.CMGlobalRecordingConfigEventArgs* o, SConfigStore.SChangeManagement.CMGlobalRecordingConfigEventArgs* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMPortHostEnabledSubscription* atef(SConfigStore.SChangeManagement.CMPortHostEnabledSubscription* o, SConfigStore.SChangeManagement.CMPortHostEnabledSubscription* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMPortHostEnabledSubscription* Assign(SConfigStore.SChangeManagement.CMPortHostEnabledSubscription* o, SConfigStore.SChangeManagement.CMPortHostEnabledSubscription* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMPortHostEnabledEventArgs* atei(SConfigStore.SChangeManagement.CMPortHostEnabledEventArgs* o, SConfigStore.SChangeManagement.CMPortHostEnabledEventArgs* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMPortHostEnabledEventArgs* Assign(SConfigStore.SChangeManagement.CMPortHostEnabledEventArgs* o, SConfigStore.SChangeManagement.CMPortHostEnabledEventArgs* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMPortSubscription* atel(SConfigStore.SChangeManagement.CMPortSubscription* o, SConfigStore.SChangeManagement.CMPortSubscription* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMPortSubscription* Assign(SConfigStore.SChangeManagement.CMPortSubscription* o, SConfigStore.SChangeManagement.CMPortSubscription* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMPortEventArgs* ateo(SConfigStore.SChangeManagement.CMPortEventArgs* o, SConfigStore.SChangeManagement.CMPortEventArgs* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMPortEventArgs* Assign(SConfigStore.SChangeManagement.CMPortEventArgs* o, SConfigStore.SChangeManagement.CMPortEventArgs* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMUserMediaSubscription* ater(SConfigStore.SChangeManagement.CMUserMediaSubscription* o, SConfigStore.SChangeManagement.CMUserMediaSubscription* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMUserMediaSubscription* Assign(SConfigStore.SChangeManagement.CMUserMediaSubscription* o, SConfigStore.SChangeManagement.CMUserMediaSubscription* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMUserMediaEventArgs* ateu(SConfigStore.SChangeManagement.CMUserMediaEventArgs* o, SConfigStore.SChangeManagement.CMUserMediaEventArgs* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMUserMediaEventArgs* Assign(SConfigStore.SChangeManagement.CMUserMediaEventArgs* o, SConfigStore.SChangeManagement.CMUserMediaEventArgs* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMUserRemoteInquirySubscription* atex(SConfigStore.SChangeManagement.CMUserRemoteInquirySubscription* o, SConfigStore.SChangeManagement.CMUserRemoteInquirySubscription* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMUserRemoteInquirySubscription* Assign(SConfigStore.SChangeManagement.CMUserRemoteInquirySubscription* o, SConfigStore.SChangeManagement.CMUserRemoteInquirySubscription* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMUserRemoteInquiryEventArgs* atfa(SConfigStore.SChangeManagement.CMUserRemoteInquiryEventArgs* o, SConfigStore.SChangeManagement.CMUserRemoteInquiryEventArgs* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMUserRemoteInquiryEventArgs* Assign(SConfigStore.SChangeManagement.CMUserRemoteInquiryEventArgs* o, SConfigStore.SChangeManagement.CMUserRemoteInquiryEventArgs* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMVoicemailCounterSubscription* atfd(SConfigStore.SChangeManagement.CMVoicemailCounterSubscription* o, SConfigStore.SChangeManagement.CMVoicemailCounterSubscription* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMVoicemailCounterSubscription* Assign(SConfigStore.SChangeManagement.CMVoicemailCounterSubscription* o, SConfigStore.SChangeManagement.CMVoicemailCounterSubscription* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMVoicemailCounterEventArgs* atfg(SConfigStore.SChangeManagement.CMVoicemailCounterEventArgs* o, SConfigStore.SChangeManagement.CMVoicemailCounterEventArgs* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMVoicemailCounterEventArgs* Assign(SConfigStore.SChangeManagement.CMVoicemailCounterEventArgs* o, SConfigStore.SChangeManagement.CMVoicemailCounterEventArgs* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMInternalNumberSubscription* atfj(SConfigStore.SChangeManagement.CMInternalNumberSubscription* o, SConfigStore.SChangeManagement.CMInternalNumberSubscription* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMInternalNumberSubscription* Assign(SConfigStore.SChangeManagement.CMInternalNumberSubscription* o, SConfigStore.SChangeManagement.CMInternalNumberSubscription* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMInternalNumberEventArgs* atfm(SConfigStore.SChangeManagement.CMInternalNumberEventArgs* o, SConfigStore.SChangeManagement.CMInternalNumberEventArgs* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMInternalNumberEventArgs* Assign(SConfigStore.SChangeManagement.CMInternalNumberEventArgs* o, SConfigStore.SChangeManagement.CMInternalNumberEventArgs* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMUserStaticSubscription* atfp(SConfigStore.SChangeManagement.CMUserStaticSubscription* o, SConfigStore.SChangeManagement.CMUserStaticSubscription* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMUserStaticSubscription* Assign(SConfigStore.SChangeManagement.CMUserStaticSubscription* o, SConfigStore.SChangeManagement.CMUserStaticSubscription* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMUserStaticEventArgs* atfs(SConfigStore.SChangeManagement.CMUserStaticEventArgs* o, SConfigStore.SChangeManagement.CMUserStaticEventArgs* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMUserStaticEventArgs* Assign(SConfigStore.SChangeManagement.CMUserStaticEventArgs* o, SConfigStore.SChangeManagement.CMUserStaticEventArgs* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMMembershipSubscription* atfv(SConfigStore.SChangeManagement.CMMembershipSubscription* o, SConfigStore.SChangeManagement.CMMembershipSubscription* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMMembershipSubscription* Assign(SConfigStore.SChangeManagement.CMMembershipSubscription* o, SConfigStore.SChangeManagement.CMMembershipSubscription* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMMembershipEventArgs* atfy(SConfigStore.SChangeManagement.CMMembershipEventArgs* o, SConfigStore.SChangeManagement.CMMembershipEventArgs* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMMembershipEventArgs* Assign(SConfigStore.SChangeManagement.CMMembershipEventArgs* o, SConfigStore.SChangeManagement.CMMembershipEventArgs* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMSignalRelationSubscription* atgb(SConfigStore.SChangeManagement.CMSignalRelationSubscription* o, SConfigStore.SChangeManagement.CMSignalRelationSubscription* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMSignalRelationSubscription* Assign(SConfigStore.SChangeManagement.CMSignalRelationSubscription* o, SConfigStore.SChangeManagement.CMSignalRelationSubscription* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMSignalRelationEventArgs* atge(SConfigStore.SChangeManagement.CMSignalRelationEventArgs* o, SConfigStore.SChangeManagement.CMSignalRelationEventArgs* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMSignalRelationEventArgs* Assign(SConfigStore.SChangeManagement.CMSignalRelationEventArgs* o, SConfigStore.SChangeManagement.CMSignalRelationEventArgs* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMSubstituteNumberSubscription* atgh(SConfigStore.SChangeManagement.CMSubstituteNumberSubscription* o, SConfigStore.SChangeManagement.CMSubstituteNumberSubscription* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMSubstituteNumberSubscription* Assign(SConfigStore.SChangeManagement.CMSubstituteNumberSubscription* o, SConfigStore.SChangeManagement.CMSubstituteNumberSubscription* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMSubstituteNumberEventArgs* atgk(SConfigStore.SChangeManagement.CMSubstituteNumberEventArgs* o, SConfigStore.SChangeManagement.CMSubstituteNumberEventArgs* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMSubstituteNumberEventArgs* Assign(SConfigStore.SChangeManagement.CMSubstituteNumberEventArgs* o, SConfigStore.SChangeManagement.CMSubstituteNumberEventArgs* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMPhoneControllerSubscription* atgn(SConfigStore.SChangeManagement.CMPhoneControllerSubscription* o, SConfigStore.SChangeManagement.CMPhoneControllerSubscription* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMPhoneControllerSubscription* Assign(SConfigStore.SChangeManagement.CMPhoneControllerSubscription* o, SConfigStore.SChangeManagement.CMPhoneControllerSubscription* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMNumberProfileSubscription* atgq(SConfigStore.SChangeManagement.CMNumberProfileSubscription* o, SConfigStore.SChangeManagement.CMNumberProfileSubscription* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMNumberProfileSubscription* Assign(SConfigStore.SChangeManagement.CMNumberProfileSubscription* o, SConfigStore.SChangeManagement.CMNumberProfileSubscription* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMProviderProfileSubscription* atgt(SConfigStore.SChangeManagement.CMProviderProfileSubscription* o, SConfigStore.SChangeManagement.CMProviderProfileSubscription* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMProviderProfileSubscription* Assign(SConfigStore.SChangeManagement.CMProviderProfileSubscription* o, SConfigStore.SChangeManagement.CMProviderProfileSubscription* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMGenericSubscription* atgw(SConfigStore.SChangeManagement.CMGenericSubscription* o, SConfigStore.SChangeManagement.CMGenericSubscription* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMGenericSubscription* Assign(SConfigStore.SChangeManagement.CMGenericSubscription* o, SConfigStore.SChangeManagement.CMGenericSubscription* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMGenericCallEventArgs* atgz(SConfigStore.SChangeManagement.CMGenericCallEventArgs* o, SConfigStore.SChangeManagement.CMGenericCallEventArgs* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMGenericCallEventArgs* Assign(SConfigStore.SChangeManagement.CMGenericCallEventArgs* o, SConfigStore.SChangeManagement.CMGenericCallEventArgs* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMGlobalFtpConfigSubscription* athc(SConfigStore.SChangeManagement.CMGlobalFtpConfigSubscription* o, SConfigStore.SChangeManagement.CMGlobalFtpConfigSubscription* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMGlobalFtpConfigSubscription* Assign(SConfigStore.SChangeManagement.CMGlobalFtpConfigSubscription* o, SConfigStore.SChangeManagement.CMGlobalFtpConfigSubscription* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMGlobalFtpConfigEventArgs* athf(SConfigStore.SChangeManagement.CMGlobalFtpConfigEventArgs* o, SConfigStore.SChangeManagement.CMGlobalFtpConfigEventArgs* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMGlobalFtpConfigEventArgs* Assign(SConfigStore.SChangeManagement.CMGlobalFtpConfigEventArgs* o, SConfigStore.SChangeManagement.CMGlobalFtpConfigEventArgs* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMCtiSubscription* athi(SConfigStore.SChangeManagement.CMCtiSubscription* o, SConfigStore.SChangeManagement.CMCtiSubscription* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMCtiSubscription* Assign(SConfigStore.SChangeManagement.CMCtiSubscription* o, SConfigStore.SChangeManagement.CMCtiSubscription* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMCtiEventArgs* athl(SConfigStore.SChangeManagement.CMCtiEventArgs* o, SConfigStore.SChangeManagement.CMCtiEventArgs* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMCtiEventArgs* Assign(SConfigStore.SChangeManagement.CMCtiEventArgs* o, SConfigStore.SChangeManagement.CMCtiEventArgs* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMOfficeUCSubscription* atho(SConfigStore.SChangeManagement.CMOfficeUCSubscription* o, SConfigStore.SChangeManagement.CMOfficeUCSubscription* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMOfficeUCSubscription* Assign(SConfigStore.SChangeManagement.CMOfficeUCSubscription* o, SConfigStore.SChangeManagement.CMOfficeUCSubscription* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMOfficeUCEventArgs* athr(SConfigStore.SChangeManagement.CMOfficeUCEventArgs* o, SConfigStore.SChangeManagement.CMOfficeUCEventArgs* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMOfficeUCEventArgs* Assign(SConfigStore.SChangeManagement.CMOfficeUCEventArgs* o, SConfigStore.SChangeManagement.CMOfficeUCEventArgs* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMUserSipCredentialsSubscription* athu(SConfigStore.SChangeManagement.CMUserSipCredentialsSubscription* o, SConfigStore.SChangeManagement.CMUserSipCredentialsSubscription* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMUserSipCredentialsSubscription* Assign(SConfigStore.SChangeManagement.CMUserSipCredentialsSubscription* o, SConfigStore.SChangeManagement.CMUserSipCredentialsSubscription* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMUserSipCredentialsEventArgs* athx(SConfigStore.SChangeManagement.CMUserSipCredentialsEventArgs* o, SConfigStore.SChangeManagement.CMUserSipCredentialsEventArgs* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMUserSipCredentialsEventArgs* Assign(SConfigStore.SChangeManagement.CMUserSipCredentialsEventArgs* o, SConfigStore.SChangeManagement.CMUserSipCredentialsEventArgs* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
     /// <summary>
     /// The CMT* configuration types also use the CMObject copy, so they must derive from CMObject
     /// with it placed at the start of the object.
     /// </summary>
-    internal unsafe static SConfigStore.SChangeManagement.CMTForwardingConfig* atia(SConfigStore.SChangeManagement.CMTForwardingConfig* o, SConfigStore.SChangeManagement.CMTForwardingConfig* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMTForwardingConfig* Assign(SConfigStore.SChangeManagement.CMTForwardingConfig* o, SConfigStore.SChangeManagement.CMTForwardingConfig* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMTGlobalConfig* atid(SConfigStore.SChangeManagement.CMTGlobalConfig* o, SConfigStore.SChangeManagement.CMTGlobalConfig* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMTGlobalConfig* Assign(SConfigStore.SChangeManagement.CMTGlobalConfig* o, SConfigStore.SChangeManagement.CMTGlobalConfig* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMTGlobalMediaConfig* atig(SConfigStore.SChangeManagement.CMTGlobalMediaConfig* o, SConfigStore.SChangeManagement.CMTGlobalMediaConfig* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMTGlobalMediaConfig* Assign(SConfigStore.SChangeManagement.CMTGlobalMediaConfig* o, SConfigStore.SChangeManagement.CMTGlobalMediaConfig* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMTRecordingConfig* atij(SConfigStore.SChangeManagement.CMTRecordingConfig* o, SConfigStore.SChangeManagement.CMTRecordingConfig* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMTRecordingConfig* Assign(SConfigStore.SChangeManagement.CMTRecordingConfig* o, SConfigStore.SChangeManagement.CMTRecordingConfig* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMTPortHostEnabled* atim(SConfigStore.SChangeManagement.CMTPortHostEnabled* o, SConfigStore.SChangeManagement.CMTPortHostEnabled* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMTPortHostEnabled* Assign(SConfigStore.SChangeManagement.CMTPortHostEnabled* o, SConfigStore.SChangeManagement.CMTPortHostEnabled* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMTUserMediaConfig* atip(SConfigStore.SChangeManagement.CMTUserMediaConfig* o, SConfigStore.SChangeManagement.CMTUserMediaConfig* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMTUserMediaConfig* Assign(SConfigStore.SChangeManagement.CMTUserMediaConfig* o, SConfigStore.SChangeManagement.CMTUserMediaConfig* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMTRemoteInquiry* atis(SConfigStore.SChangeManagement.CMTRemoteInquiry* o, SConfigStore.SChangeManagement.CMTRemoteInquiry* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMTRemoteInquiry* Assign(SConfigStore.SChangeManagement.CMTRemoteInquiry* o, SConfigStore.SChangeManagement.CMTRemoteInquiry* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMTVoicemailCounter* ativ(SConfigStore.SChangeManagement.CMTVoicemailCounter* o, SConfigStore.SChangeManagement.CMTVoicemailCounter* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMTVoicemailCounter* Assign(SConfigStore.SChangeManagement.CMTVoicemailCounter* o, SConfigStore.SChangeManagement.CMTVoicemailCounter* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMTUserStatic* atiy(SConfigStore.SChangeManagement.CMTUserStatic* o, SConfigStore.SChangeManagement.CMTUserStatic* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMTUserStatic* Assign(SConfigStore.SChangeManagement.CMTUserStatic* o, SConfigStore.SChangeManagement.CMTUserStatic* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMTInternalNumber* atjb(SConfigStore.SChangeManagement.CMTInternalNumber* o, SConfigStore.SChangeManagement.CMTInternalNumber* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMTInternalNumber* Assign(SConfigStore.SChangeManagement.CMTInternalNumber* o, SConfigStore.SChangeManagement.CMTInternalNumber* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMTMembership* atje(SConfigStore.SChangeManagement.CMTMembership* o, SConfigStore.SChangeManagement.CMTMembership* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMTMembership* Assign(SConfigStore.SChangeManagement.CMTMembership* o, SConfigStore.SChangeManagement.CMTMembership* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMTSignalRelation* atjh(SConfigStore.SChangeManagement.CMTSignalRelation* o, SConfigStore.SChangeManagement.CMTSignalRelation* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMTSignalRelation* Assign(SConfigStore.SChangeManagement.CMTSignalRelation* o, SConfigStore.SChangeManagement.CMTSignalRelation* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMTSubstitutedNumber* atjk(SConfigStore.SChangeManagement.CMTSubstitutedNumber* o, SConfigStore.SChangeManagement.CMTSubstitutedNumber* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMTSubstitutedNumber* Assign(SConfigStore.SChangeManagement.CMTSubstitutedNumber* o, SConfigStore.SChangeManagement.CMTSubstitutedNumber* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMTGlobalFirmware* atjn(SConfigStore.SChangeManagement.CMTGlobalFirmware* o, SConfigStore.SChangeManagement.CMTGlobalFirmware* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMTGlobalFirmware* Assign(SConfigStore.SChangeManagement.CMTGlobalFirmware* o, SConfigStore.SChangeManagement.CMTGlobalFirmware* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SChangeManagement.CMTCtiSetting* atjq(SConfigStore.SChangeManagement.CMTCtiSetting* o, SConfigStore.SChangeManagement.CMTCtiSetting* r)
+    internal unsafe static SConfigStore.SChangeManagement.CMTCtiSetting* Assign(SConfigStore.SChangeManagement.CMTCtiSetting* o, SConfigStore.SChangeManagement.CMTCtiSetting* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
     /// <summary>
@@ -513,139 +513,139 @@ partial class Module1
     /// Phonebook types use the same CMObject-based copy-assignment. The target is overwritten and
     /// returned.
     /// </summary>
-    internal unsafe static SConfigStore.SEditablePhonebook.CMEditablePhonebookEntry* avuz(SConfigStore.SEditablePhonebook.CMEditablePhonebookEntry* o, SConfigStore.SEditablePhonebook.CMEditablePhonebookEntry* r)
+    internal unsafe static SConfigStore.SEditablePhonebook.CMEditablePhonebookEntry* Assign(SConfigStore.SEditablePhonebook.CMEditablePhonebookEntry* o, SConfigStore.SEditablePhonebook.CMEditablePhonebookEntry* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
     /// <summary>
-    /// For collections, the copy is a single btnl call on the base; no per-element loop runs here.
+    /// For collections, the copy is a single Copy call on the base; no per-element loop runs here.
     /// </summary>
-    internal unsafe static SConfigStore.SEditablePhonebook.CMEditablePhonebookPrimaryCollection* avvc(SConfigStore.SEditablePhonebook.CMEditablePhonebookPrimaryCollection* o, SConfigStore.SEditablePhonebook.CMEditablePhonebookPrimaryCollection* r)
+    internal unsafe static SConfigStore.SEditablePhonebook.CMEditablePhonebookPrimaryCollection* Assign(SConfigStore.SEditablePhonebook.CMEditablePhonebookPrimaryCollection* o, SConfigStore.SEditablePhonebook.CMEditablePhonebookPrimaryCollection* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SEditablePhonebook.CMEditablePhonebookEnum* avvf(SConfigStore.SEditablePhonebook.CMEditablePhonebookEnum* o, SConfigStore.SEditablePhonebook.CMEditablePhonebookEnum* r)
+    internal unsafe static SConfigStore.SEditablePhonebook.CMEditablePhonebookEnum* Assign(SConfigStore.SEditablePhonebook.CMEditablePhonebookEnum* o, SConfigStore.SEditablePhonebook.CMEditablePhonebookEnum* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SEditablePhonebook.CMEditablePhonebookEntrySortableCollection* avvi(SConfigStore.SEditablePhonebook.CMEditablePhonebookEntrySortableCollection* o, SConfigStore.SEditablePhonebook.CMEditablePhonebookEntrySortableCollection* r)
+    internal unsafe static SConfigStore.SEditablePhonebook.CMEditablePhonebookEntrySortableCollection* Assign(SConfigStore.SEditablePhonebook.CMEditablePhonebookEntrySortableCollection* o, SConfigStore.SEditablePhonebook.CMEditablePhonebookEntrySortableCollection* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
     /// <summary>
     /// Fax server facades and entries use the same CMObject-based copy-assignment as the types
     /// above.
     /// </summary>
-    internal unsafe static SConfigStore.SFaxServer.CMFaxServerFacade* awlx(SConfigStore.SFaxServer.CMFaxServerFacade* o, SConfigStore.SFaxServer.CMFaxServerFacade* r)
+    internal unsafe static SConfigStore.SFaxServer.CMFaxServerFacade* Assign(SConfigStore.SFaxServer.CMFaxServerFacade* o, SConfigStore.SFaxServer.CMFaxServerFacade* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SFaxServer.CMFaxAdminFacade* awma(SConfigStore.SFaxServer.CMFaxAdminFacade* o, SConfigStore.SFaxServer.CMFaxAdminFacade* r)
+    internal unsafe static SConfigStore.SFaxServer.CMFaxAdminFacade* Assign(SConfigStore.SFaxServer.CMFaxAdminFacade* o, SConfigStore.SFaxServer.CMFaxAdminFacade* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SFaxServer.CMFaxClientFacade* awmd(SConfigStore.SFaxServer.CMFaxClientFacade* o, SConfigStore.SFaxServer.CMFaxClientFacade* r)
+    internal unsafe static SConfigStore.SFaxServer.CMFaxClientFacade* Assign(SConfigStore.SFaxServer.CMFaxClientFacade* o, SConfigStore.SFaxServer.CMFaxClientFacade* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SFaxServer.CMFaxPrinterGatewayFacade* awmg(SConfigStore.SFaxServer.CMFaxPrinterGatewayFacade* o, SConfigStore.SFaxServer.CMFaxPrinterGatewayFacade* r)
+    internal unsafe static SConfigStore.SFaxServer.CMFaxPrinterGatewayFacade* Assign(SConfigStore.SFaxServer.CMFaxPrinterGatewayFacade* o, SConfigStore.SFaxServer.CMFaxPrinterGatewayFacade* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SFaxServer.CMFaxServerInfo* awmj(SConfigStore.SFaxServer.CMFaxServerInfo* o, SConfigStore.SFaxServer.CMFaxServerInfo* r)
+    internal unsafe static SConfigStore.SFaxServer.CMFaxServerInfo* Assign(SConfigStore.SFaxServer.CMFaxServerInfo* o, SConfigStore.SFaxServer.CMFaxServerInfo* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SFaxServer.CMFaxServerCallbackSubscription* awmm(SConfigStore.SFaxServer.CMFaxServerCallbackSubscription* o, SConfigStore.SFaxServer.CMFaxServerCallbackSubscription* r)
+    internal unsafe static SConfigStore.SFaxServer.CMFaxServerCallbackSubscription* Assign(SConfigStore.SFaxServer.CMFaxServerCallbackSubscription* o, SConfigStore.SFaxServer.CMFaxServerCallbackSubscription* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SFaxServer.CMControlFaxChannelCallbackEventArgs* awmp(SConfigStore.SFaxServer.CMControlFaxChannelCallbackEventArgs* o, SConfigStore.SFaxServer.CMControlFaxChannelCallbackEventArgs* r)
+    internal unsafe static SConfigStore.SFaxServer.CMControlFaxChannelCallbackEventArgs* Assign(SConfigStore.SFaxServer.CMControlFaxChannelCallbackEventArgs* o, SConfigStore.SFaxServer.CMControlFaxChannelCallbackEventArgs* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SFaxServer.CMControlFaxJobCallbackEventArgs* awms(SConfigStore.SFaxServer.CMControlFaxJobCallbackEventArgs* o, SConfigStore.SFaxServer.CMControlFaxJobCallbackEventArgs* r)
+    internal unsafe static SConfigStore.SFaxServer.CMControlFaxJobCallbackEventArgs* Assign(SConfigStore.SFaxServer.CMControlFaxJobCallbackEventArgs* o, SConfigStore.SFaxServer.CMControlFaxJobCallbackEventArgs* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SFaxServer.CMFaxServerConfigCallbackEventArgs* awmv(SConfigStore.SFaxServer.CMFaxServerConfigCallbackEventArgs* o, SConfigStore.SFaxServer.CMFaxServerConfigCallbackEventArgs* r)
+    internal unsafe static SConfigStore.SFaxServer.CMFaxServerConfigCallbackEventArgs* Assign(SConfigStore.SFaxServer.CMFaxServerConfigCallbackEventArgs* o, SConfigStore.SFaxServer.CMFaxServerConfigCallbackEventArgs* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SFaxServer.CMFaxJobStatusEntry* awmy(SConfigStore.SFaxServer.CMFaxJobStatusEntry* o, SConfigStore.SFaxServer.CMFaxJobStatusEntry* r)
+    internal unsafe static SConfigStore.SFaxServer.CMFaxJobStatusEntry* Assign(SConfigStore.SFaxServer.CMFaxJobStatusEntry* o, SConfigStore.SFaxServer.CMFaxJobStatusEntry* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
     /// <summary>
     /// A sortable collection is copied through its CMObject base like every other type here, with
     /// no separate handling of ordering.
     /// </summary>
-    internal unsafe static SConfigStore.SFaxServer.CMFaxJobStatusEntrySortableCollection* awnb(SConfigStore.SFaxServer.CMFaxJobStatusEntrySortableCollection* o, SConfigStore.SFaxServer.CMFaxJobStatusEntrySortableCollection* r)
+    internal unsafe static SConfigStore.SFaxServer.CMFaxJobStatusEntrySortableCollection* Assign(SConfigStore.SFaxServer.CMFaxJobStatusEntrySortableCollection* o, SConfigStore.SFaxServer.CMFaxJobStatusEntrySortableCollection* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SFaxServer.CMFaxJobStatusPrimaryCollection* awne(SConfigStore.SFaxServer.CMFaxJobStatusPrimaryCollection* o, SConfigStore.SFaxServer.CMFaxJobStatusPrimaryCollection* r)
+    internal unsafe static SConfigStore.SFaxServer.CMFaxJobStatusPrimaryCollection* Assign(SConfigStore.SFaxServer.CMFaxJobStatusPrimaryCollection* o, SConfigStore.SFaxServer.CMFaxJobStatusPrimaryCollection* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SFaxServer.CMFaxServerConfigPrimaryCollection* awnh(SConfigStore.SFaxServer.CMFaxServerConfigPrimaryCollection* o, SConfigStore.SFaxServer.CMFaxServerConfigPrimaryCollection* r)
+    internal unsafe static SConfigStore.SFaxServer.CMFaxServerConfigPrimaryCollection* Assign(SConfigStore.SFaxServer.CMFaxServerConfigPrimaryCollection* o, SConfigStore.SFaxServer.CMFaxServerConfigPrimaryCollection* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SFaxServer.CMFaxServerConfigEntrySortableCollection* awnk(SConfigStore.SFaxServer.CMFaxServerConfigEntrySortableCollection* o, SConfigStore.SFaxServer.CMFaxServerConfigEntrySortableCollection* r)
+    internal unsafe static SConfigStore.SFaxServer.CMFaxServerConfigEntrySortableCollection* Assign(SConfigStore.SFaxServer.CMFaxServerConfigEntrySortableCollection* o, SConfigStore.SFaxServer.CMFaxServerConfigEntrySortableCollection* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SFaxServer.CMFaxServerConfigEntry* awnn(SConfigStore.SFaxServer.CMFaxServerConfigEntry* o, SConfigStore.SFaxServer.CMFaxServerConfigEntry* r)
+    internal unsafe static SConfigStore.SFaxServer.CMFaxServerConfigEntry* Assign(SConfigStore.SFaxServer.CMFaxServerConfigEntry* o, SConfigStore.SFaxServer.CMFaxServerConfigEntry* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SFaxServer.CMFaxPrinterEntrySortableCollection* awnq(SConfigStore.SFaxServer.CMFaxPrinterEntrySortableCollection* o, SConfigStore.SFaxServer.CMFaxPrinterEntrySortableCollection* r)
+    internal unsafe static SConfigStore.SFaxServer.CMFaxPrinterEntrySortableCollection* Assign(SConfigStore.SFaxServer.CMFaxPrinterEntrySortableCollection* o, SConfigStore.SFaxServer.CMFaxPrinterEntrySortableCollection* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SFaxServer.CMFaxPrinterEntryCollection* awnt(SConfigStore.SFaxServer.CMFaxPrinterEntryCollection* o, SConfigStore.SFaxServer.CMFaxPrinterEntryCollection* r)
+    internal unsafe static SConfigStore.SFaxServer.CMFaxPrinterEntryCollection* Assign(SConfigStore.SFaxServer.CMFaxPrinterEntryCollection* o, SConfigStore.SFaxServer.CMFaxPrinterEntryCollection* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SFaxServer.CMFaxPrinterEntry* awnw(SConfigStore.SFaxServer.CMFaxPrinterEntry* o, SConfigStore.SFaxServer.CMFaxPrinterEntry* r)
+    internal unsafe static SConfigStore.SFaxServer.CMFaxPrinterEntry* Assign(SConfigStore.SFaxServer.CMFaxPrinterEntry* o, SConfigStore.SFaxServer.CMFaxPrinterEntry* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
-    internal unsafe static SConfigStore.SFaxServer.CMFaxChannelEntry* awnz(SConfigStore.SFaxServer.CMFaxChannelEntry* o, SConfigStore.SFaxServer.CMFaxChannelEntry* r)
+    internal unsafe static SConfigStore.SFaxServer.CMFaxChannelEntry* Assign(SConfigStore.SFaxServer.CMFaxChannelEntry* o, SConfigStore.SFaxServer.CMFaxChannelEntry* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
     /// <summary>
     /// The same CMObject copy-assignment, for CMFaxChannelEntryCollection. It returns o so the call
     /// can be chained.
     /// </summary>
-    internal unsafe static SConfigStore.SFaxServer.CMFaxChannelEntryCollection* awoc(SConfigStore.SFaxServer.CMFaxChannelEntryCollection* o, SConfigStore.SFaxServer.CMFaxChannelEntryCollection* r)
+    internal unsafe static SConfigStore.SFaxServer.CMFaxChannelEntryCollection* Assign(SConfigStore.SFaxServer.CMFaxChannelEntryCollection* o, SConfigStore.SFaxServer.CMFaxChannelEntryCollection* r)
     {
-        btnl((CMObject*)o, (CMObject*)r);
+        Copy((CMObject*)o, (CMObject*)r);
         return o;
     }
 }
