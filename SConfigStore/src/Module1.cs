@@ -94,7 +94,7 @@ partial class Module1
     /// Assignment for std.l: o takes the contents of _Right, and assigning an object to itself does
     /// nothing. Returns o so calls can be chained.
     /// </summary>
-    internal unsafe static std.l* atbu(std.l* o, std.l* _Right)
+    internal unsafe static std.l* Assign(std.l* o, std.l* _Right)
     {
         // A self-assignment check. Without it, aojs would first clear o, and atca would then copy
         // from the already-cleared object, losing the contents of both.
@@ -111,7 +111,7 @@ partial class Module1
     }
     [System.Security.SecurityCritical,
      System.Diagnostics.DebuggerStepThrough]
-    internal unsafe static q* atbv(q* o, object t)
+    internal unsafe static q* Assign(q* o, object t)
     {
         // The first eight bytes of the native object hold a GCHandle stored as a 64-bit integer.
         // The read assumes a 64-bit layout and a handle that was allocated and not yet freed; a
