@@ -3,8 +3,8 @@ using System;
 partial class Module1
 {
     /// <summary>
-    /// Native entry point that takes a container through its _Container_base12 base. atcg and avuw
-    /// use it, and neither frees memory afterward.
+    /// Native entry point that takes a container through its _Container_base12 base. The Release
+    /// overloads of std.de and std.ej use it, and neither frees memory afterward.
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged),
      System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl, EntryPoint = "",
@@ -12,8 +12,8 @@ partial class Module1
     internal unsafe static extern void btrt(std._Container_base12* p0);
 
     /// <summary>
-    /// Native entry point called by atci and avux before they free the container's owned block, so
-    /// it must still see valid memory.
+    /// Native entry point called by the std.dc and std.ei Release overloads before they free the
+    /// container's owned block, so it must still see valid memory.
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged),
      System.Runtime.InteropServices.DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl, EntryPoint = "",
@@ -129,29 +129,29 @@ partial class Module1
     /// Intentionally empty: releasing std.da needs no action here. Keep it so callers can treat
     /// every type the same way.
     /// </summary>
-    internal unsafe static void atby(std.da* o)
+    internal unsafe static void Release(std.da* o)
     {
     }
     /// <summary>
-    /// Intentionally empty, the same as atby; std.db owns nothing that has to be released here.
+    /// Intentionally empty, like the std.da one; std.db owns nothing that has to be released here.
     /// </summary>
-    internal unsafe static void atbz(std.db* o)
+    internal unsafe static void Release(std.db* o)
     {
     }
     /// <summary>
     /// Release step for std.de, passing it on as its _Container_base12 base.
     /// </summary>
-    internal unsafe static void atcg(std.de* o)
+    internal unsafe static void Release(std.de* o)
     {
-        // Only the base-container call is made for std.de; unlike atci, no owned block is freed
-        // and no field is reset.
+        // Only the base-container call is made for std.de; unlike the std.dc Release, no owned
+        // block is freed and no field is reset.
         btrt((std._Container_base12*)o);
     }
     /// <summary>
     /// Releases an std.dc container in three steps, in this order: the btru call, then the free,
     /// then the reset to zero. The object itself is not freed here, only the block it owns.
     /// </summary>
-    internal unsafe static void atci(std.dc* o)
+    internal unsafe static void Release(std.dc* o)
     {
         // btru must run while the pointer in the first field is still valid. Deleting first would
         // leave btru working on freed memory.
@@ -493,17 +493,17 @@ partial class Module1
         return o;
     }
     /// <summary>
-    /// The same as atcg, for std.ej: only the base-container call, with no free.
+    /// The same as the std.de Release, for std.ej: only the base-container call, with no free.
     /// </summary>
-    internal unsafe static void avuw(std.ej* o)
+    internal unsafe static void Release(std.ej* o)
     {
         btrt((std._Container_base12*)o);
     }
     /// <summary>
-    /// The same release sequence as atci, for std.ei. btru runs first, then the owned block is
-    /// freed, then the field is zeroed so a second call cannot free it again.
+    /// The same release sequence as the std.dc Release, for std.ei. btru runs first, then the owned
+    /// block is freed, then the field is zeroed so a second call cannot free it again.
     /// </summary>
-    internal unsafe static void avux(std.ei* o)
+    internal unsafe static void Release(std.ei* o)
     {
         btru((std._Container_base12*)o);
         delete((void*)(*(long*)(o)));
