@@ -5,5 +5,5 @@ using System.Runtime.InteropServices;
 [NativeCppClass]
 internal struct ICl10License
 {
-	private long mx;
+	private long storage;
 }

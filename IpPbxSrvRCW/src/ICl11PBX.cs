@@ -8,5 +8,5 @@ using System.Runtime.InteropServices;
 [NativeCppClass]
 public struct ICl11PBX
 {
-	private long kj;
+	private long storage;
 }

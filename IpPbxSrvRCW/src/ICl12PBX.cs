@@ -8,5 +8,5 @@ using System.Runtime.InteropServices;
 [NativeCppClass]
 public struct ICl12PBX
 {
-	private long ki;
+	private long storage;
 }

@@ -8,5 +8,5 @@ using System.Runtime.InteropServices;
 [NativeCppClass]
 internal struct ICl14License
 {
-	private long ms;
+	private long storage;
 }

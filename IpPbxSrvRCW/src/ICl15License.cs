@@ -8,5 +8,5 @@ using System.Runtime.InteropServices;
 [NativeCppClass]
 internal struct ICl15License
 {
-	private long mt;
+	private long storage;
 }

@@ -8,5 +8,5 @@ using System.Runtime.InteropServices;
 [NativeCppClass]
 internal struct ICl16License
 {
-	private long mu;
+	private long storage;
 }

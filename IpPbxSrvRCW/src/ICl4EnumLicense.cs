@@ -8,5 +8,5 @@ using System.Runtime.InteropServices;
 [NativeCppClass]
 internal struct ICl4EnumLicense
 {
-	private long mp;
+	private long storage;
 }

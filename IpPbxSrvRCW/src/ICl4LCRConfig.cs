@@ -8,5 +8,5 @@ using System.Runtime.InteropServices;
 [NativeCppClass]
 internal struct ICl4LCRConfig
 {
-	private long mf;
+	private long storage;
 }

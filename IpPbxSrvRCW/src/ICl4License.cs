@@ -8,5 +8,5 @@ using System.Runtime.InteropServices;
 [NativeCppClass]
 internal struct ICl4License
 {
-	private long mq;
+	private long storage;
 }

@@ -8,5 +8,5 @@ using System.Runtime.InteropServices;
 [NativeCppClass]
 public struct ICl4PBX
 {
-	private long kk;
+	private long storage;
 }

@@ -8,5 +8,5 @@ using System.Runtime.InteropServices;
 [NativeCppClass]
 internal struct ICl5License
 {
-	private long mv;
+	private long storage;
 }

@@ -8,5 +8,5 @@ using System.Runtime.InteropServices;
 [NativeCppClass]
 public struct ICl6PBX
 {
-	private long ko;
+	private long storage;
 }

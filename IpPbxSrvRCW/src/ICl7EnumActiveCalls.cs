@@ -8,5 +8,5 @@ using System.Runtime.InteropServices;
 [NativeCppClass]
 internal struct ICl7EnumActiveCalls
 {
-	private long lt;
+	private long storage;
 }

@@ -8,5 +8,5 @@ using System.Runtime.InteropServices;
 [NativeCppClass]
 public struct ICl7FirmwareUpdConfig
 {
-	private long kp;
+	private long storage;
 }

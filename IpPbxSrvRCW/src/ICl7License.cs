@@ -8,5 +8,5 @@ using System.Runtime.InteropServices;
 [NativeCppClass]
 internal struct ICl7License
 {
-	private long mw;
+	private long storage;
 }

@@ -8,5 +8,5 @@ using System.Runtime.InteropServices;
 [NativeCppClass]
 public struct ICl7PBX
 {
-	private long kn;
+	private long storage;
 }

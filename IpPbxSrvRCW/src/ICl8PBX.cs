@@ -8,5 +8,5 @@ using System.Runtime.InteropServices;
 [NativeCppClass]
 public struct ICl8PBX
 {
-	private long kl;
+	private long storage;
 }

@@ -8,5 +8,5 @@ using System.Runtime.InteropServices;
 [NativeCppClass]
 internal struct ICl9License
 {
-	private long mr;
+	private long storage;
 }

@@ -8,5 +8,5 @@ using System.Runtime.InteropServices;
 [NativeCppClass]
 internal struct IClEnumLCR
 {
-	private long md;
+	private long storage;
 }

@@ -8,5 +8,5 @@ using System.Runtime.InteropServices;
 [NativeCppClass]
 internal struct IClLCRConfig
 {
-	private long me;
+	private long storage;
 }

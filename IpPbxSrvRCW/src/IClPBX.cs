@@ -8,5 +8,5 @@ using System.Runtime.InteropServices;
 [NativeCppClass]
 public struct IClPBX
 {
-	private long km;
+	private long storage;
 }

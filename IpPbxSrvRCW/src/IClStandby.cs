@@ -8,5 +8,5 @@ using System.Runtime.InteropServices;
 [NativeCppClass]
 public struct IClStandby
 {
-	private long nr;
+	private long storage;
 }
