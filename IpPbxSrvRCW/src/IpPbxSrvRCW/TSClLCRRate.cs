@@ -26,12 +26,12 @@ public class TSClLCRRate
 	/// Copies only the three string fields into the native rate record; the numeric and flag fields
 	/// are not written here.
 	/// </summary>
-	public unsafe void WriteToSClRate(__MIDL___MIDL_itf_CLCOMApi_0000_0000_0024 Info)
+	public void WriteToSClRate(__MIDL___MIDL_itf_CLCOMApi_0000_0000_0024 Info)
 	{
 		// Each string becomes a new BSTR from Marshal.StringToBSTR; a null field yields a zero
 		// pointer. Whoever ends up holding Info must release these with SysFreeString.
-		Info.szName = (nint)(void*)Marshal.StringToBSTR(m_Name);
-		Info.szDialCode = (nint)(void*)Marshal.StringToBSTR(m_DialCode);
-		Info.szProviderName = (nint)(void*)Marshal.StringToBSTR(m_ProviderName);
+		Info.szName = Marshal.StringToBSTR(m_Name);
+		Info.szDialCode = Marshal.StringToBSTR(m_DialCode);
+		Info.szProviderName = Marshal.StringToBSTR(m_ProviderName);
 	}
 }
