@@ -349,13 +349,12 @@ namespace Beldanix.Adapter.CDSAccess
 					// A new object is built instead of editing the one that was read, so only the
 					// base URL and the two password-reset paths reach the store. Any other field
 					// of the stored configuration, including one holding a password, is not
-					// carried over. The casts throw InvalidCastException if the facade returns
-					// another type.
+					// carried over.
 					ControlCenterConfiguration controlCenterConfigurationWithoutPassword = new ControlCenterConfiguration
 					{
 						BaseUrl = sccBaseUrl,
-						PasswordResetCreateRelativePath = ((ControlCenterConfiguration)controlCenterConfiguration).PasswordResetCreateRelativePath,
-						PasswordResetPerformRelativePath = ((ControlCenterConfiguration)controlCenterConfiguration).PasswordResetPerformRelativePath
+						PasswordResetCreateRelativePath = controlCenterConfiguration.PasswordResetCreateRelativePath,
+						PasswordResetPerformRelativePath = controlCenterConfiguration.PasswordResetPerformRelativePath
 					};
 					libManager.GetAdminFacade().PutControlCenterConfiguration(controlCenterConfigurationWithoutPassword);
 

@@ -87,7 +87,7 @@ namespace Beldanix.Adapter.CDSAccess
             }
 
             // CheckCertificateForCurrentFqdn only ever returns Ok, so the failure branch below is
-            // not reached by the shown code.
+            // never reached.
             var certificateValidationResult = CheckCertificateForCurrentFqdn(currentDataFromDb);
             if (certificateValidationResult.IsSuccess)
             {

@@ -44,7 +44,7 @@ namespace Beldanix.Adapter.CDSAccess
         public Result<BeldanixFqdnValidationResult> PreValidateFqdn(string fqdn,
             IProgress<int> progress, CancellationToken cancellationToken)
         {
-            // "No FQDN used" is reported for any name, including null.
+            // Ok is reported for any name, including null.
             return Result.Ok(BeldanixFqdnValidationResult.Ok);
         }
     }
