@@ -171,8 +171,7 @@ namespace IpPbxConfigUtility {
             }
             // The round trip through a SID returns the canonical account name and throws if the
             // account cannot be resolved.
-            var result = new NTAccount(serviceAccount).Translate(typeof(SecurityIdentifier)).Translate(typeof(NTAccount));
-            return (NTAccount)result;
+            return (NTAccount)new NTAccount(serviceAccount).Translate(typeof(SecurityIdentifier)).Translate(typeof(NTAccount));
         }
 
         public static string GetPath(this ServiceController sc) {
@@ -254,9 +253,7 @@ namespace IpPbxConfigUtility {
         }
 
         public static ServiceStartType GetStartType(this ServiceController sc) {
-            var startType = NativeMethods.QueryServiceConfig(sc).dwStartType;
-
-            return (ServiceStartType)((int)startType);
+            return (ServiceStartType)NativeMethods.QueryServiceConfig(sc).dwStartType;
         }
 
         public static void SetDependencies(this ServiceController sc, string[] dependentServices) {

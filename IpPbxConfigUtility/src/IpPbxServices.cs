@@ -31,11 +31,10 @@ namespace IpPbxConfigUtility {
         public const string ServiceIpPbxPNSrvName = "IpPbxPNSrv";
         public const string ServiceIpPbxEmailSrvName = "IpPbx.EMailSrv";
         /// <summary>
-        /// Despite its name, this list holds the services found running by GetRunning, not services
-        /// already stopped: roots first in serviceNames order, then their dependents, each name at
-        /// most once.
+        /// The services found running by GetRunning: roots first in serviceNames order, then their
+        /// dependents, each name at most once.
         /// </summary>
-        readonly ArrayList stoppedServices;
+        readonly ArrayList runningServices;
         bool servicesHadBeenStopped;
         /// <summary>
         /// Only these roots are scanned; the other service name constants are reached here only
@@ -45,7 +44,7 @@ namespace IpPbxConfigUtility {
 
         public IpPbxServices()
         {
-            stoppedServices = new ArrayList();
+            runningServices = new ArrayList();
             // Captures the running set at construction, so AreServicesRunning and ServicesToStop
             // reflect the state when this object was created.
             GetRunning();
@@ -134,14 +133,14 @@ namespace IpPbxConfigUtility {
         {
             // True only when something was running at the last scan and no Stop call with
             // remembering is pending; empty list gives false.
-            return stoppedServices.Count > 0 && !servicesHadBeenStopped;
+            return runningServices.Count > 0 && !servicesHadBeenStopped;
         }
 
         public string ServicesToStop()
         {
             StringBuilder servicesList = new StringBuilder();
 
-            foreach (ServiceController sc in stoppedServices)
+            foreach (ServiceController sc in runningServices)
             {
                 if (servicesList.Length == 0)
                     servicesList.Append(sc.DisplayName);
@@ -162,12 +161,12 @@ namespace IpPbxConfigUtility {
             GetRunning();
 
             //first stop dependentservices reversed
-            stoppedServices.Reverse();
-            foreach (ServiceController sc in stoppedServices)
+            runningServices.Reverse();
+            foreach (ServiceController sc in runningServices)
                 sc.StopAndWait();
 
             // Reverses back so Restart starts roots before dependents.
-            stoppedServices.Reverse();
+            runningServices.Reverse();
             // When false, Restart becomes a no-op and the stopped services are not brought back by
             // it.
             servicesHadBeenStopped = rememberStoppedServices;
@@ -218,7 +217,7 @@ namespace IpPbxConfigUtility {
             if (!servicesHadBeenStopped)
                 return;
 
-            foreach (ServiceController sc in stoppedServices)
+            foreach (ServiceController sc in runningServices)
                 sc.StartAndWait();
 
             GetRunning();
@@ -230,18 +229,18 @@ namespace IpPbxConfigUtility {
             // Stopped services are not recorded, so Stop and Restart never touch services that
             // were off.
             if (sc.Status == ServiceControllerStatus.Running)
-                if (!stoppedServices.Cast<ServiceController>().Any(service => service.ServiceName == sc.ServiceName))
-                    stoppedServices.Add(sc);
-            if (!stoppedServices.Contains(sc))
+                if (!runningServices.Cast<ServiceController>().Any(service => service.ServiceName == sc.ServiceName))
+                    runningServices.Add(sc);
+            if (!runningServices.Contains(sc))
                 sc.Dispose();
         }
 
         void GetRunning()
         {
             // Rebuilt from scratch each call; earlier entries are disposed and discarded.
-            foreach (ServiceController sc in stoppedServices)
+            foreach (ServiceController sc in runningServices)
                 sc.Dispose();
-            stoppedServices.Clear();
+            runningServices.Clear();
 
             foreach (string serviceName in serviceNames)
             {
