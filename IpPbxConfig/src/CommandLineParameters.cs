@@ -13,7 +13,7 @@ namespace IpPbxConfig
     {
         private bool showHelp;
         private bool viewConf;
-        private bool exception;
+        private bool extendedExceptions;
         private bool assumeYes;
         private bool configureSecurity;
         private bool resetLicenseID;
@@ -444,11 +444,11 @@ namespace IpPbxConfig
         {
             get
             {
-                return exception;
+                return extendedExceptions;
             }
             set
             {
-                exception = value;
+                extendedExceptions = value;
             }
         }
 
