@@ -704,11 +704,9 @@ namespace Beldanix.Cli
                 ConnectorEndpointPort = remoteConnectorInfo.ConnectorEndpointPort
             };
 
-            Result resultSetAccess = await this.container
+            return await this.container
                 .Resolve<IBeldanixEngineRemoteConnectorCommand>()
                 .SetRemoteConnectorAccessAsync(remoteConnectorAccessInfo, progress, cancellationToken);
-
-            return resultSetAccess;
         }
 
         /// <summary>
