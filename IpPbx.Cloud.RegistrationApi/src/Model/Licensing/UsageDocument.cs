@@ -144,10 +144,10 @@ namespace IpPbx.Cloud.RegistrationApi.Model.Licensing
 
     public static UsageDocument ToModel(UsageDocumentDto doc)
     {
-      var l = new List<Usage>();
-      l.AddRange(doc.FeatureProfileUsageList);
-      l.AddRange(doc.AddOnFeatureUsageList);
-      l.AddRange(doc.TenantFeatureUsageList);
+      var usages = new List<Usage>();
+      usages.AddRange(doc.FeatureProfileUsageList);
+      usages.AddRange(doc.AddOnFeatureUsageList);
+      usages.AddRange(doc.TenantFeatureUsageList);
       // The enterprise licence and feature lists are shared with the DTO, not copied, so later
       // edits on either side show on both.
       var usage = new UsageDocument
@@ -155,7 +155,7 @@ namespace IpPbx.Cloud.RegistrationApi.Model.Licensing
         InstanceId = doc.InstanceId,
         MachineHash = doc.MachineHash,
         ForAccounting = doc.ForAccounting,
-        UsageList = l,
+        UsageList = usages,
         EnterpriseEnabledFeatures = doc.EnterpriseEnabledFeatures,
         EnterpriseLicenses = doc.EnterpriseLicenses,
         NumberConfiguredUsers = doc.NumberConfiguredUsers,
