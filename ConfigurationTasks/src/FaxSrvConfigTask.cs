@@ -93,7 +93,7 @@ namespace ConfigurationTasks
 
         private void CreateUpdateFaxChannels() 
         {
-            // CDSLibManager returns null when the connection failed, so any step here then throws.
+            // CDSLibManager throws when the connection fails, so no step here runs without one.
             var _faxadminfacade = CDSLibManager.GetFaxAdminFacade();
             var channels = _faxadminfacade.EnumFaxChannels();
             // Any existing channel stops creation completely, so channel count is never changed on

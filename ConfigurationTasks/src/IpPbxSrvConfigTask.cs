@@ -755,17 +755,17 @@ namespace ConfigurationTasks
 
                     // 3) Create a new access profile, if name does not exist
                     this.LogMessage(TraceEventType.Information, "Create new access profile {0} with name='{1}'", profile.GlobalConfigName, profile.Name);
-                    var paobject = new SWConfigDataClientLib.Proxies.AccessProfiles.AccessProfileEntry { Name = profile.Name, Description = profile.Description };
+                    var newAccessProfile = new SWConfigDataClientLib.Proxies.AccessProfiles.AccessProfileEntry { Name = profile.Name, Description = profile.Description };
                     foreach (SWConfigDataClientLib.Proxies.AccessProfiles.AccessProfileItemEntry accessEntry in profile.Access)
                     {
-                        paobject.AccessProfileItemEntryCollection.Add(accessEntry);
+                        newAccessProfile.AccessProfileItemEntryCollection.Add(accessEntry);
                     }
 
-                    accessProfilesEnum.PrimaryCollection.Add(paobject);
+                    accessProfilesEnum.PrimaryCollection.Add(newAccessProfile);
                     // Update must run before ProfileID is read, so that the new profile's ID is
                     // available to store in the Setup section below.
                     accessProfilesEnum.Update();
-                    id = paobject.ProfileID;
+                    id = newAccessProfile.ProfileID;
                     this.LogMessage(TraceEventType.Information, "Profile {0} created (ID={1})", profile.GlobalConfigName, id);
 
                     // 4) Store the ID in the global configuration
