@@ -294,7 +294,7 @@ namespace SWConfigDataUpdateLib.DataManager
       }
     }
 
-    private void updateForDeleteForOpenConnection(SqlDataAdapter da, DataTable dt, DataRowState states)
+    private void updateForOpenConnection(SqlDataAdapter da, DataTable dt, DataRowState states)
     {
       // GetChanges returns null when no row matches, so there is nothing to update.
       DataTable modTable = dt.GetChanges(states);
@@ -316,14 +316,14 @@ namespace SWConfigDataUpdateLib.DataManager
 
     internal void updateHelperForDelete(SqlDataAdapter da, DataTable dt)
     {
-      updateForDeleteForOpenConnection(da, dt, DataRowState.Deleted);
+      updateForOpenConnection(da, dt, DataRowState.Deleted);
     }
 
     internal void updateHelperForNoDelete(SqlDataAdapter da, DataTable dt)
     {
       // Inserts and edits are written separately from deletes, so the caller can choose the order
       // of the two passes.
-      updateForDeleteForOpenConnection(da, dt, DataRowState.Added | DataRowState.Modified);
+      updateForOpenConnection(da, dt, DataRowState.Added | DataRowState.Modified);
     }
 
     internal void RemoveDeletedRows(DataSet ds)

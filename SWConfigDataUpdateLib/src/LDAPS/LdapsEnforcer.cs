@@ -107,14 +107,14 @@ namespace SWConfigDataUpdateLib.LDAPS
         return string.Empty;
       }
       // Try the machine key container first
-      string userStorePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
+      string machineKeyPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
                                       @"Microsoft\Crypto\RSA\MachineKeys",
                                       privateKeyFileName);
       // Legacy CSP keys live under RSA\MachineKeys, while CNG keys live under Crypto\Keys, which
       // is the fallback.
-      if (File.Exists(userStorePath))
+      if (File.Exists(machineKeyPath))
       {
-        return userStorePath;
+        return machineKeyPath;
       }
       // See if we can find the file in the file-storage containers
       return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
@@ -139,7 +139,7 @@ namespace SWConfigDataUpdateLib.LDAPS
       X509Certificate2 serverCert;
       string privateKeyFileName;
       X509Store x509Store = GetServiceStore(ldapServiceName);
-      string rootThumbprint = string.Empty;
+      string serverThumbprint = string.Empty;
       if (x509Store == null)
       {
         return string.Empty;
@@ -191,9 +191,8 @@ namespace SWConfigDataUpdateLib.LDAPS
         // The server certificate goes into the service's own store; only the root is placed in the
         // machine Root store below.
         x509Store.Add(serverCert);
-        // Despite the variable name, the server certificate thumbprint is returned for a newly
-        // created chain.
-        rootThumbprint = serverCert.Thumbprint;
+        // For a newly created chain, the server certificate thumbprint is returned.
+        serverThumbprint = serverCert.Thumbprint;
       }
       finally
       {
@@ -215,7 +214,7 @@ namespace SWConfigDataUpdateLib.LDAPS
       {
         rootStore.Close();
       }
-      return rootThumbprint;
+      return serverThumbprint;
     }
 
     private static X509Store GetServiceStore(string ldapServiceName)

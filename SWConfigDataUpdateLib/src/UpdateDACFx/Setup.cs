@@ -662,10 +662,10 @@ namespace SWConfigDataUpdateLib.UpdateDACFx
 
         #region Database
 
-        public void GetDatabaseSchema(out bool databaseExists, out bool databaseIdUpToDate, out SDBConnection.ConnectionType databaseType)
+        public void GetDatabaseSchema(out bool databaseExists, out bool databaseIsUpToDate, out SDBConnection.ConnectionType databaseType)
         {
             Int32 FoundSchemaVersion;
-            GetDatabaseSchema(out databaseExists, out databaseIdUpToDate, out databaseType, out FoundSchemaVersion);
+            GetDatabaseSchema(out databaseExists, out databaseIsUpToDate, out databaseType, out FoundSchemaVersion);
         }
 
         // Gets the database schema
@@ -889,13 +889,13 @@ namespace SWConfigDataUpdateLib.UpdateDACFx
                 ClassTrace.TraceInfo("Checking existing Database....");
                 // Unlike CreateDatabase, nothing here creates a missing database. The dacpac
                 // deployment gets the database name.
-                var dropCreate = !m_CDSDBConnectionAdmin.Exist;
+                var databaseMissing = !m_CDSDBConnectionAdmin.Exist;
                 ClassTrace.TraceVerbose("done");
 
-                if (!dropCreate && !OverrideWhenExits)
+                if (!databaseMissing && !OverrideWhenExits)
                     throw new SConfigException("Database already exists.");
 
-                if (createSchemaOnly && dropCreate)
+                if (createSchemaOnly && databaseMissing)
                     throw new SConfigException("Database does not exist.");
 
                 onProgress(SStringResources.InstallDatabase,
@@ -1286,16 +1286,16 @@ namespace SWConfigDataUpdateLib.UpdateDACFx
                     ClassTrace.TraceInfo("WriteConnectionString", "{0} DBConnection written to registry", connectionType);
                     break;
                 case SDBConnection.ConnectionType.Reporting:
-                    string outPutString1;
-                    if (!connection.TestConnection(false, out outPutString1))
+                    string reportingOutPutString;
+                    if (!connection.TestConnection(false, out reportingOutPutString))
                     {
                         // wait a little bit and try again
                         System.Threading.Thread.Sleep(50000);
-                        if (!connection.TestConnection(false, out outPutString1))
+                        if (!connection.TestConnection(false, out reportingOutPutString))
                         {
                             // now it's quite sure that the OLTP DB has an error.
                             throw new SConfigException(
-                                "Cannot open restored database. Error was: " + outPutString1);
+                                "Cannot open restored database. Error was: " + reportingOutPutString);
                         }
                     }
 
@@ -1926,10 +1926,10 @@ namespace SWConfigDataUpdateLib.UpdateDACFx
                     dcfDeviceDataAdapter.AddFirmwareDcf(firmwareDcfs);
 
                     //// 8. TwoFactorAuthentication for non admins
-                    var value = GetTwoFactorAuthenticationRequiredForNonAdminProfiles(m_CDSDBConnection.ConnectionString(false));
+                    var nonAdminTwoFactorRequired = GetTwoFactorAuthenticationRequiredForNonAdminProfiles(m_CDSDBConnection.ConnectionString(false));
                     // Two-factor for non-admin profiles is switched off. Only profiles with the
                     // AdminEx management role keep the flag.
-                    if (value)
+                    if (nonAdminTwoFactorRequired)
                     {
                         ClassTrace.TraceWarning("CheckStaticConfigurationCDS", "TwoFactor authentication is for non admins is activated, TwoFactor authentication will be deactivated. (Not relevant for VelvodexON)");
                         foreach (var adminProfile in new UserDataAdapter(m_CDSDBConnection.ConnectionString(false)).GetAdministratorProfiles(true).Where(adminProfile => adminProfile.AdminProfileEntries.All(x => x.APIRoleName != BuildInRoles.IpPbxAdminExMgmt.ToString())))
@@ -2126,9 +2126,9 @@ namespace SWConfigDataUpdateLib.UpdateDACFx
         {
             var groupDataAdapter = new GroupDataAdapter(this.m_CDSDBConnection.ConnectionString(false));
             // A value of 0 means a group has no location or profile. Such groups get the defaults.
-            var msTeamsGroups = groupDataAdapter.GetAllGroups().Where(x => x.LocationId == 0 || x.ProfileId == 0).ToList();
+            var incompleteGroups = groupDataAdapter.GetAllGroups().Where(x => x.LocationId == 0 || x.ProfileId == 0).ToList();
 
-            if (msTeamsGroups.Count == 0)
+            if (incompleteGroups.Count == 0)
             {
                 ClassTrace.Trace("CompleteGroupConfiguration", "No incomplete group config");
                 return;
@@ -2140,7 +2140,7 @@ namespace SWConfigDataUpdateLib.UpdateDACFx
             var callingRightsProfileId = platformDataAdapter.GetInternalCallsAccessProfileId();
             var defaultLocationId = locationDataAdapter.GetDefaultLocationId();
 
-            msTeamsGroups.ForEach(x =>
+            incompleteGroups.ForEach(x =>
             {
                 if (x.LocationId == 0)
                 {
@@ -2155,7 +2155,7 @@ namespace SWConfigDataUpdateLib.UpdateDACFx
                 groupDataAdapter.UpdateGroup(x);
             });
 
-            ClassTrace.Trace("CompleteGroupConfiguration", $"Group config completed for {msTeamsGroups.Count} groups");
+            ClassTrace.Trace("CompleteGroupConfiguration", $"Group config completed for {incompleteGroups.Count} groups");
         }
 
         private void MigrateUserCredentials(PlatformDataAdatper platformDataAdapter, DMGlobalConfig dmConfig)
@@ -3795,11 +3795,11 @@ namespace SWConfigDataUpdateLib.UpdateDACFx
 
         public static bool GetTwoFactorAuthenticationRequiredForNonAdminProfiles(string connectionString)
         {
-            var usr = new UserDataAdapter(connectionString);
+            var userDataAdapter = new UserDataAdapter(connectionString);
             var config = new DMGlobalConfig(connectionString);
 
             var result = false;
-            var adminProfiles = usr.GetAdministratorProfiles(true);
+            var adminProfiles = userDataAdapter.GetAdministratorProfiles(true);
             foreach (var adminProfile in adminProfiles.Where(adminProfile => adminProfile.AdminProfileEntries.All(x => x.APIRoleName != BuildInRoles.IpPbxAdminExMgmt.ToString())))
             {
                 var twoFactorRequired = (int)config.ReadGlobalConfigItem("CDS", "STS", $"T2A_{adminProfile.DisplayName}", 0, false);

@@ -302,9 +302,9 @@ namespace SWConfigDataUpdateLib.UpdateDACFx
                 }
 
                 var localizedDefaultLocationName = SResourceManager.Localize(SStringResources.default_location);
-                var command2 = new SqlCommand("UPDATE dbo.Locations SET Name=@name WHERE Name='DefaultLocation'", connection);
-                command2.Parameters.AddWithValue("@name", localizedDefaultLocationName ?? string.Empty);
-                command2.ExecuteNonQuery();
+                var locationCommand = new SqlCommand("UPDATE dbo.Locations SET Name=@name WHERE Name='DefaultLocation'", connection);
+                locationCommand.Parameters.AddWithValue("@name", localizedDefaultLocationName ?? string.Empty);
+                locationCommand.ExecuteNonQuery();
             }
             catch (Exception e)
             {
