@@ -808,7 +808,7 @@ namespace SWConfigDataUpdateLib.UpdateDACFx
                     EnableCommittedSnapshot();
 
                     new DMGlobalConfig(m_CDSDBConnectionAdmin.ConnectionString(false, false))
-                         .WriteGlobalConfigItem("CDS", "Federation", "SyncDisplayName", (int)1);
+                         .WriteGlobalConfigItem("CDS", "Federation", "SyncDisplayName", 1);
 
                     ClassTrace.TraceVerbose("done");
                 }
@@ -3469,10 +3469,7 @@ namespace SWConfigDataUpdateLib.UpdateDACFx
 
         public Int32 MirgrateAllNameKeyLists()
         {
-            Int32 retValue = 0;
-
-
-            return retValue;
+            return 0;
         }
 
         /// <summary>
