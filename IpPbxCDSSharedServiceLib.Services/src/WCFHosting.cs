@@ -221,7 +221,7 @@ namespace IpPbxCDSSharedServiceLib.Services
                         }
                     }
             }
-            catch (Exception e1)
+            catch (Exception e)
             {
                 // Without the MEX attempt there is no simpler setup to fall back to, so the
                 // failure goes to the caller.
@@ -233,7 +233,7 @@ namespace IpPbxCDSSharedServiceLib.Services
                 ClassTrace.Trace("WCFHosting", "MEX Binding not available.");
                 if (ClassTrace.TraceSwitch.TraceVerbose==true)
                 {
-                    ClassTrace.TraceException(e1, true);
+                    ClassTrace.TraceException(e, true);
                 }
 
                 // Stop(true) closes or aborts every host and builds it again, so none still holds
@@ -977,9 +977,9 @@ namespace IpPbxCDSSharedServiceLib.Services
                             // https://msdn.microsoft.com/en-us/library/ms731305(v=vs.90).aspx
                             m_ServiceHost.Authorization.PrincipalPermissionMode = m_AuthenticationType == AuthentificationType.JasonWebToken ? PrincipalPermissionMode.Custom : PrincipalPermissionMode.None;
 
-                            List<IAuthorizationPolicy> policies2 = new List<IAuthorizationPolicy>();
-                            policies2.Add(new SWAuthorizationPolicy());
-                            m_ServiceHost.Authorization.ExternalAuthorizationPolicies = new System.Collections.ObjectModel.ReadOnlyCollection<IAuthorizationPolicy>(policies2);
+                            List<IAuthorizationPolicy> authorizationPolicies = new List<IAuthorizationPolicy>();
+                            authorizationPolicies.Add(new SWAuthorizationPolicy());
+                            m_ServiceHost.Authorization.ExternalAuthorizationPolicies = new System.Collections.ObjectModel.ReadOnlyCollection<IAuthorizationPolicy>(authorizationPolicies);
                             ClassTrace.TraceInfo("init", "TCP ServiceEndpoint added for {0}: {1}, ReceiveTimeout={2}", m_ServiceType.Name, strTcpUri, tcpBinding.ReceiveTimeout);
                         }
                     }
